@@ -1,9 +1,0 @@
-/// <summary>
-/// How a mission ended; Limped sits between Success and Failure.
-/// </summary>
-public enum MissionOutcome
-{
-	Success,
-	Limped,
-	Failure
-}

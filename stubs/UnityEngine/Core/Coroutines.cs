@@ -1,0 +1,33 @@
+// Stand-in for Unity's coroutine types (UnityEngine): the handle StartCoroutine returns and the
+// waits a coroutine can yield.
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class YieldInstruction { }
+
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal MonoBehaviour Owner;
+        internal IEnumerator Root;
+        internal readonly Stack<IEnumerator> Stack = new Stack<IEnumerator>();
+        internal object Waiting;
+        internal int Frame;
+        internal bool Done;
+    }
+
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal readonly float Seconds;
+        internal float Until;
+        public WaitForSeconds(float seconds) { Seconds = seconds; }
+    }
+
+    public class WaitForSecondsRealtime
+    {
+        internal readonly float Seconds;
+        internal float Until;
+        public WaitForSecondsRealtime(float time) { Seconds = time; }
+    }
+}

@@ -1,0 +1,149 @@
+// Stand-in for Unity's CharacterController (UnityEngine): an upright capsule moved by Move(), which
+// stops against solid colliders, stands on what is below it and reports each touch through
+// OnControllerColliderHit. No step climbing or slope limit handling.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class CharacterController : Collider
+    {
+        float _height = 2f;
+        float _radius = 0.5f;
+        Vector3 _center;
+        float _slopeLimit = 45f;
+        float _stepOffset = 0.3f;
+        float _skinWidth = 0.08f;
+        float _minMoveDistance = 0.001f;
+        bool _grounded;
+        Vector3 _velocity;
+        CollisionFlags _flags;
+
+        public float height { get => _height; set => _height = value; }
+        public float radius { get => _radius; set => _radius = value; }
+        public Vector3 center { get => _center; set => _center = value; }
+        public float slopeLimit { get => _slopeLimit; set => _slopeLimit = value; }
+        public float stepOffset { get => _stepOffset; set => _stepOffset = value; }
+        public float skinWidth { get => _skinWidth; set => _skinWidth = value; }
+        public float minMoveDistance { get => _minMoveDistance; set => _minMoveDistance = value; }
+        public bool isGrounded => _grounded;
+        public Vector3 velocity => _velocity;
+        public CollisionFlags collisionFlags => _flags;
+
+        /// The capsule as a vertical segment a (bottom) .. b (top) with radius r, in world space.
+        internal void Capsule(out Vector3 a, out Vector3 b, out float r)
+        {
+            Vector3 s = transform.lossyScale;
+            r = Math.Abs(_radius) * Math.Max(Math.Abs(s.x), Math.Abs(s.z));
+            float half = Math.Max(0f, Math.Abs(_height * s.y) * 0.5f - r);
+            Vector3 c = transform.TransformPoint(_center);
+            a = c - Vector3.up * half;
+            b = c + Vector3.up * half;
+        }
+
+        internal override bool RayShape(Vector3 o, Vector3 d, float inflate, out float t, out Vector3 n, out bool inside)
+        {
+            Capsule(out Vector3 a, out Vector3 b, out float r);
+            return PhysicsGeometry.RayCapsule(a, b, r + inflate, o, d, out t, out n, out inside);
+        }
+
+        internal override bool SpherePush(Vector3 c, float r, out Vector3 n, out float depth, out Vector3 point)
+        {
+            Capsule(out Vector3 a, out Vector3 b, out float cr);
+            return PhysicsGeometry.SpherePushSphere(PhysicsGeometry.ClosestOnSegment(a, b, c), cr, c, r, out n, out depth, out point);
+        }
+
+        internal override float GetSpheres(List<Vector3> centers)
+        {
+            Capsule(out Vector3 a, out Vector3 b, out float r);
+            float len = (b - a).magnitude;
+            int n = Math.Max(1, (int)Math.Ceiling(len / Math.Max(1e-3f, r)));
+            for (int i = 0; i <= n; i++) centers.Add(Vector3.Lerp(a, b, (float)i / n));
+            return r;
+        }
+
+        /// Moves by `motion`, pushed out of solid colliders (not triggers, not this GameObject's own colliders).
+        public CollisionFlags Move(Vector3 motion)
+        {
+            if (!enabled || gameObject == null || !gameObject.activeInHierarchy) return CollisionFlags.None;
+
+            var solids = new List<Collider>();
+            foreach (Collider c in Object.FindObjectsByType<Collider>(FindObjectsSortMode.None))
+                if (c != this && c.IsLive && !c.isTrigger && !(c is WheelCollider) && c.gameObject != gameObject)
+                    solids.Add(c);
+
+            Vector3 start = transform.position;
+            Capsule(out _, out _, out float radius);
+            float distance = motion.magnitude;
+            int steps = Math.Min(200, Math.Max(1, (int)Math.Ceiling(distance / Math.Max(0.01f, radius * 0.5f))));
+            Vector3 step = motion / steps;
+            CollisionFlags flags = CollisionFlags.None;
+            var hits = new List<ControllerColliderHit>();
+            var touched = new HashSet<Collider>();
+            var centers = new List<Vector3>();
+
+            for (int s = 0; s < steps; s++)
+            {
+                transform.position += step;
+                for (int iter = 0; iter < 4; iter++)
+                {
+                    bool pushed = false;
+                    foreach (Collider c in solids)
+                    {
+                        centers.Clear();
+                        float r = GetSpheres(centers);
+                        float bestDepth = 0f; Vector3 bestN = Vector3.zero, bestPoint = Vector3.zero;
+                        foreach (Vector3 center in centers)
+                            if (c.SpherePush(center, r, out Vector3 n, out float depth, out Vector3 point) && depth > bestDepth)
+                            { bestDepth = depth; bestN = n; bestPoint = point; }
+                        if (bestDepth <= 0f) continue;
+
+                        transform.position += bestN * bestDepth;
+                        pushed = true;
+                        // The rest of the motion no longer goes into this surface (slides along it).
+                        float into = Vector3.Dot(step, bestN);
+                        if (into < 0f) step -= bestN * into;
+                        if (bestN.y > 0.3f) flags |= CollisionFlags.Below;
+                        else if (bestN.y < -0.3f) flags |= CollisionFlags.Above;
+                        else flags |= CollisionFlags.Sides;
+                        if (touched.Add(c))
+                            hits.Add(new ControllerColliderHit(this, c, bestPoint, bestN, distance > 0f ? motion / distance : Vector3.zero, distance));
+                    }
+                    if (!pushed) break;
+                }
+            }
+
+            _flags = flags;
+            _grounded = (flags & CollisionFlags.Below) != 0;
+            float dt = Time.deltaTime;
+            _velocity = dt > 0f ? (transform.position - start) / dt : Vector3.zero;
+            foreach (ControllerColliderHit hit in hits)
+                gameObject.SendMessage("OnControllerColliderHit", hit, SendMessageOptions.DontRequireReceiver);
+            return flags;
+        }
+    }
+
+    /// What a CharacterController touched during Move, passed to OnControllerColliderHit.
+    public class ControllerColliderHit
+    {
+        internal ControllerColliderHit(CharacterController controller, Collider collider, Vector3 point, Vector3 normal, Vector3 moveDirection, float moveLength)
+        {
+            this.controller = controller;
+            this.collider = collider;
+            this.point = point;
+            this.normal = normal;
+            this.moveDirection = moveDirection;
+            this.moveLength = moveLength;
+        }
+
+        public CharacterController controller { get; }
+        public Collider collider { get; }
+        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
+        public GameObject gameObject => collider != null ? collider.gameObject : null;
+        public Transform transform => collider != null ? collider.transform : null;
+        public Vector3 point { get; }
+        public Vector3 normal { get; }
+        public Vector3 moveDirection { get; }
+        public float moveLength { get; }
+    }
+}

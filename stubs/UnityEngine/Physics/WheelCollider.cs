@@ -1,0 +1,122 @@
+// Stand-in for Unity's WheelCollider (UnityEngine): a suspension ray with a spring, drive, brake and
+// tyre grip, simulated in Host.StepPhysics. Queries and body contacts ignore wheels.
+//
+// Each physics step, per wheel of a body (ray from the wheel centre down the body's -up over
+// radius + suspensionDistance, against solid colliders not of that body):
+//   compression c = radius + suspensionDistance - hitDistance (0 = fully extended)
+//   spring force  F = max(0, spring * (c - (1 - targetPosition) * suspensionDistance) + damper * dc/dt)
+//                 along the body's up, applied at the wheel (force + torque about the centre of mass);
+//                 targetPosition 1 = fully extended, 0 = fully compressed; dc/dt from the body's point velocity.
+//   drive         motorTorque / radius along the wheel's forward (body forward turned by steerAngle);
+//   brake         opposes the rolling speed: min(brakeTorque / radius, mass share * |speed| / dt);
+//                 (drive + brake) is capped by forwardFriction.stiffness * F;
+//   sideways      opposes sideways slip (half of the mass share's slip per step), capped by sidewaysFriction.stiffness * F.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class WheelCollider : Collider
+    {
+        Vector3 _center;
+        float _radius = 0.5f;
+        float _suspensionDistance = 0.3f;
+        JointSpring _suspensionSpring = new JointSpring { spring = 35000f, damper = 4500f, targetPosition = 0.5f };
+        WheelFrictionCurve _forwardFriction = new WheelFrictionCurve { extremumSlip = 0.4f, extremumValue = 1f, asymptoteSlip = 0.8f, asymptoteValue = 0.5f, stiffness = 1f };
+        WheelFrictionCurve _sidewaysFriction = new WheelFrictionCurve { extremumSlip = 0.2f, extremumValue = 1f, asymptoteSlip = 0.5f, asymptoteValue = 0.75f, stiffness = 1f };
+        float _mass = 20f;
+        float _motorTorque, _brakeTorque, _steerAngle;
+
+        // Result of the last physics step.
+        bool _grounded;
+        float _extension;   // distance from the top of travel down to the wheel centre
+        float _rpm;
+        float _spinDegrees;
+
+        public Vector3 center { get => _center; set => _center = value; }
+        public float radius { get => _radius; set => _radius = value; }
+        public float suspensionDistance { get => _suspensionDistance; set => _suspensionDistance = value; }
+        public JointSpring suspensionSpring { get => _suspensionSpring; set => _suspensionSpring = value; }
+        public WheelFrictionCurve forwardFriction { get => _forwardFriction; set => _forwardFriction = value; }
+        public WheelFrictionCurve sidewaysFriction { get => _sidewaysFriction; set => _sidewaysFriction = value; }
+        public float mass { get => _mass; set => _mass = value; }
+        public float motorTorque { get => _motorTorque; set => _motorTorque = value; }
+        public float brakeTorque { get => _brakeTorque; set => _brakeTorque = value; }
+        /// Degrees about the body's up axis.
+        public float steerAngle { get => _steerAngle; set => _steerAngle = value; }
+        public bool isGrounded => _grounded;
+        public float rpm => _rpm;
+
+        internal Vector3 Origin => transform.TransformPoint(_center);
+
+        Vector3 BodyUp()
+        {
+            Rigidbody rb = attachedRigidbody;
+            return (rb != null ? rb.transform : transform).up;
+        }
+
+        /// Wheel centre on its suspension ray (at the contact, or fully extended in the air) and its rotation (steer, then spin).
+        public void GetWorldPose(out Vector3 pos, out Quaternion quat)
+        {
+            pos = Origin - BodyUp() * (_grounded ? _extension : _suspensionDistance);
+            quat = transform.rotation * Quaternion.AngleAxis(_steerAngle, Vector3.up) * Quaternion.AngleAxis(_spinDegrees, Vector3.right);
+        }
+
+        // For trigger overlap only: the wheel as a sphere at its pose.
+        internal override float GetSpheres(List<Vector3> centers)
+        {
+            GetWorldPose(out Vector3 pos, out _);
+            centers.Add(pos);
+            return _radius;
+        }
+
+        internal override bool SpherePush(Vector3 c, float r, out Vector3 n, out float depth, out Vector3 point)
+        {
+            GetWorldPose(out Vector3 pos, out _);
+            return PhysicsGeometry.SpherePushSphere(pos, _radius, c, r, out n, out depth, out point);
+        }
+
+        /// One physics step for this wheel on body `rb` (wheelCount = the body's wheels, for the mass share).
+        internal void Step(Rigidbody rb, int wheelCount, float dt, List<(Collider col, Rigidbody body)> world)
+        {
+            Vector3 up = rb.transform.up;
+            Vector3 o = Origin;
+            float length = _radius + _suspensionDistance;
+            _grounded = Physics.NearestHit(world, rb, o, -up, length, out RaycastHit hit);
+            if (!_grounded)
+            {
+                _extension = _suspensionDistance;
+                _spinDegrees += _rpm * 6f * dt;
+                return;
+            }
+            _extension = Mathf.Clamp(hit.distance - _radius, 0f, _suspensionDistance);
+
+            Vector3 fwd = Vector3.ProjectOnPlane(Quaternion.AngleAxis(_steerAngle, up) * rb.transform.forward, hit.normal).normalized;
+            Vector3 side = Vector3.Cross(hit.normal, fwd);
+            Vector3 pv = rb.GetPointVelocity(hit.point);
+            float vf = Vector3.Dot(pv, fwd), vs = Vector3.Dot(pv, side);
+            _rpm = vf / (2f * Mathf.PI * Math.Max(1e-4f, _radius)) * 60f;
+            _spinDegrees = (_spinDegrees + _rpm * 6f * dt) % 360f;
+            if (rb.isKinematic) return;
+
+            float compression = length - hit.distance;
+            float compressionSpeed = -Vector3.Dot(rb.GetPointVelocity(o), up);
+            float target = (1f - _suspensionSpring.targetPosition) * _suspensionDistance;
+            float load = Math.Max(0f, _suspensionSpring.spring * (compression - target) + _suspensionSpring.damper * compressionSpeed);
+            rb.AddForceAtPosition(up * load, o);
+
+            float share = rb.mass / Math.Max(1, wheelCount);
+            float r = Math.Max(1e-4f, _radius);
+            float longitudinal = _motorTorque / r;
+            if (_brakeTorque > 0f && Math.Abs(vf) > 1e-5f)
+                longitudinal -= Math.Sign(vf) * Math.Min(_brakeTorque / r, share * Math.Abs(vf) / dt);
+            float grip = Math.Max(0f, _forwardFriction.stiffness) * load;
+            longitudinal = Mathf.Clamp(longitudinal, -grip, grip);
+
+            float sideGrip = Math.Max(0f, _sidewaysFriction.stiffness) * load;
+            float lateral = Mathf.Clamp(-0.5f * share * vs / dt, -sideGrip, sideGrip);
+
+            rb.AddForceAtPosition(fwd * longitudinal + side * lateral, hit.point);
+        }
+    }
+}

@@ -1,0 +1,346 @@
+// Stand-in for Unity's event system (UnityEngine.EventSystems): pointer handler interfaces, event data,
+// raycasting against UI graphics and the standalone input module's mouse processing.
+using System;
+using System.Collections.Generic;
+using UnityEngine.UI;
+
+namespace UnityEngine.EventSystems
+{
+    public interface IEventSystemHandler { }
+    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
+    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+
+    /// <summary>Base of the UI components; the player loop calls its protected virtual messages.</summary>
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        protected virtual void Awake() { }
+        protected virtual void OnEnable() { }
+        protected virtual void Start() { }
+        protected virtual void OnDisable() { }
+        protected virtual void OnDestroy() { }
+        public virtual bool IsActive() => isActiveAndEnabled;
+    }
+
+    public class BaseEventData
+    {
+        protected readonly EventSystem m_EventSystem;
+        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+        public BaseInputModule currentInputModule => ReferenceEquals(m_EventSystem, null) ? null : m_EventSystem.currentInputModule;
+        public bool used { get; private set; }
+        public void Use() { used = true; }
+        public void Reset() { used = false; }
+    }
+
+    public struct RaycastResult
+    {
+        public GameObject gameObject { get; set; }
+        public BaseInputModule module;
+        public float distance;
+        public int index;
+        public int depth;
+        public Vector2 screenPosition;
+        public bool isValid => !ReferenceEquals(gameObject, null) && gameObject != null;
+        public void Clear() { this = default; }
+    }
+
+    public class PointerEventData : BaseEventData
+    {
+        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+
+        public int pointerId { get; set; } = -1;
+        public Vector2 position { get; set; }
+        public Vector2 delta { get; set; }
+        public Vector2 pressPosition { get; set; }
+        public InputButton button { get; set; }
+        public GameObject pointerEnter { get; set; }
+        public GameObject pointerPress { get; set; }
+        public GameObject rawPointerPress { get; set; }
+        public GameObject pointerClick { get; set; }
+        public GameObject pointerDrag { get; set; }
+        public RaycastResult pointerCurrentRaycast { get; set; }
+        public RaycastResult pointerPressRaycast { get; set; }
+        public List<GameObject> hovered = new List<GameObject>();
+        public bool eligibleForClick { get; set; }
+        public int clickCount { get; set; }
+        public float clickTime { get; set; }
+        public bool dragging { get; set; }
+    }
+
+    public abstract class BaseInputModule : UIBehaviour
+    {
+        protected EventSystem eventSystem => GetComponent<EventSystem>();
+        public abstract void Process();
+    }
+
+    /// <summary>Mouse module: hover enter/exit, press/release/click and drag for the left button.</summary>
+    public class StandaloneInputModule : BaseInputModule
+    {
+        PointerEventData _data;
+        GameObject _pointerClick;
+
+        protected override void OnDisable()
+        {
+            base.OnDisable();
+            _data = null;
+            _pointerClick = null;
+        }
+
+        public override void Process()
+        {
+            EventSystem es = eventSystem;
+            if (es == null) return;
+            if (_data == null) _data = new PointerEventData(es);
+            PointerEventData d = _data;
+            d.button = PointerEventData.InputButton.Left;
+            d.Reset();
+
+            Vector3 mouse = Input.mousePosition;
+            bool locked = Cursor.lockState == CursorLockMode.Locked;
+            Vector2 pos = locked ? new Vector2(-1f, -1f) : new Vector2(mouse.x, mouse.y);
+            d.delta = pos - d.position;
+            d.position = pos;
+
+            var hits = new List<RaycastResult>();
+            if (!locked) es.RaycastAll(d, hits);
+            RaycastResult top = hits.Count > 0 ? hits[0] : default;
+            d.pointerCurrentRaycast = top;
+            GameObject over = top.isValid ? top.gameObject : null;
+
+            // Hover: exit what is no longer under the pointer, enter what newly is.
+            if (!ReferenceEquals(over, d.pointerEnter) || (over == null && d.hovered.Count > 0))
+                ExecuteEvents.HandleEnterExit(d, over);
+
+            if (Input.GetMouseButtonDown(0))
+            {
+                d.eligibleForClick = true;
+                d.pressPosition = pos;
+                d.pointerPressRaycast = top;
+                d.rawPointerPress = over;
+                GameObject pressed = ExecuteEvents.ExecuteHierarchy<IPointerDownHandler>(over, h => h.OnPointerDown(d));
+                _pointerClick = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
+                d.pointerClick = _pointerClick;
+                d.pointerPress = pressed != null ? pressed : _pointerClick;
+                d.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(over);
+                d.dragging = false;
+            }
+            else if (d.pointerDrag != null && Input.GetMouseButton(0) && !locked && d.delta != Vector2.zero)
+            {
+                d.dragging = true;
+                ExecuteEvents.Execute<IDragHandler>(d.pointerDrag, h => h.OnDrag(d));
+            }
+
+            if (Input.GetMouseButtonUp(0))
+            {
+                if (d.pointerPress != null)
+                    ExecuteEvents.Execute<IPointerUpHandler>(d.pointerPress, h => h.OnPointerUp(d));
+                GameObject clickNow = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
+                if (_pointerClick != null && ReferenceEquals(clickNow, _pointerClick) && d.eligibleForClick)
+                {
+                    d.clickCount++;
+                    d.clickTime = Time.unscaledTime;
+                    ExecuteEvents.Execute<IPointerClickHandler>(_pointerClick, h => h.OnPointerClick(d));
+                }
+                d.eligibleForClick = false;
+                d.pointerPress = null;
+                d.rawPointerPress = null;
+                d.pointerClick = null;
+                d.pointerDrag = null;
+                d.dragging = false;
+                _pointerClick = null;
+            }
+        }
+    }
+
+    /// <summary>Sends events to every enabled handler component on an object, like Unity's ExecuteEvents.</summary>
+    public static class ExecuteEvents
+    {
+        static bool ShouldSend(Component c) => !(c is Behaviour b) || b.isActiveAndEnabled;
+
+        static List<T> Handlers<T>(GameObject go) where T : class, IEventSystemHandler
+        {
+            var list = new List<T>();
+            if (go == null || !go.activeInHierarchy) return list;
+            foreach (Component c in go.GetComponents<Component>())
+                if (c is T h && ShouldSend(c)) list.Add(h);
+            return list;
+        }
+
+        public static bool CanHandleEvent<T>(GameObject go) where T : class, IEventSystemHandler => Handlers<T>(go).Count > 0;
+
+        public static bool Execute<T>(GameObject target, Action<T> functor) where T : class, IEventSystemHandler
+        {
+            List<T> handlers = Handlers<T>(target);
+            foreach (T h in handlers)
+            {
+                try { functor(h); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
+            return handlers.Count > 0;
+        }
+
+        /// <summary>The object itself or its nearest parent that has a handler of type T.</summary>
+        public static GameObject GetEventHandler<T>(GameObject root) where T : class, IEventSystemHandler
+        {
+            if (root == null) return null;
+            for (Transform t = root.transform; t != null; t = t.parent)
+                if (CanHandleEvent<T>(t.gameObject)) return t.gameObject;
+            return null;
+        }
+
+        public static GameObject ExecuteHierarchy<T>(GameObject root, Action<T> functor) where T : class, IEventSystemHandler
+        {
+            GameObject target = GetEventHandler<T>(root);
+            if (target != null) Execute(target, functor);
+            return target;
+        }
+
+        /// <summary>Exit to the hovered objects no longer under the pointer, enter to the new ones
+        /// (the hit object and its parents up to the common ancestor).</summary>
+        internal static void HandleEnterExit(PointerEventData d, GameObject newTarget)
+        {
+            var chain = new List<GameObject>();
+            if (newTarget != null)
+                for (Transform t = newTarget.transform; t != null; t = t.parent) chain.Add(t.gameObject);
+
+            var old = new List<GameObject>(d.hovered);
+            foreach (GameObject go in old)
+            {
+                if (chain.Contains(go)) continue;
+                d.hovered.Remove(go);
+                if (go != null) Execute<IPointerExitHandler>(go, h => h.OnPointerExit(d));
+            }
+            d.hovered.RemoveAll(go => go == null);
+            d.pointerEnter = newTarget;
+            for (int i = 0; i < chain.Count; i++)
+            {
+                GameObject go = chain[i];
+                if (d.hovered.Contains(go)) continue;
+                d.hovered.Add(go);
+                Execute<IPointerEnterHandler>(go, h => h.OnPointerEnter(d));
+            }
+        }
+    }
+
+    public class EventSystem : UIBehaviour
+    {
+        static readonly List<EventSystem> s_Systems = new List<EventSystem>();
+        static EventSystem s_Current;
+
+        public static EventSystem current
+        {
+            get => s_Current;
+            set => s_Current = value;
+        }
+
+        public BaseInputModule currentInputModule { get; private set; }
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            s_Systems.Add(this);
+            s_Current = this;
+        }
+
+        protected override void OnDisable()
+        {
+            Forget();
+            base.OnDisable();
+        }
+
+        protected override void OnDestroy()
+        {
+            Forget();
+            base.OnDestroy();
+        }
+
+        void Forget()
+        {
+            s_Systems.Remove(this);
+            if (ReferenceEquals(s_Current, this))
+                s_Current = s_Systems.Count > 0 ? s_Systems[s_Systems.Count - 1] : null;
+        }
+
+        protected virtual void Update()
+        {
+            if (!ReferenceEquals(s_Current, this)) return;
+            BaseInputModule module = null;
+            foreach (BaseInputModule m in GetComponents<BaseInputModule>())
+                if (m.isActiveAndEnabled) { module = m; break; }
+            currentInputModule = module;
+            if (module != null) module.Process();
+        }
+
+        /// <summary>All raycast-target graphics under eventData.position, topmost first.</summary>
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+            Vector2 pos = eventData.position;
+            var found = new List<(Graphic g, List<int> key)>();
+            foreach (Graphic g in FindObjectsByType<Graphic>(FindObjectsSortMode.None))
+            {
+                if (g == null || !g.raycastTarget || !g.isActiveAndEnabled) continue;
+                RectTransform rt = g.rectTransform;
+                if (rt == null || !rt.ScreenRect.Contains(pos)) continue;
+                if (BlockedByGroup(g.transform)) continue;
+                found.Add((g, DrawKey(g.transform)));
+            }
+            found.Sort((a, b) => CompareKeys(b.key, a.key));
+            for (int i = 0; i < found.Count; i++)
+                raycastResults.Add(new RaycastResult
+                {
+                    gameObject = found[i].g.gameObject,
+                    module = currentInputModule,
+                    distance = 0f,
+                    index = i,
+                    depth = found[i].key.Count,
+                    screenPosition = pos,
+                });
+        }
+
+        static bool BlockedByGroup(Transform t)
+        {
+            for (; t != null; t = t.parent)
+            {
+                bool stop = false;
+                foreach (CanvasGroup cg in t.GetComponents<CanvasGroup>())
+                {
+                    if (!cg.enabled) continue;
+                    if (!cg.blocksRaycasts) return true;
+                    if (cg.ignoreParentGroups) stop = true;
+                }
+                if (stop) return false;
+            }
+            return false;
+        }
+
+        // Draw order: roots by creation, then sibling indices down the hierarchy; later draws on top.
+        static List<int> DrawKey(Transform t)
+        {
+            var key = new List<int>();
+            for (; t.parent != null; t = t.parent) key.Add(t.GetSiblingIndex());
+            key.Add(t.gameObject.GetInstanceID());
+            key.Reverse();
+            return key;
+        }
+
+        static int CompareKeys(List<int> a, List<int> b)
+        {
+            int n = Math.Min(a.Count, b.Count);
+            for (int i = 0; i < n; i++)
+                if (a[i] != b[i]) return a[i].CompareTo(b[i]);
+            return a.Count.CompareTo(b.Count);
+        }
+
+        internal static void ResetStatics()
+        {
+            s_Systems.Clear();
+            s_Current = null;
+        }
+    }
+}

@@ -1,0 +1,176 @@
+// Stand-in for uGUI's controls (UnityEngine.UI Selectable, Button, Toggle, Slider): state, events and
+// reactions to the event system's pointer events (click, toggle, slider drag along x).
+using System;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    [RequireComponent(typeof(RectTransform))]
+    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler
+    {
+        [SerializeField] bool m_Interactable = true;
+
+        public bool interactable { get => m_Interactable; set => m_Interactable = value; }
+        protected bool isPointerInside { get; private set; }
+        protected bool isPointerDown { get; private set; }
+
+        /// <summary>False when this control or an enclosing CanvasGroup is not interactable.</summary>
+        public virtual bool IsInteractable() => m_Interactable && GroupsAllowInteraction();
+
+        bool GroupsAllowInteraction()
+        {
+            for (Transform t = transform; t != null; t = t.parent)
+            {
+                bool stop = false;
+                foreach (CanvasGroup cg in t.GetComponents<CanvasGroup>())
+                {
+                    if (!cg.enabled) continue;
+                    if (!cg.interactable) return false;
+                    if (cg.ignoreParentGroups) stop = true;
+                }
+                if (stop) break;
+            }
+            return true;
+        }
+
+        protected override void OnDisable()
+        {
+            isPointerInside = false;
+            isPointerDown = false;
+            base.OnDisable();
+        }
+
+        public virtual void OnPointerDown(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Left) isPointerDown = true;
+        }
+        public virtual void OnPointerUp(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Left) isPointerDown = false;
+        }
+        public virtual void OnPointerEnter(PointerEventData eventData) { isPointerInside = true; }
+        public virtual void OnPointerExit(PointerEventData eventData) { isPointerInside = false; }
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+    public class Button : Selectable, IPointerClickHandler
+    {
+        [Serializable] public class ButtonClickedEvent : UnityEvent { }
+
+        [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left) return;
+            Press();
+        }
+
+        void Press()
+        {
+            if (!IsActive() || !IsInteractable()) return;
+            m_OnClick.Invoke();
+        }
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+    public class Toggle : Selectable, IPointerClickHandler
+    {
+        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
+
+        [SerializeField] bool m_IsOn;
+        public ToggleEvent onValueChanged = new ToggleEvent();
+
+        public bool isOn { get => m_IsOn; set => Set(value, true); }
+        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
+
+        void Set(bool value, bool notify)
+        {
+            if (m_IsOn == value) return;
+            m_IsOn = value;
+            if (notify) onValueChanged.Invoke(m_IsOn);
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left) return;
+            if (!IsActive() || !IsInteractable()) return;
+            isOn = !isOn;
+        }
+    }
+
+    /// <summary>Left-to-right slider; pressing and dragging maps the pointer's x across its screen rectangle.</summary>
+    [RequireComponent(typeof(RectTransform))]
+    public class Slider : Selectable, IDragHandler
+    {
+        [Serializable] public class SliderEvent : UnityEvent<float> { }
+
+        [SerializeField] float m_MinValue;
+        [SerializeField] float m_MaxValue = 1f;
+        [SerializeField] bool m_WholeNumbers;
+        [SerializeField] float m_Value;
+        public RectTransform fillRect;
+        public RectTransform handleRect;
+        public SliderEvent onValueChanged = new SliderEvent();
+
+        // Changing the range or wholeNumbers re-clamps the value and reports a change, as in Unity.
+        public float minValue { get => m_MinValue; set { if (m_MinValue == value) return; m_MinValue = value; Set(m_Value, true); } }
+        public float maxValue { get => m_MaxValue; set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value, true); } }
+        public bool wholeNumbers { get => m_WholeNumbers; set { if (m_WholeNumbers == value) return; m_WholeNumbers = value; Set(m_Value, true); } }
+
+        public virtual float value
+        {
+            get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value;
+            set => Set(value, true);
+        }
+
+        public float normalizedValue
+        {
+            get => Mathf.Approximately(minValue, maxValue) ? 0f : Mathf.InverseLerp(minValue, maxValue, value);
+            set => this.value = Mathf.Lerp(minValue, maxValue, value);
+        }
+
+        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
+
+        float ClampValue(float input)
+        {
+            float v = Mathf.Clamp(input, minValue, maxValue);
+            if (m_WholeNumbers) v = Mathf.Round(v);
+            return v;
+        }
+
+        protected virtual void Set(float input, bool sendCallback)
+        {
+            float v = ClampValue(input);
+            if (m_Value == v) return;
+            m_Value = v;
+            if (sendCallback) onValueChanged.Invoke(v);
+        }
+
+        bool MayDrag(PointerEventData eventData) =>
+            IsActive() && IsInteractable() && eventData.button == PointerEventData.InputButton.Left;
+
+        public override void OnPointerDown(PointerEventData eventData)
+        {
+            if (!MayDrag(eventData)) return;
+            base.OnPointerDown(eventData);
+            UpdateDrag(eventData.position);
+        }
+
+        public virtual void OnDrag(PointerEventData eventData)
+        {
+            if (!MayDrag(eventData)) return;
+            UpdateDrag(eventData.position);
+        }
+
+        void UpdateDrag(Vector2 pointer)
+        {
+            RectTransform rt = transform as RectTransform;
+            if (rt == null) return;
+            Rect r = rt.ScreenRect;
+            if (r.width <= 0f) return;
+            normalizedValue = Mathf.Clamp01((pointer.x - r.xMin) / r.width);
+        }
+    }
+}
