@@ -5,6 +5,7 @@
 // radius + suspensionDistance, against solid colliders not of that body):
 //   compression c = radius + suspensionDistance - hitDistance (0 = fully extended)
 //   spring force  F = max(0, spring * (c - (1 - targetPosition) * suspensionDistance) + damper * dc/dt)
+//                 (the damper term capped at what stops dc/dt for the wheel's mass share in one step)
 //                 along the body's up, applied at the wheel (force + torque about the centre of mass);
 //                 targetPosition 1 = fully extended, 0 = fully compressed; dc/dt from the body's point velocity.
 //   drive         motorTorque / radius along the wheel's forward (body forward turned by steerAngle);
@@ -101,11 +102,13 @@ namespace UnityEngine
 
             float compression = length - hit.distance;
             float compressionSpeed = -Vector3.Dot(rb.GetPointVelocity(o), up);
+            float share = rb.mass / Math.Max(1, wheelCount);
             float target = (1f - _suspensionSpring.targetPosition) * _suspensionDistance;
-            float load = Math.Max(0f, _suspensionSpring.spring * (compression - target) + _suspensionSpring.damper * compressionSpeed);
+            // The damper never does more than stop the compression speed within the step (keeps light bodies stable).
+            float damping = _suspensionSpring.damper * compressionSpeed, damperCap = share * Math.Abs(compressionSpeed) / dt;
+            float load = Math.Max(0f, _suspensionSpring.spring * (compression - target) + Mathf.Clamp(damping, -damperCap, damperCap));
             rb.AddForceAtPosition(up * load, o);
 
-            float share = rb.mass / Math.Max(1, wheelCount);
             float r = Math.Max(1e-4f, _radius);
             float longitudinal = _motorTorque / r;
             if (_brakeTorque > 0f && Math.Abs(vf) > 1e-5f)
