@@ -6,7 +6,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     /// Base collider. A bare Collider (e.g. added through [RequireComponent(typeof(Collider))]) has no shape.
-    public class Collider : Component
+    public abstract class Collider : Component
     {
         bool _enabled = true;
         bool _isTrigger;

@@ -12,6 +12,8 @@
 //   brake         opposes the rolling speed: min(brakeTorque / radius, mass share * |speed| / dt);
 //                 (drive + brake) is capped by forwardFriction.stiffness * F;
 //   sideways      opposes sideways slip (half of the mass share's slip per step), capped by sidewaysFriction.stiffness * F.
+//   The tyre forces act at the contact point raised (along up) to the centre of mass height, so they
+//   turn the body about its up axis but do not pitch or roll it (no wheelies or roll-overs).
 using System;
 using System.Collections.Generic;
 
@@ -119,7 +121,9 @@ namespace UnityEngine
             float sideGrip = Math.Max(0f, _sidewaysFriction.stiffness) * load;
             float lateral = Mathf.Clamp(-0.5f * share * vs / dt, -sideGrip, sideGrip);
 
-            rb.AddForceAtPosition(fwd * longitudinal + side * lateral, hit.point);
+            // Tyre forces act at the contact raised to the centre of mass height: they yaw the body but never tip it over.
+            Vector3 at = hit.point + up * Vector3.Dot(rb.worldCenterOfMass - hit.point, up);
+            rb.AddForceAtPosition(fwd * longitudinal + side * lateral, at);
         }
     }
 }
