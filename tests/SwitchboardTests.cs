@@ -168,10 +168,10 @@ namespace JamGame.Tests
             return t;
         }
 
-        /// <summary>Left click at the terminal's point on the screen of the panel camera.</summary>
-        static void ClickOn(Terminal t)
+        /// <summary>Left click at the terminal's point (moved by dx metres) on the panel camera's screen.</summary>
+        static void ClickOn(Terminal t, float dx = 0f)
         {
-            Vector3 d = t.transform.position - new Vector3(0f, 1.6f, 0f);
+            Vector3 d = t.transform.position + new Vector3(dx, -1.6f, 0f);
             float k = 360f / Mathf.Tan(30f * Mathf.Deg2Rad) / d.z;
             Host.SetMousePosition(640f + d.x * k, 360f + d.y * k);
             Host.Click(0);
@@ -196,7 +196,11 @@ namespace JamGame.Tests
             ClickOn(_a);
             Assert.Same(_a, Terminal.Selected);
             Assert.True(_a.highlight.activeSelf);
-            Assert.True(Line("Провод (за курсором)").enabled);
+            Host.SetMousePosition(640f, 360f);
+            Host.Frame();
+            LineRenderer preview = Line("Провод (за курсором)");
+            Assert.True(preview.enabled);
+            Assert.True(Vector3.Distance(new Vector3(0f, 1.6f, 0.98f), preview.GetPosition(14)) < 1e-4f); // follows the pointer
             ClickOn(_b);
             Assert.Same(_b, _a.ConnectedTo);
             Assert.Null(Terminal.Selected);
@@ -229,7 +233,8 @@ namespace JamGame.Tests
         {
             PanelScene();
             _panel.Enter();
-            ClickOn(_a);
+            ClickOn(_a, 0.035f); // a near miss still picks the terminal
+            Assert.Same(_a, Terminal.Selected);
             ClickOn(_a);
             Assert.Null(Terminal.Selected);
             Assert.False(_a.highlight.activeSelf);
