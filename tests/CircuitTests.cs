@@ -84,7 +84,10 @@ namespace JamGame.Tests
             Host.Frame();
             Host.Press(KeyCode.Alpha2);
             RightClick();
-            Assert.True(WireBuilder.Instance.IsPending);
+            var preview = Private<LineRenderer>(WireBuilder.Instance, "_previewLine");
+            Assert.Equal(outPort.position, preview.GetPosition(0));
+            Assert.Equal(1.59f, preview.GetPosition(1).z, 3); // the aimed point on the glass
+            Assert.Equal(new Color(1f, 0.2f, 0.2f), preview.sharedMaterial.GetColor("_UnlitColor"));
             Aim(45f);
             RightClick();
 
