@@ -132,6 +132,7 @@ namespace UnityEngine
             {
                 if (c is Transform) continue;
                 Component copy = go.AddComponentRaw(c.GetType());
+                if (c is Behaviour b) ((Behaviour)copy)._enabled = b._enabled;
                 if (copy is MonoBehaviour mb) PlayerLoop.Added(mb); // wakes once the fields are copied
                 map[c] = copy;
                 pairs.Add((c, copy));
