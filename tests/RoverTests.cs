@@ -1,0 +1,605 @@
+// Rover issue (R1–R8): the rover on four WheelColliders driven by keys, the operator console,
+// manipulator and hinges, camera feed, grabber, trajectory, lunar gravity and pushing.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace JamGame.Tests
+{
+    public class RoverTests : EngineTest
+    {
+        /// <summary>The rover as the scene holds it: a 200 kg box body with four wheel children.</summary>
+        static RoverController Rover(Vector3 at)
+        {
+            var body = Obj("Rover", at);
+            body.AddComponent<Rigidbody>().mass = 200f;
+            body.AddComponent<BoxCollider>().size = new Vector3(1.2f, 0.4f, 1.6f);
+            var rover = body.AddComponent<RoverController>();
+            foreach (var (x, z) in new[] { (-0.6f, 0.6f), (0.6f, 0.6f), (-0.6f, -0.6f), (0.6f, -0.6f) })
+            {
+                var wheel = Obj("Wheel", at + new Vector3(x, -0.2f, z), body.transform).AddComponent<WheelCollider>();
+                wheel.radius = 0.3f;
+                wheel.suspensionDistance = 0.3f;
+                rover.wheels.Add(new RoverController.Wheel { collider = wheel, left = x < 0f });
+            }
+            return rover;
+        }
+
+        static float[] Motor(RoverController r) => r.wheels.Select(w => w.collider.motorTorque).ToArray();
+        static float[] Brake(RoverController r) => r.wheels.Select(w => w.collider.brakeTorque).ToArray();
+
+        [Fact]
+        public void RoverDrivesTurnsAndBrakesByWheelTorque()
+        {
+            RoverController rover = null;
+            Scene(() => { Ground(); rover = Rover(new Vector3(0f, 0.6f, 0f)); });
+            Host.Play(2f);
+            Assert.All(rover.wheels, w => Assert.True(w.collider.isGrounded));
+            Assert.InRange(rover.TotalSpeed, 0f, 0.05f);
+            float y = rover.transform.position.y;
+
+            Host.Hold(KeyCode.W);
+            Host.Play(1f);
+            Assert.Equal(new[] { 60f, 60f, 60f, 60f }, Motor(rover));
+            Assert.Equal(new[] { 0f, 0f, 0f, 0f }, Brake(rover));
+            Assert.InRange(rover.Speed, 1f, 8f);
+            Assert.InRange(rover.transform.position.z, 0.5f, 3f);
+
+            Host.Hold(KeyCode.D);
+            Host.Play(0.5f);
+            Assert.Equal(new[] { 60f, 18f, 60f, 18f }, Motor(rover), new FloatEq());
+            Assert.True(rover.transform.eulerAngles.y is > 1f and < 90f, "turns right");
+
+            Host.Release(KeyCode.W);
+            Host.Release(KeyCode.D);
+            Host.Hold(KeyCode.Space);
+            Host.Play(2f);
+            Assert.Equal(new[] { 0f, 0f, 0f, 0f }, Motor(rover));
+            Assert.Equal(new[] { 120f, 120f, 120f, 120f }, Brake(rover));
+            Assert.InRange(rover.TotalSpeed, 0f, 0.05f);
+            Assert.InRange(rover.transform.position.y, y - 0.05f, y + 0.05f);
+        }
+
+        /// <summary>The console 1.5 m ahead of the player's eyes, wired to an operator of the rover.</summary>
+        static RoverOperator Operator(RoverController rover, FPSController player, Vector3 consoleAt)
+        {
+            var op = Obj("Operator").AddComponent<RoverOperator>();
+            op.rover = rover;
+            op.player = player;
+            var console = Box("Console", consoleAt, new Vector3(0.6f, 0.4f, 0.2f)).gameObject.AddComponent<OperatorConsole>();
+            console.roverOperator = op;
+            return op;
+        }
+
+        [Fact]
+        public void PlayerSeatsAtTheConsoleSwitchesModesAndStandsUp()
+        {
+            RoverController rover = null; RoverOperator op = null; FPSController fps = null; RoverLamp lamp = null;
+            Scene(() =>
+            {
+                Ground();
+                rover = Rover(new Vector3(0f, 0.6f, 0f));
+                fps = Player(new Vector3(10f, 0f, 0f));
+                op = Operator(rover, fps, new Vector3(10f, 1.6f, 1.5f));
+                lamp = Obj("Lamp", Vector3.zero, rover.transform).AddComponent<RoverLamp>();
+                lamp.lampLight = lamp.gameObject.AddComponent<Light>();
+                op.lamp = lamp;
+                op.arm = Obj("Arm", Vector3.zero, rover.transform).AddComponent<RoverManipulator>();
+                op.hintText = Ui<TMPro.TextMeshProUGUI>("Hint", 640, 40, 800, 30);
+            });
+            var said = new List<string>();
+            op.Message += said.Add;
+            var console = Object.FindFirstObjectByType<OperatorConsole>();
+            int refused = 0;
+            console.onLockedAttempt.AddListener(() => refused++);
+            console.Lock();
+            Host.Play(2f);
+            Assert.True(rover.parkingBrake);
+            Assert.False(lamp.lampLight.enabled);
+            Host.Press(KeyCode.E);
+            Host.Play(0.1f);
+            Assert.Equal((1, RoverOperator.Mode.Off), (refused, op.Current));
+
+            console.Unlock();
+            Host.Press(KeyCode.E);
+            Host.Play(0.1f);
+            Assert.Equal(RoverOperator.Mode.Drive, op.Current);
+            Assert.False(rover.parkingBrake);
+            Assert.StartsWith("WASD: езда", op.hintText.text);
+            Assert.True(Private<bool>(fps, "_movementLocked"));
+            Vector3 standing = fps.transform.position;
+
+            Host.Hold(KeyCode.W);
+            Host.Play(0.6f);
+            Host.Press(KeyCode.G);
+            Host.Play(0.1f);
+            Host.Release(KeyCode.W);
+            Assert.Equal(RoverOperator.Mode.Drive, op.Current);
+            Assert.Equal("Сначала остановите робота (Space: тормоз)", said.Last());
+            Assert.Equal(standing.z, fps.transform.position.z, 3);
+
+            Host.Hold(KeyCode.Space);
+            Host.Play(2f);
+            Host.Release(KeyCode.Space);
+            Host.Press(KeyCode.G);
+            Host.Play(0.1f);
+            Assert.Equal(RoverOperator.Mode.Arm, op.Current);
+            Assert.True(rover.parkingBrake);
+            Assert.False(rover.inputEnabled);
+
+            Host.Press(KeyCode.F);
+            Host.Play(0.1f);
+            Assert.True(lamp.IsOn && lamp.lampLight.enabled);
+
+            Host.Press(KeyCode.Q);
+            Host.Play(0.1f);
+            Assert.Equal(RoverOperator.Mode.Off, op.Current);
+            Assert.True(rover.parkingBrake);
+            Assert.Equal(new[] { 120f, 120f, 120f, 120f }, Brake(rover));
+            Assert.False(Private<bool>(fps, "_movementLocked") || Private<bool>(fps, "_lookLocked"));
+            Assert.Equal("", op.hintText.text);
+        }
+
+        /// <summary>Yaw and boom hinges at the rover's front, the tip 1 m along the boom, one finger.</summary>
+        static RoverManipulator Arm(RoverController rover, out PivotHinge boom, out PivotHinge finger)
+        {
+            Vector3 at = rover.transform.position + new Vector3(0f, 0.2f, 0.8f);
+            var arm = Obj("Arm", at, rover.transform).AddComponent<RoverManipulator>();
+            arm.yawHinge = Obj("Yaw", at, arm.transform).AddComponent<PivotHinge>();
+            arm.yawHinge.minAngle = -90f;
+            boom = Obj("Boom", at, arm.yawHinge.transform).AddComponent<PivotHinge>();
+            boom.axis = Vector3.right;
+            arm.reachJoints.Add(new RoverManipulator.ReachJoint { hinge = boom, extendedAngle = 60f });
+            arm.tip = Obj("Tip", at + Vector3.forward, boom.transform).transform;
+            finger = Obj("Finger", at + Vector3.forward, boom.transform).AddComponent<PivotHinge>();
+            finger.openAngle = 30f;
+            finger.startOpen = true;
+            arm.gripperFingers.Add(finger);
+            return arm;
+        }
+
+        [Fact]
+        public void ArmReachesDownTakesASampleAndASwitchOpensItsHinge()
+        {
+            RoverController rover = null; RoverOperator op = null; RoverManipulator arm = null;
+            PivotHinge boom = null, finger = null, lid = null;
+            Scene(() =>
+            {
+                Ground();
+                rover = Rover(new Vector3(0f, 0.6f, 0f));
+                arm = Arm(rover, out boom, out finger);
+                var fps = Player(new Vector3(10f, 0f, 0f));
+                op = Operator(rover, fps, new Vector3(10f, 1.6f, -1.5f));
+                op.arm = arm;
+                lid = Box("Lid", new Vector3(10f, 1.6f, 1.5f), new Vector3(0.6f, 0.4f, 0.1f)).gameObject.AddComponent<PivotHinge>();
+                lid.gameObject.AddComponent<HingeSwitch>().hinge = lid;
+            });
+            int opened = 0;
+            lid.onOpened.AddListener(() => opened++);
+            var said = new List<string>();
+            op.Message += said.Add;
+            Host.Play(2f);
+
+            Host.Press(KeyCode.E);
+            Host.Play(0.1f);
+            Assert.True(lid.IsMoving);
+            Assert.Equal(0, opened);
+            Host.Play(2f);
+            Assert.True(lid.IsOpen);
+            Assert.Equal(1, opened);
+
+            Host.Look(90f, 0f); // turn round to the console, sit, take the arm
+            Host.Frame();
+            Host.Press(KeyCode.E);
+            Host.Play(0.1f);
+            Host.Press(KeyCode.G);
+            Host.Play(0.1f);
+            Assert.Equal(RoverOperator.Mode.Arm, op.Current);
+
+            Host.Hold(KeyCode.W);
+            Host.Play(4f);
+            Host.Release(KeyCode.W);
+            Host.Play(1.5f);
+            Assert.Equal(1f, arm.Reach);
+            Assert.Equal(60f, boom.Angle);
+            Assert.True(arm.tip.position.y < 0f, "the tip is down at the ground");
+            Host.Press(KeyCode.E);
+            Host.Play(0.1f);
+            Assert.True(arm.HasSample && arm.GripperClosed);
+            Assert.Equal(0f, finger.TargetAngle);
+            Assert.Equal("Образец грунта взят", said.Last());
+            Host.Press(KeyCode.E);
+            Host.Play(0.1f);
+            Assert.False(arm.HasSample);
+            Assert.Equal("Образец сброшен", said.Last());
+
+            // Back to driving stows the arm by itself; the gripper closes over air empty.
+            Host.Press(KeyCode.G);
+            Host.Play(4f);
+            Assert.True(arm.IsStowed);
+            Host.Press(KeyCode.G);
+            Host.Play(1f);
+            Host.Press(KeyCode.E);
+            Host.Play(0.1f);
+            Assert.True(arm.GripperClosed);
+            Assert.False(arm.HasSample);
+            Assert.Equal(1, arm.SamplesCollected);
+            Assert.Equal("Захват пуст: опустите манипулятор к грунту", said.Last());
+        }
+
+        [Fact]
+        public void CameraFeedShowsOnTheMonitorAndFullscreen()
+        {
+            RoverCameraFeed feed = null; Camera cam = null; MeshRenderer monitor = null; Material shared = null;
+            Scene(() =>
+            {
+                cam = Obj("RoverCamera").AddComponent<Camera>();
+                shared = new Material(Shader.Find("HDRP/Unlit"));
+                monitor = Obj("Monitor").AddComponent<MeshRenderer>();
+                monitor.sharedMaterial = shared;
+                feed = Obj("Feed").AddComponent<RoverCameraFeed>();
+                feed.roverCamera = cam;
+                feed.screenRenderer = monitor;
+                feed.fullscreenImage = Ui<UnityEngine.UI.RawImage>("Fullscreen", 640, 360, 1280, 720);
+                var lit = Obj("LitMonitor").AddComponent<MeshRenderer>();
+                lit.sharedMaterial = new Material(Shader.Find("HDRP/Lit"));
+                Obj("LitFeed").AddComponent<RoverCameraFeed>().screenRenderer = lit;
+            });
+            Host.Frame();
+            RenderTexture texture = feed.Texture;
+            Assert.True(texture.IsCreated());
+            Assert.Equal((640, 360), (texture.width, texture.height));
+            Assert.Same(texture, cam.targetTexture);
+            Assert.Same(texture, monitor.material.GetTexture("_UnlitColorMap"));
+            Assert.Null(shared.GetTexture("_UnlitColorMap"));
+            Assert.Same(texture, feed.fullscreenImage.texture);
+            Assert.Contains("[RoverCameraFeed] У материала монитора нет свойства _UnlitColorMap", Log);
+
+            var full = feed.fullscreenImage.gameObject;
+            Host.Press(KeyCode.V);
+            Host.Play(0.1f);
+            Assert.False(full.activeSelf);
+            feed.useFullscreenKey = true;
+            Host.Press(KeyCode.V);
+            Host.Play(0.1f);
+            Assert.True(full.activeSelf);
+            Host.Press(KeyCode.V);
+            Host.Play(0.1f);
+            Assert.False(full.activeSelf);
+
+            Object.Destroy(feed.gameObject);
+            Host.Frame();
+            Assert.Null(cam.targetTexture);
+            Assert.False(texture.IsCreated());
+        }
+
+        [Fact]
+        public void GrabberTakesTheLastRegolithReturnsThePlayerAndCompletesTheStep()
+        {
+            RoverController rover = null; RoverGrabber grabber = null; FPSController fps = null; QuestUI ui = null;
+            Transform exit = null; GameObject first = null;
+            Scene(() =>
+            {
+                Ground();
+                rover = Rover(new Vector3(0f, 0.6f, 0f));
+                fps = Player(new Vector3(10f, 0f, 0f));
+                exit = Obj("Exit", new Vector3(-5f, 0f, 2f)).transform;
+                var armBase = Obj("ArmBase", new Vector3(0f, 0.8f, 0.8f), rover.transform);
+                var joint = Obj("ArmJoint", new Vector3(0f, 0.8f, 0.8f), armBase.transform);
+                first = Box("Regolith", new Vector3(0f, 0.8f, 1.9f), Vector3.one * 0.2f).gameObject;
+                var last = Box("Regolith", new Vector3(1f, 0.8f, 0.8f), Vector3.one * 0.2f).gameObject;
+                first.layer = last.layer = 8;
+                ui = Obj("QuestUI").AddComponent<QuestUI>();
+                ui.titleText = Ui<TMPro.TextMeshProUGUI>("Title", 640, 700, 400, 30);
+                ui.descriptionText = Ui<TMPro.TextMeshProUGUI>("Description", 640, 670, 400, 30);
+                ui.notificationText = Ui<TMPro.TextMeshProUGUI>("Note", 640, 400, 400, 30);
+                var director = Obj("Quest").AddComponent<QuestDirector>();
+                director.ui = ui;
+                director.quitOnFinish = false;
+                director.steps.Add(new QuestDirector.Step { type = QuestDirector.StepType.Interact, title = "Соберите грунт" });
+                grabber = Obj("Grabber").AddComponent<RoverGrabber>();
+                grabber.roverMovement = rover;
+                grabber.roverRb = rover.GetComponent<Rigidbody>();
+                grabber.armBase = armBase.transform;
+                grabber.armJoint = joint.transform;
+                grabber.clawTip = Obj("Claw", new Vector3(0f, 0.8f, 1.8f), joint.transform).transform;
+                grabber.regolithLayer = 1 << 8;
+                grabber.totalRegoliths = 2;
+                grabber.director = director;
+                grabber.questUI = ui;
+                grabber.player = fps;
+                grabber.exitPosition = exit;
+            });
+            int complete = 0;
+            grabber.onCollectionComplete.AddListener(() => complete++);
+            Host.Play(2f);
+            fps.SetMovementLocked(true);
+            fps.SetLookLocked(true);
+
+            Host.Press(KeyCode.G);
+            Host.Play(0.1f);
+            Assert.False(rover.enabled);
+            Host.Press(KeyCode.E);
+            Host.Play(0.1f);
+            Assert.True(first == null);
+            Assert.Equal("Соберите образцы: 1 / 2", ui.descriptionText.text);
+
+            Host.Hold(KeyCode.D); // the arm turns 90° to the last piece beside the rover
+            Host.Play(1.5f);
+            Host.Release(KeyCode.D);
+            Host.Press(KeyCode.E);
+            Host.Play(0.1f);
+            Assert.Equal(1, complete);
+            Assert.True(rover.enabled);
+            Assert.InRange((exit.position - fps.transform.position).magnitude, 0f, 0.05f);
+            Assert.False(Private<bool>(fps, "_movementLocked") || Private<bool>(fps, "_lookLocked"));
+            Assert.Equal("Этап выполнен!", ui.notificationText.text);
+            Host.Play(1.1f);
+            Assert.Equal("", ui.titleText.text);
+        }
+
+        [Fact]
+        public void TrajectoryRunsToTheGroundWithTheMarkerAndHidesWhenSlow()
+        {
+            Rigidbody body = null; LineRenderer line = null; Transform marker = null;
+            Scene(() =>
+            {
+                Ground();
+                body = Obj("Body", new Vector3(0f, 5f, 0f)).AddComponent<Rigidbody>();
+                body.gameObject.AddComponent<LunarBody>();
+                line = Obj("Arc").AddComponent<LineRenderer>();
+                marker = Obj("Marker").transform;
+                var predictor = Obj("Predictor").AddComponent<TrajectoryPredictor>();
+                predictor.body = body;
+                predictor.line = line;
+                predictor.landingMarker = marker;
+            });
+            Assert.False(marker.gameObject.activeSelf);
+            body.linearVelocity = new Vector3(3f, 0f, 0f);
+            Host.Frame();
+            Assert.True(line.enabled && marker.gameObject.activeSelf);
+            Vector3 start = line.GetPosition(0), end = line.GetPosition(line.positionCount - 1);
+            Assert.Equal(body.position + Vector3.up * 0.4f, start);
+            Vector3 step = line.GetPosition(1) - start; // one 0.1 s step under lunar gravity
+            Assert.Equal(body.linearVelocity.y * 0.1f - 0.5f * 1.62f * 0.01f, step.y, 4);
+            Assert.Equal(0f, end.y, 3);
+            Assert.InRange(end.x - start.x, 6.5f, 9f); // ≈ 3 m/s × √(2 × 5.4 m / 1.62)
+            Assert.Equal(end + Vector3.up * 0.02f, marker.position);
+
+            body.linearVelocity = new Vector3(1f, 0f, 0f);
+            Host.Frame();
+            Assert.False(line.enabled || marker.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void LunarBodiesFallAtTheLunarGravitySetFirst()
+        {
+            Rigidbody rock = null, heavy = null;
+            Scene(() =>
+            {
+                rock = Obj("Rock", new Vector3(0f, 10f, 0f)).AddComponent<Rigidbody>();
+                rock.gameObject.AddComponent<LunarBody>();
+                heavy = Obj("Heavy", new Vector3(3f, 10f, 0f)).AddComponent<Rigidbody>();
+                heavy.mass = 50f;
+                heavy.gameObject.AddComponent<LunarBody>().gravityScale = 0.5f;
+                Obj("Gravity").AddComponent<LunarGravitySettings>().gravity = 2f;
+            });
+            Host.Play(1f);
+            Assert.Equal(2f, Lunar.G);
+            Assert.InRange(rock.linearVelocity.y / Time.fixedTime, -2.001f, -1.999f);
+            Assert.InRange(heavy.linearVelocity.y / Time.fixedTime, -1.001f, -0.999f);
+            Assert.True(rock.position.y < 10f - 0.9f);
+        }
+
+        [Fact]
+        public void PlayerPushesABodyItWalksIntoButNotKinematicOrLandedOn()
+        {
+            FPSController pusher = null, lander = null; Rigidbody crate = null, wall = null, platform = null;
+            Scene(() =>
+            {
+                Ground();
+                pusher = Player(Vector3.zero);
+                crate = Box("Crate", new Vector3(0f, 0.5f, 1.5f), Vector3.one).gameObject.AddComponent<Rigidbody>();
+                var other = Player(new Vector3(4f, 0f, 0f));
+                wall = Box("Kinematic", new Vector3(4f, 0.5f, 1.5f), Vector3.one).gameObject.AddComponent<Rigidbody>();
+                wall.isKinematic = true;
+                lander = Player(new Vector3(8f, 1.4f, 0f));
+                platform = Box("Platform", new Vector3(8f, 0.2f, 3f), new Vector3(2f, 0.4f, 8f)).gameObject.AddComponent<Rigidbody>();
+                foreach (var p in new[] { pusher, other, lander }) p.gameObject.AddComponent<CharacterPush>();
+            });
+            Host.Hold(KeyCode.W);
+            var landerBody = lander.GetComponent<CharacterController>();
+            for (int i = 0; i < 300 && !landerBody.isGrounded; i++) Host.Frame();
+            Assert.True(landerBody.isGrounded);
+            Assert.Equal(Vector3.zero, platform.linearVelocity); // came down onto it: not shoved
+            Host.Play(0.3f);
+            Assert.InRange(crate.linearVelocity.z, 1.5f, 2.001f);
+            Assert.Equal(0f, crate.linearVelocity.y);
+            Assert.True(crate.position.z > 1.6f);
+            Assert.Equal(Vector3.zero, wall.linearVelocity);
+        }
+
+        [Fact]
+        public void SpeedLimitOnlyAgainstDriveIdleBrakeOnlyUndrivenAndDriveSystemOverrides()
+        {
+            RoverController rover = null; SubsystemNode drive = null;
+            Scene(() =>
+            {
+                Ground();
+                rover = Rover(new Vector3(0f, 0.6f, 0f));
+                rover.idleBrake = 30f;
+                rover.turnShare = 1f;
+                drive = Obj("Drive").AddComponent<SubsystemNode>();
+            });
+            Host.Play(2f);
+            Assert.Equal(new[] { 30f, 30f, 30f, 30f }, Brake(rover));
+
+            rover.driveAvailability = 0.5f;
+            Host.Hold(KeyCode.W);
+            Host.Hold(KeyCode.D); // left side full drive, right side none
+            Host.Play(0.05f);
+            Assert.Equal(new[] { 30f, 0f, 30f, 0f }, Motor(rover));
+            Assert.Equal(new[] { 0f, 30f, 0f, 30f }, Brake(rover));
+            rover.driveSystem = drive;
+            Host.Play(0.05f);
+            Assert.Equal(new[] { 60f, 0f, 60f, 0f }, Motor(rover));
+            Assert.Equal(1f, rover.driveAvailability);
+
+            Host.Release(KeyCode.D);
+            Host.Play(1f);
+            rover.maxSpeed = 1f;
+            Host.Play(0.1f);
+            Assert.True(rover.Speed > 1f);
+            Assert.Equal(new[] { 0f, 0f, 0f, 0f }, Motor(rover));
+            Host.Release(KeyCode.W);
+            Host.Hold(KeyCode.S);
+            Host.Play(0.1f);
+            Assert.True(rover.Speed > 1f);
+            Assert.Equal(new[] { -60f, -60f, -60f, -60f }, Motor(rover));
+        }
+
+        [Fact]
+        public void LandedOnlyAfterALongJumpAndTheRoverLevelsInTheAir()
+        {
+            RoverController rover = null; GameObject ground = null;
+            Scene(() => { ground = Ground().gameObject; rover = Rover(new Vector3(0f, 0.6f, 0f)); });
+            var jumps = new List<float>();
+            rover.Landed += jumps.Add;
+            Host.Play(2f);
+
+            foreach (float gap in new[] { 0.1f, 0.5f })
+            {
+                ground.SetActive(false);
+                Host.Play(gap);
+                Assert.False(rover.IsGrounded);
+                ground.SetActive(true);
+                Host.Play(0.5f);
+                Assert.True(rover.IsGrounded);
+            }
+            Assert.InRange(Assert.Single(jumps), 0.5f, 0.6f);
+
+            rover.Teleport(rover.transform.position + Vector3.up * 3f, Quaternion.Euler(0f, 0f, 30f));
+            Host.Play(1f);
+            Assert.InRange(Vector3.Angle(rover.transform.up, Vector3.up), 0f, 25f);
+            Host.Play(2f);
+            Assert.Equal(2, jumps.Count);
+            Assert.InRange(Vector3.Angle(rover.transform.up, Vector3.up), 0f, 2f);
+        }
+
+        [Fact]
+        public void SuspensionAndGripAreTunedFromMassAndLunarGravity()
+        {
+            RoverController rover = null; Transform visual = null;
+            Scene(() =>
+            {
+                Ground();
+                rover = Rover(new Vector3(0f, 0.6f, 0f));
+                visual = Obj("Tyre").transform;
+                rover.wheels[0].visual = visual;
+                Obj("Gravity").AddComponent<LunarGravitySettings>().gravity = 2f; // wakes before the rover
+            });
+            WheelCollider wheel = rover.wheels[0].collider;
+            JointSpring spring = wheel.suspensionSpring;
+            Assert.Equal(1.5f * (200f * 2f / 4f) / (0.5f * 0.3f), spring.spring, 2); // boost × load / (sag × travel)
+            Assert.Equal(2f * 0.5f * Mathf.Sqrt(spring.spring * 50f), spring.damper, 2);
+            Assert.Equal(0.5f, spring.targetPosition);
+            Assert.Equal((2f, 1.2f), (wheel.forwardFriction.stiffness, wheel.sidewaysFriction.stiffness));
+            rover.SetGrip(1f);
+            rover.SetGrip(1f);
+            Assert.Equal((1f, 0.6f), (wheel.forwardFriction.stiffness, wheel.sidewaysFriction.stiffness));
+
+            Host.Play(3f); // it settles on its wheels: the tyre drawn on the ground below its collider
+            Assert.InRange(visual.position.y, 0.28f, 0.32f);
+            Assert.Equal(wheel.transform.position.x, visual.position.x, 3);
+            Assert.InRange(rover.transform.position.y - 0.2f, 0.05f, 0.4f);
+        }
+
+        [Fact]
+        public void HingeKeepsItsLimitsTogglesByTargetAndItsSwitchRefuses()
+        {
+            PivotHinge lid = null; HingeSwitch sw = null;
+            Scene(() =>
+            {
+                var pivot = Obj("Pivot", new Vector3(0f, 1f, 0f));
+                lid = Box("Lid", new Vector3(0f, 1f, 0.5f), new Vector3(1f, 0.05f, 1f)).gameObject.AddComponent<PivotHinge>();
+                lid.axis = Vector3.left;
+                lid.pivotPoint = pivot.transform;
+                sw = lid.gameObject.AddComponent<HingeSwitch>();
+                sw.hinge = lid;
+                sw.mode = HingeSwitch.SwitchMode.OpenOnly;
+                sw.locked = true;
+            });
+            int opened = 0, closed = 0, refused = 0;
+            lid.onOpened.AddListener(() => opened++);
+            lid.onClosed.AddListener(() => closed++);
+            sw.onLockedAttempt.AddListener(() => refused++);
+
+            lid.SetTarget(200f);
+            Assert.Equal(90f, lid.TargetAngle);
+            lid.Nudge(-500f);
+            Assert.Equal(0f, lid.TargetAngle);
+            lid.Open();
+            Host.Play(0.2f);
+            Assert.InRange(lid.Angle, 1f, 45f);
+            lid.Toggle(); // by target: it was heading open, so it closes
+            Host.Play(2f);
+            Assert.Equal((0, 1), (opened, closed));
+
+            Assert.Equal("Заперто", sw.PromptText);
+            sw.Interact();
+            Assert.Equal((1, 0f), (refused, lid.TargetAngle));
+            sw.Unlock();
+            sw.Interact();
+            Host.Play(0.2f);
+            Assert.False(sw.IsAvailable); // refused while moving
+            Host.Play(2f);
+            Assert.Equal(1, opened);
+            Assert.Equal(new Vector3(0f, 1.5f, 0f), lid.transform.position, new Vec3Eq());
+            Assert.False(sw.IsAvailable); // OpenOnly, already open
+            sw.mode = HingeSwitch.SwitchMode.CloseOnly;
+            Assert.Equal("Закрыть", sw.PromptText);
+            sw.Interact();
+            Host.Play(2f);
+            Assert.Equal(2, closed);
+            Assert.False(sw.IsAvailable);
+        }
+
+        [Fact]
+        public void OperatorRefusesTheArmWithoutOneAndIgnoresKeysWhilePaused()
+        {
+            RoverOperator op = null;
+            Scene(() =>
+            {
+                Ground();
+                op = Obj("Operator").AddComponent<RoverOperator>();
+                op.rover = Rover(new Vector3(0f, 0.6f, 0f));
+                op.engageOnStart = true;
+                op.messageText = Ui<TMPro.TextMeshProUGUI>("Message", 640, 80, 600, 30);
+            });
+            Host.Play(1f);
+            Assert.Equal(RoverOperator.Mode.Drive, op.Current);
+            Host.Press(KeyCode.G);
+            Host.Play(0.1f);
+            Assert.Equal((RoverOperator.Mode.Drive, "Манипулятор не подключён"), (op.Current, op.messageText.text));
+
+            Time.timeScale = 0f;
+            Host.Press(KeyCode.Q);
+            Host.Play(3.1f);
+            Assert.Equal(RoverOperator.Mode.Drive, op.Current);
+            Assert.Equal("", op.messageText.text); // messages still time out on unscaled time
+        }
+
+        class Vec3Eq : IEqualityComparer<Vector3>
+        {
+            public bool Equals(Vector3 a, Vector3 b) => (a - b).magnitude < 1e-3f;
+            public int GetHashCode(Vector3 v) => 0;
+        }
+
+        class FloatEq : IEqualityComparer<float>
+        {
+            public bool Equals(float a, float b) => Mathf.Abs(a - b) < 1e-3f;
+            public int GetHashCode(float f) => 0;
+        }
+    }
+}
