@@ -156,6 +156,7 @@ namespace JamGame.Tests
             finger.openAngle = 30f;
             finger.startOpen = true;
             arm.gripperFingers.Add(finger);
+            Box("Casing", at + new Vector3(0f, 0.2f, 1f), Vector3.one * 0.2f, arm.transform); // the rover's own, not ground
             return arm;
         }
 
@@ -527,7 +528,6 @@ namespace JamGame.Tests
                 lid.pivotPoint = pivot.transform;
                 sw = lid.gameObject.AddComponent<HingeSwitch>();
                 sw.hinge = lid;
-                sw.mode = HingeSwitch.SwitchMode.OpenOnly;
                 sw.locked = true;
             });
             int opened = 0, closed = 0, refused = 0;
@@ -556,7 +556,8 @@ namespace JamGame.Tests
             Host.Play(2f);
             Assert.Equal(1, opened);
             Assert.Equal(new Vector3(0f, 1.5f, 0f), lid.transform.position, new Vec3Eq());
-            Assert.False(sw.IsAvailable); // OpenOnly, already open
+            sw.mode = HingeSwitch.SwitchMode.OpenOnly;
+            Assert.False(sw.IsAvailable); // already open
             sw.mode = HingeSwitch.SwitchMode.CloseOnly;
             Assert.Equal("Закрыть", sw.PromptText);
             sw.Interact();
