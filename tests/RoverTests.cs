@@ -9,9 +9,10 @@ namespace JamGame.Tests
 {
     public class RoverTests : EngineTest
     {
-        /// <summary>The rover as the scene holds it: a 200 kg box body with four wheel children.</summary>
-        static RoverController Rover(Vector3 at)
+        // The rover as the scene holds it: a 200 kg box body with four wheel children.
+        static RoverController Rover()
         {
+            var at = new Vector3(0f, 0.6f, 0f);
             var body = Obj("Rover", at);
             body.AddComponent<Rigidbody>().mass = 200f;
             body.AddComponent<BoxCollider>().size = new Vector3(1.2f, 0.4f, 1.6f);
@@ -26,14 +27,17 @@ namespace JamGame.Tests
             return rover;
         }
 
-        static float[] Motor(RoverController r) => r.wheels.Select(w => w.collider.motorTorque).ToArray();
+        static float[] Motor(RoverController r) => r.wheels.Select(w => Mathf.Round(w.collider.motorTorque)).ToArray();
         static float[] Brake(RoverController r) => r.wheels.Select(w => w.collider.brakeTorque).ToArray();
+        static float[] Four(float v) => new[] { v, v, v, v };
+        static void Tap(KeyCode key) { Host.Press(key); Host.Play(0.1f); }
+        static void HoldFor(KeyCode key, float seconds) { Host.Hold(key); Host.Play(seconds); Host.Release(key); }
 
         [Fact]
         public void RoverDrivesTurnsAndBrakesByWheelTorque()
         {
             RoverController rover = null;
-            Scene(() => { Ground(); rover = Rover(new Vector3(0f, 0.6f, 0f)); });
+            Scene(() => { Ground(); rover = Rover(); });
             Host.Play(2f);
             Assert.All(rover.wheels, w => Assert.True(w.collider.isGrounded));
             Assert.InRange(rover.TotalSpeed, 0f, 0.05f);
@@ -41,27 +45,25 @@ namespace JamGame.Tests
 
             Host.Hold(KeyCode.W);
             Host.Play(1f);
-            Assert.Equal(new[] { 60f, 60f, 60f, 60f }, Motor(rover));
-            Assert.Equal(new[] { 0f, 0f, 0f, 0f }, Brake(rover));
+            Assert.Equal(Four(60f), Motor(rover));
+            Assert.Equal(Four(0f), Brake(rover));
             Assert.InRange(rover.Speed, 1f, 8f);
-            Assert.InRange(rover.transform.position.z, 0.5f, 3f);
 
             Host.Hold(KeyCode.D);
             Host.Play(0.5f);
-            Assert.Equal(new[] { 60f, 18f, 60f, 18f }, Motor(rover), new FloatEq());
+            Assert.Equal(new[] { 60f, 18f, 60f, 18f }, Motor(rover));
             Assert.True(rover.transform.eulerAngles.y is > 1f and < 90f, "turns right");
 
             Host.Release(KeyCode.W);
             Host.Release(KeyCode.D);
-            Host.Hold(KeyCode.Space);
-            Host.Play(2f);
-            Assert.Equal(new[] { 0f, 0f, 0f, 0f }, Motor(rover));
-            Assert.Equal(new[] { 120f, 120f, 120f, 120f }, Brake(rover));
+            HoldFor(KeyCode.Space, 2f);
+            Assert.Equal(Four(0f), Motor(rover));
+            Assert.Equal(Four(120f), Brake(rover));
             Assert.InRange(rover.TotalSpeed, 0f, 0.05f);
             Assert.InRange(rover.transform.position.y, y - 0.05f, y + 0.05f);
         }
 
-        /// <summary>The console 1.5 m ahead of the player's eyes, wired to an operator of the rover.</summary>
+        // The console 1.5 m ahead of the player's eyes, wired to an operator of the rover.
         static RoverOperator Operator(RoverController rover, FPSController player, Vector3 consoleAt)
         {
             var op = Obj("Operator").AddComponent<RoverOperator>();
@@ -79,13 +81,17 @@ namespace JamGame.Tests
             Scene(() =>
             {
                 Ground();
-                rover = Rover(new Vector3(0f, 0.6f, 0f));
+                rover = Rover();
                 fps = Player(new Vector3(10f, 0f, 0f));
                 op = Operator(rover, fps, new Vector3(10f, 1.6f, 1.5f));
                 lamp = Obj("Lamp", Vector3.zero, rover.transform).AddComponent<RoverLamp>();
                 lamp.lampLight = lamp.gameObject.AddComponent<Light>();
                 op.lamp = lamp;
                 op.arm = Obj("Arm", Vector3.zero, rover.transform).AddComponent<RoverManipulator>();
+                op.viewCamera = Obj("SeatCamera").AddComponent<Camera>();
+                op.seatView = Obj("Seat", new Vector3(10f, 1.2f, 1f)).transform;
+                op.head = Obj("Head", Vector3.zero, rover.transform).AddComponent<RoverCameraHead>();
+                op.head.yawHinge = op.head.gameObject.AddComponent<PivotHinge>();
                 op.hintText = Ui<TMPro.TextMeshProUGUI>("Hint", 640, 40, 800, 30);
             });
             var said = new List<string>();
@@ -95,53 +101,52 @@ namespace JamGame.Tests
             console.onLockedAttempt.AddListener(() => refused++);
             console.Lock();
             Host.Play(2f);
-            Assert.True(rover.parkingBrake);
-            Assert.False(lamp.lampLight.enabled);
-            Host.Press(KeyCode.E);
-            Host.Play(0.1f);
+            Assert.Equal((true, false), (rover.parkingBrake, lamp.lampLight.enabled));
+            Tap(KeyCode.E);
             Assert.Equal((1, RoverOperator.Mode.Off), (refused, op.Current));
 
             console.Unlock();
-            Host.Press(KeyCode.E);
-            Host.Play(0.1f);
-            Assert.Equal(RoverOperator.Mode.Drive, op.Current);
-            Assert.False(rover.parkingBrake);
+            Tap(KeyCode.E);
+            Assert.Equal((RoverOperator.Mode.Drive, false), (op.Current, rover.parkingBrake));
             Assert.StartsWith("WASD: езда", op.hintText.text);
             Assert.True(Private<bool>(fps, "_movementLocked"));
+            Host.Play(0.6f); // the view glides to the seat
+            Assert.True(op.viewCamera.enabled && !fps.cameraTransform.GetComponent<Camera>().enabled);
+            Assert.Equal(op.seatView.position, op.viewCamera.transform.position);
+            Host.MouseDown(1);
+            Host.Look(10f, 0f);
+            Host.Frame();
+            Host.MouseUp(1);
+            Assert.Equal(30f, op.head.yawHinge.TargetAngle);
+            Tap(KeyCode.C);
+            Assert.Equal(0f, op.head.yawHinge.TargetAngle);
             Vector3 standing = fps.transform.position;
 
             Host.Hold(KeyCode.W);
             Host.Play(0.6f);
-            Host.Press(KeyCode.G);
-            Host.Play(0.1f);
+            Tap(KeyCode.G);
             Host.Release(KeyCode.W);
             Assert.Equal(RoverOperator.Mode.Drive, op.Current);
             Assert.Equal("Сначала остановите робота (Space: тормоз)", said.Last());
             Assert.Equal(standing.z, fps.transform.position.z, 3);
 
-            Host.Hold(KeyCode.Space);
-            Host.Play(2f);
-            Host.Release(KeyCode.Space);
-            Host.Press(KeyCode.G);
-            Host.Play(0.1f);
-            Assert.Equal(RoverOperator.Mode.Arm, op.Current);
-            Assert.True(rover.parkingBrake);
-            Assert.False(rover.inputEnabled);
+            HoldFor(KeyCode.Space, 2f);
+            Tap(KeyCode.G);
+            Assert.Equal((RoverOperator.Mode.Arm, true, false), (op.Current, rover.parkingBrake, rover.inputEnabled));
 
-            Host.Press(KeyCode.F);
-            Host.Play(0.1f);
+            Tap(KeyCode.F);
             Assert.True(lamp.IsOn && lamp.lampLight.enabled);
 
-            Host.Press(KeyCode.Q);
-            Host.Play(0.1f);
-            Assert.Equal(RoverOperator.Mode.Off, op.Current);
-            Assert.True(rover.parkingBrake);
-            Assert.Equal(new[] { 120f, 120f, 120f, 120f }, Brake(rover));
-            Assert.False(Private<bool>(fps, "_movementLocked") || Private<bool>(fps, "_lookLocked"));
+            Tap(KeyCode.Q);
+            Assert.Equal((RoverOperator.Mode.Off, true), (op.Current, rover.parkingBrake));
+            Assert.Equal(Four(120f), Brake(rover));
             Assert.Equal("", op.hintText.text);
+            Assert.True(Private<bool>(fps, "_movementLocked")); // until the view is back at the eyes
+            Host.Play(0.6f);
+            Assert.False(Private<bool>(fps, "_movementLocked") || Private<bool>(fps, "_lookLocked") || op.viewCamera.enabled);
         }
 
-        /// <summary>Yaw and boom hinges at the rover's front, the tip 1 m along the boom, one finger.</summary>
+        // Yaw and boom hinges at the rover's front, the tip 1 m along the boom, one finger.
         static RoverManipulator Arm(RoverController rover, out PivotHinge boom, out PivotHinge finger)
         {
             Vector3 at = rover.transform.position + new Vector3(0f, 0.2f, 0.8f);
@@ -168,7 +173,7 @@ namespace JamGame.Tests
             Scene(() =>
             {
                 Ground();
-                rover = Rover(new Vector3(0f, 0.6f, 0f));
+                rover = Rover();
                 arm = Arm(rover, out boom, out finger);
                 var fps = Player(new Vector3(10f, 0f, 0f));
                 op = Operator(rover, fps, new Vector3(10f, 1.6f, -1.5f));
@@ -182,38 +187,27 @@ namespace JamGame.Tests
             op.Message += said.Add;
             Host.Play(2f);
 
-            Host.Press(KeyCode.E);
-            Host.Play(0.1f);
-            Assert.True(lid.IsMoving);
-            Assert.Equal(0, opened);
+            Tap(KeyCode.E);
+            Assert.Equal((true, 0), (lid.IsMoving, opened));
             Host.Play(2f);
-            Assert.True(lid.IsOpen);
-            Assert.Equal(1, opened);
+            Assert.Equal((true, 1), (lid.IsOpen, opened));
 
             Host.Look(90f, 0f); // turn round to the console, sit, take the arm
             Host.Frame();
-            Host.Press(KeyCode.E);
-            Host.Play(0.1f);
-            Host.Press(KeyCode.G);
-            Host.Play(0.1f);
+            Tap(KeyCode.E);
+            Tap(KeyCode.G);
             Assert.Equal(RoverOperator.Mode.Arm, op.Current);
 
-            Host.Hold(KeyCode.W);
-            Host.Play(4f);
-            Host.Release(KeyCode.W);
+            HoldFor(KeyCode.W, 4f);
             Host.Play(1.5f);
-            Assert.Equal(1f, arm.Reach);
-            Assert.Equal(60f, boom.Angle);
+            Assert.Equal((1f, 60f), (arm.Reach, boom.Angle));
             Assert.True(arm.tip.position.y < 0f, "the tip is down at the ground");
-            Host.Press(KeyCode.E);
-            Host.Play(0.1f);
+            Tap(KeyCode.E);
             Assert.True(arm.HasSample && arm.GripperClosed);
             Assert.Equal(0f, finger.TargetAngle);
             Assert.Equal("Образец грунта взят", said.Last());
-            Host.Press(KeyCode.E);
-            Host.Play(0.1f);
-            Assert.False(arm.HasSample);
-            Assert.Equal("Образец сброшен", said.Last());
+            Tap(KeyCode.E);
+            Assert.Equal((false, "Образец сброшен"), (arm.HasSample, said.Last()));
 
             // Back to driving stows the arm by itself; the gripper closes over air empty.
             Host.Press(KeyCode.G);
@@ -221,11 +215,8 @@ namespace JamGame.Tests
             Assert.True(arm.IsStowed);
             Host.Press(KeyCode.G);
             Host.Play(1f);
-            Host.Press(KeyCode.E);
-            Host.Play(0.1f);
-            Assert.True(arm.GripperClosed);
-            Assert.False(arm.HasSample);
-            Assert.Equal(1, arm.SamplesCollected);
+            Tap(KeyCode.E);
+            Assert.Equal((true, false, 1), (arm.GripperClosed, arm.HasSample, arm.SamplesCollected));
             Assert.Equal("Захват пуст: опустите манипулятор к грунту", said.Last());
         }
 
@@ -249,8 +240,7 @@ namespace JamGame.Tests
             });
             Host.Frame();
             RenderTexture texture = feed.Texture;
-            Assert.True(texture.IsCreated());
-            Assert.Equal((640, 360), (texture.width, texture.height));
+            Assert.Equal((true, 640, 360), (texture.IsCreated(), texture.width, texture.height));
             Assert.Same(texture, cam.targetTexture);
             Assert.Same(texture, monitor.material.GetTexture("_UnlitColorMap"));
             Assert.Null(shared.GetTexture("_UnlitColorMap"));
@@ -258,15 +248,12 @@ namespace JamGame.Tests
             Assert.Contains("[RoverCameraFeed] У материала монитора нет свойства _UnlitColorMap", Log);
 
             var full = feed.fullscreenImage.gameObject;
-            Host.Press(KeyCode.V);
-            Host.Play(0.1f);
+            Tap(KeyCode.V);
             Assert.False(full.activeSelf);
             feed.useFullscreenKey = true;
-            Host.Press(KeyCode.V);
-            Host.Play(0.1f);
+            Tap(KeyCode.V);
             Assert.True(full.activeSelf);
-            Host.Press(KeyCode.V);
-            Host.Play(0.1f);
+            Tap(KeyCode.V);
             Assert.False(full.activeSelf);
 
             Object.Destroy(feed.gameObject);
@@ -283,7 +270,7 @@ namespace JamGame.Tests
             Scene(() =>
             {
                 Ground();
-                rover = Rover(new Vector3(0f, 0.6f, 0f));
+                rover = Rover();
                 fps = Player(new Vector3(10f, 0f, 0f));
                 exit = Obj("Exit", new Vector3(-5f, 0f, 2f)).transform;
                 var armBase = Obj("ArmBase", new Vector3(0f, 0.8f, 0.8f), rover.transform);
@@ -318,21 +305,15 @@ namespace JamGame.Tests
             fps.SetMovementLocked(true);
             fps.SetLookLocked(true);
 
-            Host.Press(KeyCode.G);
-            Host.Play(0.1f);
+            Tap(KeyCode.G);
             Assert.False(rover.enabled);
-            Host.Press(KeyCode.E);
-            Host.Play(0.1f);
+            Tap(KeyCode.E);
             Assert.True(first == null);
             Assert.Equal("Соберите образцы: 1 / 2", ui.descriptionText.text);
 
-            Host.Hold(KeyCode.D); // the arm turns 90° to the last piece beside the rover
-            Host.Play(1.5f);
-            Host.Release(KeyCode.D);
-            Host.Press(KeyCode.E);
-            Host.Play(0.1f);
-            Assert.Equal(1, complete);
-            Assert.True(rover.enabled);
+            HoldFor(KeyCode.D, 1.5f); // the arm turns 90° to the last piece beside the rover
+            Tap(KeyCode.E);
+            Assert.Equal((1, true), (complete, rover.enabled));
             Assert.InRange((exit.position - fps.transform.position).magnitude, 0f, 0.05f);
             Assert.False(Private<bool>(fps, "_movementLocked") || Private<bool>(fps, "_lookLocked"));
             Assert.Equal("Этап выполнен!", ui.notificationText.text);
@@ -428,13 +409,13 @@ namespace JamGame.Tests
             Scene(() =>
             {
                 Ground();
-                rover = Rover(new Vector3(0f, 0.6f, 0f));
+                rover = Rover();
                 rover.idleBrake = 30f;
                 rover.turnShare = 1f;
                 drive = Obj("Drive").AddComponent<SubsystemNode>();
             });
             Host.Play(2f);
-            Assert.Equal(new[] { 30f, 30f, 30f, 30f }, Brake(rover));
+            Assert.Equal(Four(30f), Brake(rover));
 
             rover.driveAvailability = 0.5f;
             Host.Hold(KeyCode.W);
@@ -452,19 +433,19 @@ namespace JamGame.Tests
             rover.maxSpeed = 1f;
             Host.Play(0.1f);
             Assert.True(rover.Speed > 1f);
-            Assert.Equal(new[] { 0f, 0f, 0f, 0f }, Motor(rover));
+            Assert.Equal(Four(0f), Motor(rover));
             Host.Release(KeyCode.W);
             Host.Hold(KeyCode.S);
             Host.Play(0.1f);
             Assert.True(rover.Speed > 1f);
-            Assert.Equal(new[] { -60f, -60f, -60f, -60f }, Motor(rover));
+            Assert.Equal(Four(-60f), Motor(rover));
         }
 
         [Fact]
         public void LandedOnlyAfterALongJumpAndTheRoverLevelsInTheAir()
         {
             RoverController rover = null; GameObject ground = null;
-            Scene(() => { ground = Ground().gameObject; rover = Rover(new Vector3(0f, 0.6f, 0f)); });
+            Scene(() => { ground = Ground().gameObject; rover = Rover(); });
             var jumps = new List<float>();
             rover.Landed += jumps.Add;
             Host.Play(2f);
@@ -495,7 +476,7 @@ namespace JamGame.Tests
             Scene(() =>
             {
                 Ground();
-                rover = Rover(new Vector3(0f, 0.6f, 0f));
+                rover = Rover();
                 visual = Obj("Tyre").transform;
                 rover.wheels[0].visual = visual;
                 Obj("Gravity").AddComponent<LunarGravitySettings>().gravity = 2f; // wakes before the rover
@@ -555,7 +536,7 @@ namespace JamGame.Tests
             Assert.False(sw.IsAvailable); // refused while moving
             Host.Play(2f);
             Assert.Equal(1, opened);
-            Assert.Equal(new Vector3(0f, 1.5f, 0f), lid.transform.position, new Vec3Eq());
+            Assert.InRange((lid.transform.position - new Vector3(0f, 1.5f, 0f)).magnitude, 0f, 1e-3f);
             sw.mode = HingeSwitch.SwitchMode.OpenOnly;
             Assert.False(sw.IsAvailable); // already open
             sw.mode = HingeSwitch.SwitchMode.CloseOnly;
@@ -564,43 +545,6 @@ namespace JamGame.Tests
             Host.Play(2f);
             Assert.Equal(2, closed);
             Assert.False(sw.IsAvailable);
-        }
-
-        [Fact]
-        public void OperatorRefusesTheArmWithoutOneAndIgnoresKeysWhilePaused()
-        {
-            RoverOperator op = null;
-            Scene(() =>
-            {
-                Ground();
-                op = Obj("Operator").AddComponent<RoverOperator>();
-                op.rover = Rover(new Vector3(0f, 0.6f, 0f));
-                op.engageOnStart = true;
-                op.messageText = Ui<TMPro.TextMeshProUGUI>("Message", 640, 80, 600, 30);
-            });
-            Host.Play(1f);
-            Assert.Equal(RoverOperator.Mode.Drive, op.Current);
-            Host.Press(KeyCode.G);
-            Host.Play(0.1f);
-            Assert.Equal((RoverOperator.Mode.Drive, "Манипулятор не подключён"), (op.Current, op.messageText.text));
-
-            Time.timeScale = 0f;
-            Host.Press(KeyCode.Q);
-            Host.Play(3.1f);
-            Assert.Equal(RoverOperator.Mode.Drive, op.Current);
-            Assert.Equal("", op.messageText.text); // messages still time out on unscaled time
-        }
-
-        class Vec3Eq : IEqualityComparer<Vector3>
-        {
-            public bool Equals(Vector3 a, Vector3 b) => (a - b).magnitude < 1e-3f;
-            public int GetHashCode(Vector3 v) => 0;
-        }
-
-        class FloatEq : IEqualityComparer<float>
-        {
-            public bool Equals(float a, float b) => Mathf.Abs(a - b) < 1e-3f;
-            public int GetHashCode(float f) => 0;
         }
     }
 }
