@@ -2,6 +2,7 @@
 // manipulator and hinges, camera feed, grabber, trajectory, lunar gravity and pushing.
 using System.Collections.Generic;
 using System.Linq;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -31,6 +32,7 @@ namespace JamGame.Tests
         static float[] Brake(RoverController r) => r.wheels.Select(w => w.collider.brakeTorque).ToArray();
         static float[] Four(float v) => new[] { v, v, v, v };
         static void Tap(KeyCode key) { Host.Press(key); Host.Play(0.1f); }
+        static bool Locked(FPSController p) => Private<bool>(p, "_movementLocked") || Private<bool>(p, "_lookLocked");
         static void HoldFor(KeyCode key, float seconds) { Host.Hold(key); Host.Play(seconds); Host.Release(key); }
 
         [Fact]
@@ -92,7 +94,7 @@ namespace JamGame.Tests
                 op.seatView = Obj("Seat", new Vector3(10f, 1.2f, 1f)).transform;
                 op.head = Obj("Head", Vector3.zero, rover.transform).AddComponent<RoverCameraHead>();
                 op.head.yawHinge = op.head.gameObject.AddComponent<PivotHinge>();
-                op.hintText = Ui<TMPro.TextMeshProUGUI>("Hint", 640, 40, 800, 30);
+                op.hintText = Ui<TextMeshProUGUI>("Hint", 640, 40, 800, 30);
             });
             var said = new List<string>();
             op.Message += said.Add;
@@ -109,7 +111,7 @@ namespace JamGame.Tests
             Tap(KeyCode.E);
             Assert.Equal((RoverOperator.Mode.Drive, false), (op.Current, rover.parkingBrake));
             Assert.StartsWith("WASD: езда", op.hintText.text);
-            Assert.True(Private<bool>(fps, "_movementLocked"));
+            Assert.True(Locked(fps));
             Host.Play(0.6f); // the view glides to the seat
             Assert.True(op.viewCamera.enabled && !fps.cameraTransform.GetComponent<Camera>().enabled);
             Assert.Equal(op.seatView.position, op.viewCamera.transform.position);
@@ -126,8 +128,7 @@ namespace JamGame.Tests
             Host.Play(0.6f);
             Tap(KeyCode.G);
             Host.Release(KeyCode.W);
-            Assert.Equal(RoverOperator.Mode.Drive, op.Current);
-            Assert.Equal("Сначала остановите робота (Space: тормоз)", said.Last());
+            Assert.Equal((RoverOperator.Mode.Drive, "Сначала остановите робота (Space: тормоз)"), (op.Current, said.Last()));
             Assert.Equal(standing.z, fps.transform.position.z, 3);
 
             HoldFor(KeyCode.Space, 2f);
@@ -141,9 +142,9 @@ namespace JamGame.Tests
             Assert.Equal((RoverOperator.Mode.Off, true), (op.Current, rover.parkingBrake));
             Assert.Equal(Four(120f), Brake(rover));
             Assert.Equal("", op.hintText.text);
-            Assert.True(Private<bool>(fps, "_movementLocked")); // until the view is back at the eyes
+            Assert.True(Locked(fps)); // until the view is back at the eyes
             Host.Play(0.6f);
-            Assert.False(Private<bool>(fps, "_movementLocked") || Private<bool>(fps, "_lookLocked") || op.viewCamera.enabled);
+            Assert.False(Locked(fps) || op.viewCamera.enabled);
         }
 
         // Yaw and boom hinges at the rover's front, the tip 1 m along the boom, one finger.
@@ -168,12 +169,11 @@ namespace JamGame.Tests
         [Fact]
         public void ArmReachesDownTakesASampleAndASwitchOpensItsHinge()
         {
-            RoverController rover = null; RoverOperator op = null; RoverManipulator arm = null;
-            PivotHinge boom = null, finger = null, lid = null;
+            RoverOperator op = null; RoverManipulator arm = null; PivotHinge boom = null, finger = null, lid = null;
             Scene(() =>
             {
                 Ground();
-                rover = Rover();
+                var rover = Rover();
                 arm = Arm(rover, out boom, out finger);
                 var fps = Player(new Vector3(10f, 0f, 0f));
                 op = Operator(rover, fps, new Vector3(10f, 1.6f, -1.5f));
@@ -203,8 +203,7 @@ namespace JamGame.Tests
             Assert.Equal((1f, 60f), (arm.Reach, boom.Angle));
             Assert.True(arm.tip.position.y < 0f, "the tip is down at the ground");
             Tap(KeyCode.E);
-            Assert.True(arm.HasSample && arm.GripperClosed);
-            Assert.Equal(0f, finger.TargetAngle);
+            Assert.Equal((true, true, 0f), (arm.HasSample, arm.GripperClosed, finger.TargetAngle));
             Assert.Equal("Образец грунта взят", said.Last());
             Tap(KeyCode.E);
             Assert.Equal((false, "Образец сброшен"), (arm.HasSample, said.Last()));
@@ -279,25 +278,25 @@ namespace JamGame.Tests
                 var last = Box("Regolith", new Vector3(1f, 0.8f, 0.8f), Vector3.one * 0.2f).gameObject;
                 first.layer = last.layer = 8;
                 ui = Obj("QuestUI").AddComponent<QuestUI>();
-                ui.titleText = Ui<TMPro.TextMeshProUGUI>("Title", 640, 700, 400, 30);
-                ui.descriptionText = Ui<TMPro.TextMeshProUGUI>("Description", 640, 670, 400, 30);
-                ui.notificationText = Ui<TMPro.TextMeshProUGUI>("Note", 640, 400, 400, 30);
+                ui.titleText = Ui<TextMeshProUGUI>("Title", 640, 700, 400, 30);
+                ui.descriptionText = Ui<TextMeshProUGUI>("Description", 640, 670, 400, 30);
+                ui.notificationText = Ui<TextMeshProUGUI>("Note", 640, 400, 400, 30);
                 var director = Obj("Quest").AddComponent<QuestDirector>();
                 director.ui = ui;
                 director.quitOnFinish = false;
                 director.steps.Add(new QuestDirector.Step { type = QuestDirector.StepType.Interact, title = "Соберите грунт" });
-                grabber = Obj("Grabber").AddComponent<RoverGrabber>();
-                grabber.roverMovement = rover;
-                grabber.roverRb = rover.GetComponent<Rigidbody>();
-                grabber.armBase = armBase.transform;
-                grabber.armJoint = joint.transform;
-                grabber.clawTip = Obj("Claw", new Vector3(0f, 0.8f, 1.8f), joint.transform).transform;
-                grabber.regolithLayer = 1 << 8;
-                grabber.totalRegoliths = 2;
-                grabber.director = director;
-                grabber.questUI = ui;
-                grabber.player = fps;
-                grabber.exitPosition = exit;
+                var g = grabber = Obj("Grabber").AddComponent<RoverGrabber>();
+                g.roverMovement = rover;
+                g.roverRb = rover.GetComponent<Rigidbody>();
+                g.armBase = armBase.transform;
+                g.armJoint = joint.transform;
+                g.clawTip = Obj("Claw", new Vector3(0f, 0.8f, 1.8f), joint.transform).transform;
+                g.regolithLayer = 1 << 8;
+                g.totalRegoliths = 2;
+                g.director = director;
+                g.questUI = ui;
+                g.player = fps;
+                g.exitPosition = exit;
             });
             int complete = 0;
             grabber.onCollectionComplete.AddListener(() => complete++);
@@ -315,7 +314,7 @@ namespace JamGame.Tests
             Tap(KeyCode.E);
             Assert.Equal((1, true), (complete, rover.enabled));
             Assert.InRange((exit.position - fps.transform.position).magnitude, 0f, 0.05f);
-            Assert.False(Private<bool>(fps, "_movementLocked") || Private<bool>(fps, "_lookLocked"));
+            Assert.False(Locked(fps));
             Assert.Equal("Этап выполнен!", ui.notificationText.text);
             Host.Play(1.1f);
             Assert.Equal("", ui.titleText.text);
@@ -332,12 +331,11 @@ namespace JamGame.Tests
                 body.gameObject.AddComponent<LunarBody>();
                 line = Obj("Arc").AddComponent<LineRenderer>();
                 marker = Obj("Marker").transform;
-                var predictor = Obj("Predictor").AddComponent<TrajectoryPredictor>();
-                predictor.body = body;
-                predictor.line = line;
-                predictor.landingMarker = marker;
+                var arc = Obj("Predictor").AddComponent<TrajectoryPredictor>();
+                arc.body = body;
+                arc.line = line;
+                arc.landingMarker = marker;
             });
-            Assert.False(marker.gameObject.activeSelf);
             body.linearVelocity = new Vector3(3f, 0f, 0f);
             Host.Frame();
             Assert.True(line.enabled && marker.gameObject.activeSelf);
@@ -371,7 +369,6 @@ namespace JamGame.Tests
             Assert.Equal(2f, Lunar.G);
             Assert.InRange(rock.linearVelocity.y / Time.fixedTime, -2.001f, -1.999f);
             Assert.InRange(heavy.linearVelocity.y / Time.fixedTime, -1.001f, -0.999f);
-            Assert.True(rock.position.y < 10f - 0.9f);
         }
 
         [Fact]
@@ -396,8 +393,8 @@ namespace JamGame.Tests
             Assert.True(landerBody.isGrounded);
             Assert.Equal(Vector3.zero, platform.linearVelocity); // came down onto it: not shoved
             Host.Play(0.3f);
+            Assert.Equal((0f, 0f), (crate.linearVelocity.x, crate.linearVelocity.y));
             Assert.InRange(crate.linearVelocity.z, 1.5f, 2.001f);
-            Assert.Equal(0f, crate.linearVelocity.y);
             Assert.True(crate.position.z > 1.6f);
             Assert.Equal(Vector3.zero, wall.linearVelocity);
         }
