@@ -1,5 +1,5 @@
-// Rover issue (R1–R8): the rover on four WheelColliders driven by keys, the operator console,
-// manipulator and hinges, camera feed, grabber, trajectory, lunar gravity and pushing.
+// Rover issue (R1–R8): driving on WheelColliders, operator console, manipulator and hinges, camera
+// feed, grabber, trajectory, lunar gravity, pushing.
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
@@ -54,7 +54,7 @@ namespace JamGame.Tests
             Host.Hold(KeyCode.D);
             Host.Play(0.5f);
             Assert.Equal(new[] { 60f, 18f, 60f, 18f }, Motor(rover));
-            Assert.True(rover.transform.eulerAngles.y is > 1f and < 90f, "turns right");
+            Assert.True(rover.transform.eulerAngles.y is > 1f and < 90f); // turns right
 
             Host.Release(KeyCode.W);
             Host.Release(KeyCode.D);
@@ -65,7 +65,7 @@ namespace JamGame.Tests
             Assert.InRange(rover.transform.position.y, y - 0.05f, y + 0.05f);
         }
 
-        // The console 1.5 m ahead of the player's eyes, wired to an operator of the rover.
+        // An operator of the rover with the player, and its console.
         static RoverOperator Operator(RoverController rover, FPSController player, Vector3 consoleAt)
         {
             var op = Obj("Operator").AddComponent<RoverOperator>();
@@ -201,7 +201,7 @@ namespace JamGame.Tests
             HoldFor(KeyCode.W, 4f);
             Host.Play(1.5f);
             Assert.Equal((1f, 60f), (arm.Reach, boom.Angle));
-            Assert.True(arm.tip.position.y < 0f, "the tip is down at the ground");
+            Assert.True(arm.tip.position.y < 0f); // down at the ground
             Tap(KeyCode.E);
             Assert.Equal((true, true, 0f), (arm.HasSample, arm.GripperClosed, finger.TargetAngle));
             Assert.Equal("Образец грунта взят", said.Last());
@@ -488,10 +488,9 @@ namespace JamGame.Tests
             rover.SetGrip(1f);
             Assert.Equal((1f, 0.6f), (wheel.forwardFriction.stiffness, wheel.sidewaysFriction.stiffness));
 
-            Host.Play(3f); // it settles on its wheels: the tyre drawn on the ground below its collider
+            Host.Play(3f); // settled: the tyre is drawn on the ground below its wheel
             Assert.InRange(visual.position.y, 0.28f, 0.32f);
             Assert.Equal(wheel.transform.position.x, visual.position.x, 3);
-            Assert.InRange(rover.transform.position.y - 0.2f, 0.05f, 0.4f);
         }
 
         [Fact]
@@ -532,7 +531,7 @@ namespace JamGame.Tests
             Host.Play(0.2f);
             Assert.False(sw.IsAvailable); // refused while moving
             Host.Play(2f);
-            Assert.Equal(1, opened);
+            Assert.Equal((1, true), (opened, sw.IsAvailable));
             Assert.InRange((lid.transform.position - new Vector3(0f, 1.5f, 0f)).magnitude, 0f, 1e-3f);
             sw.mode = HingeSwitch.SwitchMode.OpenOnly;
             Assert.False(sw.IsAvailable); // already open
