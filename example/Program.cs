@@ -80,7 +80,7 @@ static class Program
             ground.size = new Vector3(50f, 1f, 50f);
 
             var sw = new GameObject("DriveSwitch").AddComponent<BoxCollider>();
-            sw.transform.position = new Vector3(0f, 1.6f, 4f);
+            sw.transform.position = new Vector3(2.5f, 1.6f, 2.5f);
             sw.size = new Vector3(0.4f, 0.4f, 0.2f);
             drive = sw.gameObject.AddComponent<VoltageSwitch>();
             drive.displayName = "Привод";
@@ -98,11 +98,13 @@ static class Program
         });
         Host.Boot();
 
+        Host.Frame();
+        Host.Look(22.5f, 0f);                          // the mouse turns the player 45° to the right
         Host.Hold(KeyCode.W);
         Host.Play(0.6f);
         Host.Release(KeyCode.W);
         Host.Frame();
-        Console.WriteLine($"player walked to z = {Camera.main.transform.position.z:F2}; prompt: \"{prompt.text}\"");
+        Console.WriteLine($"player turned to {Camera.main.transform.eulerAngles.y:F0}° and walked to {Camera.main.transform.position}; prompt: \"{prompt.text}\"");
         Console.WriteLine($"switch before: {drive.Voltage} V");
         Host.Press(KeyCode.E);
         Host.Play(0.1f);
