@@ -62,7 +62,6 @@ namespace UnityEngine
         public static void LogError(object message, Object context) => Write(message, LogType.Error);
         public static void LogException(Exception exception) => Write(exception, LogType.Exception);
         public static void LogException(Exception exception, Object context) => Write(exception, LogType.Exception);
-        public static void LogFormat(string format, params object[] args) => Write(string.Format(format, args), LogType.Log);
 
         static void Write(object message, LogType type)
         {

@@ -9,17 +9,13 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
         public string tag { get => gameObject.tag; set => gameObject.tag = value; }
-        public bool CompareTag(string value) => gameObject.CompareTag(value);
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(System.Type type) => gameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInParent<T>(bool includeInactive = false) => gameObject.GetComponentInParent<T>(includeInactive);
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-            => gameObject.SendMessage(methodName, value, options);
     }
 
     public class Behaviour : Component
@@ -48,6 +44,5 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) => PlayerLoop.StopCoroutine(routine);
         public void StopCoroutine(IEnumerator routine) => PlayerLoop.StopCoroutine(this, routine);
         public void StopAllCoroutines() => PlayerLoop.StopAllCoroutines(this);
-        public static void print(object message) => Debug.Log(message);
     }
 }

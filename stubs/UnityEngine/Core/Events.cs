@@ -15,8 +15,6 @@ namespace UnityEngine.Events
         [NonSerialized] internal List<Delegate> _listeners = new List<Delegate>();
         internal void Add(Delegate d) => _listeners.Add(d);
         internal void Remove(Delegate d) { int i = _listeners?.LastIndexOf(d) ?? -1; if (i >= 0) _listeners.RemoveAt(i); }
-        public void RemoveAllListeners() => _listeners.Clear();
-        public int GetPersistentEventCount() => 0;
         internal Delegate[] Snapshot() => (_listeners ??= new List<Delegate>()).ToArray();
     }
 
@@ -24,7 +22,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => (_listeners ??= new List<Delegate>()).Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
         public void Invoke() { foreach (Delegate d in Snapshot()) ((UnityAction)d)(); }
     }
 

@@ -13,8 +13,6 @@ namespace UnityEngine
         static Vector2 _mouse, _look;
 
         public static Vector3 mousePosition => new Vector3(_mouse.x, _mouse.y, 0f);
-        public static bool anyKey => Held.Count > 0;
-        public static bool anyKeyDown => Down.Count > 0;
 
         public static bool GetKey(KeyCode key) => Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => Down.Contains(key);

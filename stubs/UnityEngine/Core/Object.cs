@@ -92,7 +92,6 @@ namespace UnityEngine
         public static T FindAnyObjectByType<T>() where T : Object => FindFirstObjectByType<T>();
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
             => new List<T>(PlayerLoop.FindAll<T>()).ToArray();
-        public static T FindObjectOfType<T>() where T : Object => FindFirstObjectByType<T>();
     }
 
     public enum FindObjectsSortMode { None, InstanceID }

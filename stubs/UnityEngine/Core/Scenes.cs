@@ -10,8 +10,6 @@ namespace UnityEngine.SceneManagement
     {
         public string name { get; internal set; }
         public int buildIndex { get; internal set; }
-        public bool isLoaded => buildIndex >= 0;
-        public bool IsValid() => buildIndex >= 0;
     }
 
     public static class SceneManager
@@ -21,7 +19,6 @@ namespace UnityEngine.SceneManagement
         internal static int Pending = -1;
 
         public static Scene GetActiveScene() => _active;
-        public static int sceneCountInBuildSettings => Host.SceneCount;
 
         public static void LoadScene(int sceneBuildIndex)
         {

@@ -24,7 +24,6 @@ namespace UnityEngine
         public int childCount => _children.Count;
         public Transform GetChild(int index) => _children[index];
         public int GetSiblingIndex() => _parent != null ? _parent._children.IndexOf(this) : 0;
-        public void SetAsLastSibling() { if (_parent != null) { _parent._children.Remove(this); _parent._children.Add(this); } }
         public IEnumerator GetEnumerator() => _children.ToArray().GetEnumerator();
 
         public Vector3 position
@@ -45,7 +44,6 @@ namespace UnityEngine
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
 
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
-        public void SetLocalPositionAndRotation(Vector3 position, Quaternion rotation) { localPosition = position; localRotation = rotation; }
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -60,9 +58,6 @@ namespace UnityEngine
         }
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
-        public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
 
         public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
         {
@@ -76,8 +71,6 @@ namespace UnityEngine
             else rotation = q * rotation;
         }
         public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
-        public void Translate(Vector3 translation, Space relativeTo = Space.Self)
-            => position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {
@@ -165,8 +158,6 @@ namespace UnityEngine
         public Vector2 sizeDelta = new Vector2(100f, 100f);
         public Vector2 anchoredPosition;
 
-        public Rect rect => new Rect(-sizeDelta.x / 2f, -sizeDelta.y / 2f, sizeDelta.x, sizeDelta.y);
-
         /// <summary>Bottom-left corner and size in screen pixels.</summary>
         internal Rect ScreenRect
         {
@@ -197,7 +188,6 @@ namespace UnityEngine
         public float yMax => y + height;
         public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
         public Vector2 size => new Vector2(width, height);
-        public Vector2 position => new Vector2(x, y);
         public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
         public bool Contains(Vector3 p) => Contains(new Vector2(p.x, p.y));
         public override string ToString() => $"(x:{x:F2}, y:{y:F2}, width:{width:F2}, height:{height:F2})";

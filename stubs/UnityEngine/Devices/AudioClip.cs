@@ -3,16 +3,14 @@ namespace UnityEngine
 {
     public sealed class AudioClip : Object
     {
-        internal AudioClip(int samples, int channels, int frequency)
+        internal AudioClip(int samples, int frequency)
         {
             this.samples = samples;
-            this.channels = channels;
             this.frequency = frequency;
         }
 
         /// <summary>Sample frames per channel.</summary>
         public int samples { get; }
-        public int channels { get; }
         public int frequency { get; }
 
         /// <summary>Length in seconds.</summary>

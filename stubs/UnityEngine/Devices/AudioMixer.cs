@@ -46,15 +46,13 @@ namespace UnityEngine.Audio
             if (root.TryGetProperty("groups", out var gs) && gs.ValueKind == JsonValueKind.Array)
                 foreach (var g in gs.EnumerateArray())
                     if (g.ValueKind == JsonValueKind.String)
-                        mixer._groups.Add(new AudioMixerGroup(mixer) { name = g.GetString() });
+                        mixer._groups.Add(new AudioMixerGroup { name = g.GetString() });
             return mixer;
         }
     }
 
     public class AudioMixerGroup : Object
     {
-        internal AudioMixerGroup(AudioMixer mixer) { audioMixer = mixer; }
-
-        public AudioMixer audioMixer { get; }
+        internal AudioMixerGroup() { }
     }
 }

@@ -12,15 +12,13 @@ namespace UnityEngine
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
         public float spatialBlend { get; set; }
-        public bool mute { get; set; }
         public bool ignoreListenerPause { get; set; }
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
 
-        // Playback of the main clip: started at _start (unscaled time), or paused at _pausedAt.
+        // Playback of the main clip: started at _start (unscaled time).
         bool _playing;
         bool _paused;
         float _start;
-        float _pausedAt;
         float _oneShotEnd = float.NegativeInfinity;
 
         static float Now => Time.unscaledTime;
@@ -37,24 +35,6 @@ namespace UnityEngine
 
         public bool isPlaying => isActiveAndEnabled && (MainPlaying || Now < _oneShotEnd);
 
-        /// <summary>Playback position in seconds of the main clip.</summary>
-        public float time
-        {
-            get
-            {
-                if (!_playing || clip == null) return 0f;
-                float t = (_paused ? _pausedAt : Now) - _start;
-                float len = clip.length;
-                if (len <= 0f) return 0f;
-                return loop ? t % len : Mathf.Min(t, len);
-            }
-            set
-            {
-                float now = _paused ? _pausedAt : Now;
-                _start = now - Mathf.Max(0f, value);
-            }
-        }
-
         public void Play()
         {
             if (!CanPlay() || clip == null) return;
@@ -69,13 +49,6 @@ namespace UnityEngine
             _playing = false;
             _paused = false;
             _oneShotEnd = float.NegativeInfinity;
-        }
-
-        public void Pause()
-        {
-            if (!_playing || _paused) return;
-            _paused = true;
-            _pausedAt = Now;
         }
 
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);

@@ -21,19 +21,9 @@ namespace UnityEngine
 
         public static void DeleteKey(string key) => Cache.Remove(key);
 
-        public static void DeleteAll() => Cache.Clear();
-
-        public static void SetInt(string key, int value) => Cache[key] = value;
-        public static void SetFloat(string key, float value) => Cache[key] = value;
         public static void SetString(string key, string value) => Cache[key] = value ?? "";
 
         // A key stored with another type reads as the default, like Unity.
-        public static int GetInt(string key, int defaultValue = 0) =>
-            Cache.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-
-        public static float GetFloat(string key, float defaultValue = 0f) =>
-            Cache.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
-
         public static string GetString(string key, string defaultValue = "") =>
             Cache.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
 

@@ -117,7 +117,7 @@ namespace UnityEngine
             }
             if (channels <= 0 || frequency <= 0 || bits <= 0 || dataSize < 0) return null;
             int samples = dataSize / (channels * Math.Max(1, bits / 8));
-            return new AudioClip(samples, channels, frequency);
+            return new AudioClip(samples, frequency);
         }
 
         static string Tag(byte[] b, int at) =>

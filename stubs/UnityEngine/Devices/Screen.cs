@@ -67,12 +67,6 @@ namespace UnityEngine
             set => _mode = value;
         }
 
-        public static bool fullScreen
-        {
-            get => _mode != FullScreenMode.Windowed;
-            set => _mode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
-        }
-
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
         {
             if (width > 0) _width = width;

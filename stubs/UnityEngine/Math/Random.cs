@@ -5,18 +5,7 @@ namespace UnityEngine
     {
         static System.Random s_Rng = new System.Random();
 
-        public static void InitState(int seed) { s_Rng = new System.Random(seed); }
-
         // Inclusive of both ends, like Unity.
         public static float value => (float)(s_Rng.Next(0, 16777217) / 16777216.0);
-
-        public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
-
-        public static int Range(int minInclusive, int maxExclusive)
-        {
-            if (maxExclusive > minInclusive) return s_Rng.Next(minInclusive, maxExclusive);
-            if (maxExclusive == minInclusive) return minInclusive;
-            return s_Rng.Next(maxExclusive + 1, minInclusive + 1);
-        }
     }
 }

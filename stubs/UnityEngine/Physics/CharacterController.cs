@@ -11,24 +11,10 @@ namespace UnityEngine
         float _height = 2f;
         float _radius = 0.5f;
         Vector3 _center;
-        float _slopeLimit = 45f;
-        float _stepOffset = 0.3f;
-        float _skinWidth = 0.08f;
-        float _minMoveDistance = 0.001f;
         bool _grounded;
-        Vector3 _velocity;
-        CollisionFlags _flags;
 
-        public float height { get => _height; set => _height = value; }
-        public float radius { get => _radius; set => _radius = value; }
         public Vector3 center { get => _center; set => _center = value; }
-        public float slopeLimit { get => _slopeLimit; set => _slopeLimit = value; }
-        public float stepOffset { get => _stepOffset; set => _stepOffset = value; }
-        public float skinWidth { get => _skinWidth; set => _skinWidth = value; }
-        public float minMoveDistance { get => _minMoveDistance; set => _minMoveDistance = value; }
         public bool isGrounded => _grounded;
-        public Vector3 velocity => _velocity;
-        public CollisionFlags collisionFlags => _flags;
 
         /// The capsule as a vertical segment a (bottom) .. b (top) with radius r, in world space.
         internal void Capsule(out Vector3 a, out Vector3 b, out float r)
@@ -72,7 +58,6 @@ namespace UnityEngine
                 if (c != this && c.IsLive && !c.isTrigger && !(c is WheelCollider) && c.gameObject != gameObject)
                     solids.Add(c);
 
-            Vector3 start = transform.position;
             Capsule(out _, out _, out float radius);
             float distance = motion.magnitude;
             int steps = Math.Min(200, Math.Max(1, (int)Math.Ceiling(distance / Math.Max(0.01f, radius * 0.5f))));
@@ -92,10 +77,10 @@ namespace UnityEngine
                     {
                         centers.Clear();
                         float r = GetSpheres(centers);
-                        float bestDepth = 0f; Vector3 bestN = Vector3.zero, bestPoint = Vector3.zero;
+                        float bestDepth = 0f; Vector3 bestN = Vector3.zero;
                         foreach (Vector3 center in centers)
-                            if (c.SpherePush(center, r, out Vector3 n, out float depth, out Vector3 point) && depth > bestDepth)
-                            { bestDepth = depth; bestN = n; bestPoint = point; }
+                            if (c.SpherePush(center, r, out Vector3 n, out float depth, out _) && depth > bestDepth)
+                            { bestDepth = depth; bestN = n; }
                         if (bestDepth <= 0f) continue;
 
                         transform.position += bestN * bestDepth;
@@ -107,16 +92,13 @@ namespace UnityEngine
                         else if (bestN.y < -0.3f) flags |= CollisionFlags.Above;
                         else flags |= CollisionFlags.Sides;
                         if (touched.Add(c))
-                            hits.Add(new ControllerColliderHit(this, c, bestPoint, bestN, distance > 0f ? motion / distance : Vector3.zero, distance));
+                            hits.Add(new ControllerColliderHit(c, distance > 0f ? motion / distance : Vector3.zero));
                     }
                     if (!pushed) break;
                 }
             }
 
-            _flags = flags;
             _grounded = (flags & CollisionFlags.Below) != 0;
-            float dt = Time.deltaTime;
-            _velocity = dt > 0f ? (transform.position - start) / dt : Vector3.zero;
             foreach (ControllerColliderHit hit in hits)
                 gameObject.SendMessage("OnControllerColliderHit", hit, SendMessageOptions.DontRequireReceiver);
             return flags;
@@ -126,24 +108,13 @@ namespace UnityEngine
     /// What a CharacterController touched during Move, passed to OnControllerColliderHit.
     public class ControllerColliderHit
     {
-        internal ControllerColliderHit(CharacterController controller, Collider collider, Vector3 point, Vector3 normal, Vector3 moveDirection, float moveLength)
+        internal ControllerColliderHit(Collider collider, Vector3 moveDirection)
         {
-            this.controller = controller;
             this.collider = collider;
-            this.point = point;
-            this.normal = normal;
             this.moveDirection = moveDirection;
-            this.moveLength = moveLength;
         }
 
-        public CharacterController controller { get; }
         public Collider collider { get; }
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
-        public GameObject gameObject => collider != null ? collider.gameObject : null;
-        public Transform transform => collider != null ? collider.transform : null;
-        public Vector3 point { get; }
-        public Vector3 normal { get; }
         public Vector3 moveDirection { get; }
-        public float moveLength { get; }
     }
 }

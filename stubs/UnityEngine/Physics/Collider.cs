@@ -62,7 +62,6 @@ namespace UnityEngine
         Vector3 _center;
         Vector3 _size = Vector3.one;
 
-        public Vector3 center { get => _center; set => _center = value; }
         public Vector3 size { get => _size; set => _size = value; }
 
         internal OrientedBox WorldBox
@@ -96,9 +95,6 @@ namespace UnityEngine
     {
         Vector3 _center;
         float _radius = 0.5f;
-
-        public Vector3 center { get => _center; set => _center = value; }
-        public float radius { get => _radius; set => _radius = value; }
 
         internal Vector3 WorldCenter => transform.TransformPoint(_center);
         internal float WorldRadius => Math.Abs(_radius) * MaxAbs(transform.lossyScale);

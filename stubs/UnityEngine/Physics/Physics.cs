@@ -16,7 +16,6 @@ namespace UnityEngine
         static bool s_queriesHitTriggers = true;
 
         public static Vector3 gravity { get => s_gravity; set => s_gravity = value; }
-        public static bool queriesHitTriggers { get => s_queriesHitTriggers; set => s_queriesHitTriggers = value; }
 
         internal static void ResetState()
         {

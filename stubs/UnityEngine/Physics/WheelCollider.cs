@@ -27,7 +27,6 @@ namespace UnityEngine
         JointSpring _suspensionSpring = new JointSpring { spring = 35000f, damper = 4500f, targetPosition = 0.5f };
         WheelFrictionCurve _forwardFriction = new WheelFrictionCurve { extremumSlip = 0.4f, extremumValue = 1f, asymptoteSlip = 0.8f, asymptoteValue = 0.5f, stiffness = 1f };
         WheelFrictionCurve _sidewaysFriction = new WheelFrictionCurve { extremumSlip = 0.2f, extremumValue = 1f, asymptoteSlip = 0.5f, asymptoteValue = 0.75f, stiffness = 1f };
-        float _mass = 20f;
         float _motorTorque, _brakeTorque, _steerAngle;
 
         // Result of the last physics step.
@@ -36,19 +35,14 @@ namespace UnityEngine
         float _rpm;
         float _spinDegrees;
 
-        public Vector3 center { get => _center; set => _center = value; }
         public float radius { get => _radius; set => _radius = value; }
         public float suspensionDistance { get => _suspensionDistance; set => _suspensionDistance = value; }
         public JointSpring suspensionSpring { get => _suspensionSpring; set => _suspensionSpring = value; }
         public WheelFrictionCurve forwardFriction { get => _forwardFriction; set => _forwardFriction = value; }
         public WheelFrictionCurve sidewaysFriction { get => _sidewaysFriction; set => _sidewaysFriction = value; }
-        public float mass { get => _mass; set => _mass = value; }
         public float motorTorque { get => _motorTorque; set => _motorTorque = value; }
         public float brakeTorque { get => _brakeTorque; set => _brakeTorque = value; }
-        /// Degrees about the body's up axis.
-        public float steerAngle { get => _steerAngle; set => _steerAngle = value; }
         public bool isGrounded => _grounded;
-        public float rpm => _rpm;
 
         internal Vector3 Origin => transform.TransformPoint(_center);
 

@@ -12,8 +12,6 @@ namespace UnityEngine
     {
         bool _playing;
         public bool isPlaying => _playing;
-        public bool Play() { _playing = true; return true; }
-        public void Stop() => _playing = false;
     }
 
     public enum HumanBodyBones

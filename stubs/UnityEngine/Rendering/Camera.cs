@@ -8,9 +8,6 @@ namespace UnityEngine
         public float farClipPlane = 1000f;
         public RenderTexture targetTexture;
 
-        // Width over height of the screen.
-        public float aspect => Screen.height > 0 ? (float)Screen.width / Screen.height : 1f;
-
         // The first enabled Camera on an active GameObject tagged "MainCamera", or null.
         public static Camera main
         {

@@ -88,8 +88,6 @@ namespace UnityEngine
             else name = "";
         }
 
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-
         public bool HasProperty(string name)
             => name != null && (_props.ContainsKey(name) || (shader != null && shader.declared.ContainsKey(name)));
         public bool HasProperty(int nameID) => HasProperty(Shader.IdToName(nameID));

@@ -48,8 +48,6 @@ namespace UnityEngine
             if (dest == null) return;
             if (_block != null) dest.CopyFrom(_block); else dest.Clear();
         }
-
-        public bool HasPropertyBlock() => _block != null && !_block.isEmpty;
     }
 
     public class MeshRenderer : Renderer { }
@@ -91,14 +89,6 @@ namespace UnityEngine
         {
             if (positions == null) return;
             Array.Copy(positions, _positions, Math.Min(positions.Length, _positions.Length));
-        }
-
-        public int GetPositions(Vector3[] positions)
-        {
-            if (positions == null) return 0;
-            int n = Math.Min(positions.Length, _positions.Length);
-            Array.Copy(_positions, positions, n);
-            return n;
         }
     }
 }

@@ -30,9 +30,7 @@ namespace UnityEngine.EventSystems
         protected readonly EventSystem m_EventSystem;
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
         public BaseInputModule currentInputModule => ReferenceEquals(m_EventSystem, null) ? null : m_EventSystem.currentInputModule;
-        public bool used { get; private set; }
-        public void Use() { used = true; }
-        public void Reset() { used = false; }
+        public void Reset() { }
     }
 
     public struct RaycastResult
@@ -44,7 +42,6 @@ namespace UnityEngine.EventSystems
         public int depth;
         public Vector2 screenPosition;
         public bool isValid => !ReferenceEquals(gameObject, null) && gameObject != null;
-        public void Clear() { this = default; }
     }
 
     public class PointerEventData : BaseEventData
@@ -53,7 +50,6 @@ namespace UnityEngine.EventSystems
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-        public int pointerId { get; set; } = -1;
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }

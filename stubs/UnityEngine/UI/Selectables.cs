@@ -12,8 +12,6 @@ namespace UnityEngine.UI
         [SerializeField] bool m_Interactable = true;
 
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
-        protected bool isPointerInside { get; private set; }
-        protected bool isPointerDown { get; private set; }
 
         /// <summary>False when this control or an enclosing CanvasGroup is not interactable.</summary>
         public virtual bool IsInteractable() => m_Interactable && GroupsAllowInteraction();
@@ -34,23 +32,10 @@ namespace UnityEngine.UI
             return true;
         }
 
-        protected override void OnDisable()
-        {
-            isPointerInside = false;
-            isPointerDown = false;
-            base.OnDisable();
-        }
-
-        public virtual void OnPointerDown(PointerEventData eventData)
-        {
-            if (eventData.button == PointerEventData.InputButton.Left) isPointerDown = true;
-        }
-        public virtual void OnPointerUp(PointerEventData eventData)
-        {
-            if (eventData.button == PointerEventData.InputButton.Left) isPointerDown = false;
-        }
-        public virtual void OnPointerEnter(PointerEventData eventData) { isPointerInside = true; }
-        public virtual void OnPointerExit(PointerEventData eventData) { isPointerInside = false; }
+        public virtual void OnPointerDown(PointerEventData eventData) { }
+        public virtual void OnPointerUp(PointerEventData eventData) { }
+        public virtual void OnPointerEnter(PointerEventData eventData) { }
+        public virtual void OnPointerExit(PointerEventData eventData) { }
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -111,13 +96,11 @@ namespace UnityEngine.UI
         [SerializeField] bool m_WholeNumbers;
         [SerializeField] float m_Value;
         public RectTransform fillRect;
-        public RectTransform handleRect;
         public SliderEvent onValueChanged = new SliderEvent();
 
-        // Changing the range or wholeNumbers re-clamps the value and reports a change, as in Unity.
+        // Changing the range re-clamps the value and reports a change, as in Unity.
         public float minValue { get => m_MinValue; set { if (m_MinValue == value) return; m_MinValue = value; Set(m_Value, true); } }
         public float maxValue { get => m_MaxValue; set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { if (m_WholeNumbers == value) return; m_WholeNumbers = value; Set(m_Value, true); } }
 
         public virtual float value
         {

@@ -29,7 +29,6 @@ namespace TMPro
     public abstract class TMP_Text : Graphic
     {
         [SerializeField] protected string m_text = "";
-        [SerializeField] float m_fontSize = 36f;
         [SerializeField] bool m_isRichText = true;
         int m_maxVisibleCharacters = 99999;
         TMP_TextInfo m_textInfo;
@@ -42,8 +41,6 @@ namespace TMPro
             set => m_text = value ?? "";
         }
 
-        public float fontSize { get => m_fontSize; set => m_fontSize = value; }
-        public bool richText { get => m_isRichText; set => m_isRichText = value; }
         public int maxVisibleCharacters { get => m_maxVisibleCharacters; set => m_maxVisibleCharacters = value; }
 
         /// <summary>The characters of the text as shown (kept in step with text).</summary>
@@ -51,8 +48,6 @@ namespace TMPro
         {
             get { Parse(); return m_textInfo; }
         }
-
-        public void SetText(string sourceText) => text = sourceText;
 
         public virtual void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false)
         {
