@@ -12,11 +12,10 @@ namespace UnityEngine
     public static class Resources
     {
         /// <summary>Folder the assets are read from; null means AppContext.BaseDirectory/Resources.</summary>
-        internal static string RootFolder;
 
         static readonly Dictionary<string, Object> Cache = new Dictionary<string, Object>();
 
-        static string Root => RootFolder ?? Path.Combine(AppContext.BaseDirectory, "Resources");
+        static string Root => Path.Combine(AppContext.BaseDirectory, "Resources");
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 

@@ -59,7 +59,6 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        Vector3 _center;
         Vector3 _size = Vector3.one;
 
         public Vector3 size { get => _size; set => _size = value; }
@@ -71,7 +70,7 @@ namespace UnityEngine
                 Vector3 s = transform.lossyScale;
                 return new OrientedBox
                 {
-                    center = transform.TransformPoint(_center),
+                    center = transform.position,
                     rotation = transform.rotation,
                     half = new Vector3(Math.Abs(_size.x * s.x), Math.Abs(_size.y * s.y), Math.Abs(_size.z * s.z)) * 0.5f
                 };
@@ -93,10 +92,9 @@ namespace UnityEngine
 
     public class SphereCollider : Collider
     {
-        Vector3 _center;
         float _radius = 0.5f;
 
-        internal Vector3 WorldCenter => transform.TransformPoint(_center);
+        internal Vector3 WorldCenter => transform.position;
         internal float WorldRadius => Math.Abs(_radius) * MaxAbs(transform.lossyScale);
 
         internal override bool RayShape(Vector3 o, Vector3 d, float inflate, out float t, out Vector3 n, out bool inside)

@@ -21,13 +21,12 @@ namespace UnityEngine
 {
     public class WheelCollider : Collider
     {
-        Vector3 _center;
         float _radius = 0.5f;
         float _suspensionDistance = 0.3f;
         JointSpring _suspensionSpring = new JointSpring { spring = 35000f, damper = 4500f, targetPosition = 0.5f };
         WheelFrictionCurve _forwardFriction = new WheelFrictionCurve { extremumSlip = 0.4f, extremumValue = 1f, asymptoteSlip = 0.8f, asymptoteValue = 0.5f, stiffness = 1f };
         WheelFrictionCurve _sidewaysFriction = new WheelFrictionCurve { extremumSlip = 0.2f, extremumValue = 1f, asymptoteSlip = 0.5f, asymptoteValue = 0.75f, stiffness = 1f };
-        float _motorTorque, _brakeTorque, _steerAngle;
+        float _motorTorque, _brakeTorque;
 
         // Result of the last physics step.
         bool _grounded;
@@ -44,7 +43,7 @@ namespace UnityEngine
         public float brakeTorque { get => _brakeTorque; set => _brakeTorque = value; }
         public bool isGrounded => _grounded;
 
-        internal Vector3 Origin => transform.TransformPoint(_center);
+        internal Vector3 Origin => transform.position;
 
         Vector3 BodyUp()
         {
@@ -56,7 +55,7 @@ namespace UnityEngine
         public void GetWorldPose(out Vector3 pos, out Quaternion quat)
         {
             pos = Origin - BodyUp() * (_grounded ? _extension : _suspensionDistance);
-            quat = transform.rotation * Quaternion.AngleAxis(_steerAngle, Vector3.up) * Quaternion.AngleAxis(_spinDegrees, Vector3.right);
+            quat = transform.rotation * Quaternion.AngleAxis(_spinDegrees, Vector3.right);
         }
 
         // For trigger overlap only: the wheel as a sphere at its pose.
@@ -88,7 +87,7 @@ namespace UnityEngine
             }
             _extension = Mathf.Clamp(hit.distance - _radius, 0f, _suspensionDistance);
 
-            Vector3 fwd = Vector3.ProjectOnPlane(Quaternion.AngleAxis(_steerAngle, up) * rb.transform.forward, hit.normal).normalized;
+            Vector3 fwd = Vector3.ProjectOnPlane(rb.transform.forward, hit.normal).normalized;
             Vector3 side = Vector3.Cross(hit.normal, fwd);
             Vector3 pv = rb.GetPointVelocity(hit.point);
             float vf = Vector3.Dot(pv, fwd), vs = Vector3.Dot(pv, side);

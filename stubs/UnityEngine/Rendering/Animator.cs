@@ -10,8 +10,8 @@ namespace UnityEngine
 
     public class Animation : Behaviour
     {
-        bool _playing;
-        public bool isPlaying => _playing;
+        // No clip ever plays in the stand-in.
+        public bool isPlaying => false;
     }
 
     public enum HumanBodyBones

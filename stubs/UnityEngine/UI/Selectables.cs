@@ -93,7 +93,6 @@ namespace UnityEngine.UI
 
         [SerializeField] float m_MinValue;
         [SerializeField] float m_MaxValue = 1f;
-        [SerializeField] bool m_WholeNumbers;
         [SerializeField] float m_Value;
         public RectTransform fillRect;
         public SliderEvent onValueChanged = new SliderEvent();
@@ -104,7 +103,7 @@ namespace UnityEngine.UI
 
         public virtual float value
         {
-            get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value;
+            get => m_Value;
             set => Set(value, true);
         }
 
@@ -119,7 +118,6 @@ namespace UnityEngine.UI
         float ClampValue(float input)
         {
             float v = Mathf.Clamp(input, minValue, maxValue);
-            if (m_WholeNumbers) v = Mathf.Round(v);
             return v;
         }
 
