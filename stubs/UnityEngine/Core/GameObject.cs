@@ -30,7 +30,6 @@ namespace UnityEngine
         public Transform transform => _transform;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool CompareTag(string value) => tag == value;
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy => !_destroyed && _activeSelf && (_transform.parent == null || _transform.parent.gameObject.activeInHierarchy);
 
@@ -102,7 +101,6 @@ namespace UnityEngine
             foreach (Component c in _components) if (!c._destroyed && type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => _components.Where(c => !c._destroyed && c is T).Cast<T>().ToArray();
         public T GetComponentInParent<T>(bool includeInactive = false) => _transform.InParent<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => _transform.InChildren<T>(includeInactive);

@@ -1,11 +1,6 @@
-// Stand-in for Unity's Random (UnityEngine): static pseudo-random numbers backed by System.Random.
+// Stand-in for Unity's Random (UnityEngine): the type a script's using alias names.
 namespace UnityEngine
 {
-    public static class Random
-    {
-        static System.Random s_Rng = new System.Random();
-
-        // Inclusive of both ends, like Unity.
-        public static float value => (float)(s_Rng.Next(0, 16777217) / 16777216.0);
-    }
+    // Only named by a script's using alias; nothing draws numbers from it.
+    public static class Random { }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
 
         public static Vector2 zero => new Vector2(0f, 0f);
 
-        public float magnitude => (float)Math.Sqrt(x * x + y * y);
 
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
         {

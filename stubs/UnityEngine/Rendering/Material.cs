@@ -121,7 +121,6 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> _values = new Dictionary<string, object>();
 
-        public bool isEmpty => _values.Count == 0;
 
         public void Clear() => _values.Clear();
 

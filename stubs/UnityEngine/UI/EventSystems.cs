@@ -52,20 +52,13 @@ namespace UnityEngine.EventSystems
 
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
         public InputButton button { get; set; }
         public GameObject pointerEnter { get; set; }
         public GameObject pointerPress { get; set; }
-        public GameObject rawPointerPress { get; set; }
-        public GameObject pointerClick { get; set; }
         public GameObject pointerDrag { get; set; }
-        public RaycastResult pointerCurrentRaycast { get; set; }
-        public RaycastResult pointerPressRaycast { get; set; }
         public List<GameObject> hovered = new List<GameObject>();
         public bool eligibleForClick { get; set; }
         public int clickCount { get; set; }
-        public float clickTime { get; set; }
-        public bool dragging { get; set; }
     }
 
     public abstract class BaseInputModule : UIBehaviour
@@ -105,7 +98,6 @@ namespace UnityEngine.EventSystems
             var hits = new List<RaycastResult>();
             if (!locked) es.RaycastAll(d, hits);
             RaycastResult top = hits.Count > 0 ? hits[0] : default;
-            d.pointerCurrentRaycast = top;
             GameObject over = top.isValid ? top.gameObject : null;
 
             // Hover: exit what is no longer under the pointer, enter what newly is.
@@ -115,19 +107,13 @@ namespace UnityEngine.EventSystems
             if (Input.GetMouseButtonDown(0))
             {
                 d.eligibleForClick = true;
-                d.pressPosition = pos;
-                d.pointerPressRaycast = top;
-                d.rawPointerPress = over;
                 GameObject pressed = ExecuteEvents.ExecuteHierarchy<IPointerDownHandler>(over, h => h.OnPointerDown(d));
                 _pointerClick = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
-                d.pointerClick = _pointerClick;
                 d.pointerPress = pressed != null ? pressed : _pointerClick;
                 d.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(over);
-                d.dragging = false;
             }
             else if (d.pointerDrag != null && Input.GetMouseButton(0) && !locked && d.delta != Vector2.zero)
             {
-                d.dragging = true;
                 ExecuteEvents.Execute<IDragHandler>(d.pointerDrag, h => h.OnDrag(d));
             }
 
@@ -139,15 +125,11 @@ namespace UnityEngine.EventSystems
                 if (_pointerClick != null && ReferenceEquals(clickNow, _pointerClick) && d.eligibleForClick)
                 {
                     d.clickCount++;
-                    d.clickTime = Time.unscaledTime;
                     ExecuteEvents.Execute<IPointerClickHandler>(_pointerClick, h => h.OnPointerClick(d));
                 }
                 d.eligibleForClick = false;
                 d.pointerPress = null;
-                d.rawPointerPress = null;
-                d.pointerClick = null;
                 d.pointerDrag = null;
-                d.dragging = false;
                 _pointerClick = null;
             }
         }
