@@ -57,9 +57,7 @@ namespace UnityEngine
             {
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
-                    if (f.Name.Contains('<')) continue; // compiler-generated backing fields
-                    if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+                    if (!Serialization.IsSerialized(f) || f.Name.Contains('<')) continue; // '<': compiler-generated backing fields
                     if (!IsSupported(f.FieldType)) continue;
                     result.Add(f);
                 }
