@@ -11,7 +11,6 @@ namespace UnityEngine
         public string tag { get => gameObject.tag; set => gameObject.tag = value; }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(System.Type type) => gameObject.GetComponent(type);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInParent<T>(bool includeInactive = false) => gameObject.GetComponentInParent<T>(includeInactive);
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
@@ -42,7 +41,6 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) => PlayerLoop.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) => PlayerLoop.StopCoroutine(routine);
-        public void StopCoroutine(IEnumerator routine) => PlayerLoop.StopCoroutine(this, routine);
         public void StopAllCoroutines() => PlayerLoop.StopAllCoroutines(this);
     }
 }

@@ -300,7 +300,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            var co = new Coroutine { Owner = owner, Root = routine };
+            var co = new Coroutine { Owner = owner };
             co.Stack.Push(routine);
             Coroutines.Add(co);
             Step(co);
@@ -308,10 +308,6 @@ namespace UnityEngine
         }
 
         internal static void StopCoroutine(Coroutine co) { if (co != null) co.Done = true; }
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine co in Coroutines) if (co.Owner == owner && co.Root == routine) co.Done = true;
-        }
         internal static void StopAllCoroutines(MonoBehaviour owner)
         {
             foreach (Coroutine co in Coroutines) if (ReferenceEquals(co.Owner, owner)) co.Done = true;

@@ -74,11 +74,6 @@ namespace UnityEngine
             _mode = fullscreenMode;
         }
 
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
-        }
-
         internal static void Reset()
         {
             _width = StartWidth;

@@ -96,7 +96,6 @@ namespace UnityEngine
                 }
                 return new Vector3(Wrap360(ax), Wrap360(ay), Wrap360(az));
             }
-            set { this = Euler(value); }
         }
 
         static float Wrap360(double rad)
@@ -176,7 +175,6 @@ namespace UnityEngine
             return new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
         }
         public Quaternion normalized => Normalize(this);
-        public void Normalize() { this = Normalize(this); }
 
         public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
 

@@ -93,19 +93,14 @@ namespace UnityEngine
         public bool HasProperty(int nameID) => HasProperty(Shader.IdToName(nameID));
 
         public void SetFloat(string name, float value) => _props[name] = value;
-        public void SetFloat(int nameID, float value) => SetFloat(Shader.IdToName(nameID), value);
         public float GetFloat(string name) => Get(name) is float f ? f : 0f;
-        public float GetFloat(int nameID) => GetFloat(Shader.IdToName(nameID));
 
         public void SetColor(string name, Color value) => _props[name] = value;
         public void SetColor(int nameID, Color value) => SetColor(Shader.IdToName(nameID), value);
         public Color GetColor(string name) => Get(name) is Color c ? c : default;
-        public Color GetColor(int nameID) => GetColor(Shader.IdToName(nameID));
 
         public void SetTexture(string name, Texture value) => _props[name] = value;
-        public void SetTexture(int nameID, Texture value) => SetTexture(Shader.IdToName(nameID), value);
         public Texture GetTexture(string name) => Get(name) as Texture;
-        public Texture GetTexture(int nameID) => GetTexture(Shader.IdToName(nameID));
 
         // A set value, else the shader's declared default, else null.
         object Get(string name)
@@ -127,12 +122,9 @@ namespace UnityEngine
         public void SetColor(string name, Color value) => _values[name] = value;
         public void SetColor(int nameID, Color value) => SetColor(Shader.IdToName(nameID), value);
         public Color GetColor(string name) => _values.TryGetValue(name, out object v) && v is Color c ? c : default;
-        public Color GetColor(int nameID) => GetColor(Shader.IdToName(nameID));
 
         public void SetFloat(string name, float value) => _values[name] = value;
-        public void SetFloat(int nameID, float value) => SetFloat(Shader.IdToName(nameID), value);
         public float GetFloat(string name) => _values.TryGetValue(name, out object v) && v is float f ? f : 0f;
-        public float GetFloat(int nameID) => GetFloat(Shader.IdToName(nameID));
 
         internal void CopyFrom(MaterialPropertyBlock other)
         {

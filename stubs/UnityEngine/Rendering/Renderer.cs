@@ -33,7 +33,6 @@ namespace UnityEngine
                 }
                 return _instance;
             }
-            set { _shared = value; _instance = value; }
         }
 
         public void SetPropertyBlock(MaterialPropertyBlock properties)

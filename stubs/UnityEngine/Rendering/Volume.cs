@@ -12,14 +12,8 @@ namespace UnityEngine.Rendering
         public float weight = 1f;
         public bool isGlobal = true;
 
-        VolumeProfile _profile;
-
-        // The stand-in does not clone: profile is the one set here, else the shared profile.
-        public VolumeProfile profile
-        {
-            get => _profile != null ? _profile : sharedProfile;
-            set => _profile = value;
-        }
+        // The stand-in does not clone: profile is the shared profile.
+        public VolumeProfile profile => sharedProfile;
     }
 
     public class VolumeProfile : ScriptableObject

@@ -210,11 +210,7 @@ namespace UnityEngine.EventSystems
         static readonly List<EventSystem> s_Systems = new List<EventSystem>();
         static EventSystem s_Current;
 
-        public static EventSystem current
-        {
-            get => s_Current;
-            set => s_Current = value;
-        }
+        public static EventSystem current => s_Current;
 
         public BaseInputModule currentInputModule { get; private set; }
 
@@ -265,7 +261,6 @@ namespace UnityEngine.EventSystems
                 if (g == null || !g.raycastTarget || !g.isActiveAndEnabled) continue;
                 RectTransform rt = g.rectTransform;
                 if (rt == null || !rt.ScreenRect.Contains(pos)) continue;
-                if (BlockedByGroup(g.transform)) continue;
                 found.Add((g, DrawKey(g.transform)));
             }
             found.Sort((a, b) => CompareKeys(b.key, a.key));
@@ -279,22 +274,6 @@ namespace UnityEngine.EventSystems
                     depth = found[i].key.Count,
                     screenPosition = pos,
                 });
-        }
-
-        static bool BlockedByGroup(Transform t)
-        {
-            for (; t != null; t = t.parent)
-            {
-                bool stop = false;
-                foreach (CanvasGroup cg in t.GetComponents<CanvasGroup>())
-                {
-                    if (!cg.enabled) continue;
-                    if (!cg.blocksRaycasts) return true;
-                    if (cg.ignoreParentGroups) stop = true;
-                }
-                if (stop) return false;
-            }
-            return false;
         }
 
         // Draw order: roots by creation, then sibling indices down the hierarchy; later draws on top.

@@ -13,24 +13,7 @@ namespace UnityEngine.UI
 
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
 
-        /// <summary>False when this control or an enclosing CanvasGroup is not interactable.</summary>
-        public virtual bool IsInteractable() => m_Interactable && GroupsAllowInteraction();
-
-        bool GroupsAllowInteraction()
-        {
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                bool stop = false;
-                foreach (CanvasGroup cg in t.GetComponents<CanvasGroup>())
-                {
-                    if (!cg.enabled) continue;
-                    if (!cg.interactable) return false;
-                    if (cg.ignoreParentGroups) stop = true;
-                }
-                if (stop) break;
-            }
-            return true;
-        }
+        public virtual bool IsInteractable() => m_Interactable;
 
         public virtual void OnPointerDown(PointerEventData eventData) { }
         public virtual void OnPointerUp(PointerEventData eventData) { }
@@ -44,7 +27,7 @@ namespace UnityEngine.UI
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
 
         [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-        public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+        public ButtonClickedEvent onClick => m_OnClick;
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {

@@ -17,7 +17,7 @@ namespace TMPro
         public class OptionData
         {
             [SerializeField] string m_Text;
-            public string text { get => m_Text; set => m_Text = value; }
+            public string text => m_Text;
             public OptionData() { }
             public OptionData(string text) { m_Text = text; }
         }
@@ -59,7 +59,6 @@ namespace TMPro
             captionText.text = data != null && data.text != null ? data.text : "";
         }
 
-        public void AddOptions(List<OptionData> newOptions) { m_Options.AddRange(newOptions); RefreshShownValue(); }
         public void AddOptions(List<string> newOptions)
         {
             foreach (string s in newOptions) m_Options.Add(new OptionData(s));
