@@ -27,26 +27,15 @@ namespace UnityEngine
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            switch (mode)
-            {
-                case ForceMode.Force: _accel += force / _mass; break;
-                case ForceMode.Acceleration: _accel += force; break;
-                case ForceMode.Impulse: _deltaV += force / _mass; break;
-                case ForceMode.VelocityChange: _deltaV += force; break;
-            }
-        }
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) => Add(force, mode, ref _accel, ref _deltaV);
+        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => Add(torque, mode, ref _angAccel, ref _deltaW);
 
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
+        // Force and Impulse are divided by the mass; Acceleration and VelocityChange are not.
+        void Add(Vector3 v, ForceMode mode, ref Vector3 accel, ref Vector3 delta)
         {
-            switch (mode)
-            {
-                case ForceMode.Force: _angAccel += torque / _mass; break;
-                case ForceMode.Acceleration: _angAccel += torque; break;
-                case ForceMode.Impulse: _deltaW += torque / _mass; break;
-                case ForceMode.VelocityChange: _deltaW += torque; break;
-            }
+            if (mode == ForceMode.Force || mode == ForceMode.Impulse) v /= _mass;
+            if (mode == ForceMode.Force || mode == ForceMode.Acceleration) accel += v;
+            else delta += v;
         }
 
         /// Force at a world point: the force plus its torque about the centre of mass.

@@ -8,7 +8,7 @@
 //                 (the damper term capped at what stops dc/dt for the wheel's mass share in one step)
 //                 along the body's up, applied at the wheel (force + torque about the centre of mass);
 //                 targetPosition 1 = fully extended, 0 = fully compressed; dc/dt from the body's point velocity.
-//   drive         motorTorque / radius along the wheel's forward (body forward turned by steerAngle);
+//   drive         motorTorque / radius along the body's forward;
 //   brake         opposes the rolling speed: min(brakeTorque / radius, mass share * |speed| / dt);
 //                 (drive + brake) is capped by forwardFriction.stiffness * F;
 //   sideways      opposes sideways slip (half of the mass share's slip per step), capped by sidewaysFriction.stiffness * F.
@@ -51,7 +51,7 @@ namespace UnityEngine
             return (rb != null ? rb.transform : transform).up;
         }
 
-        /// Wheel centre on its suspension ray (at the contact, or fully extended in the air) and its rotation (steer, then spin).
+        /// Wheel centre on its suspension ray (at the contact, or fully extended in the air) and its rotation (the body turned by the spin).
         public void GetWorldPose(out Vector3 pos, out Quaternion quat)
         {
             pos = Origin - BodyUp() * (_grounded ? _extension : _suspensionDistance);
