@@ -37,7 +37,7 @@ namespace JamGame.Tests
             Application.Quit(); // OnApplicationQuit saves
 
             string prefs = File.ReadAllText(PrefsFile);
-            string saved = JsonDocument.Parse(prefs).RootElement.GetProperty("strings").GetProperty(GameSettings.PrefsKey).GetString();
+            string saved = JsonDocument.Parse(prefs).RootElement.GetProperty(GameSettings.PrefsKey).GetString();
             Assert.Contains("\"musicVolume\":0.25", saved);
 
             // The next run starts in another window but reads the save from disk and applies it.
