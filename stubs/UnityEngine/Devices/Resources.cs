@@ -11,15 +11,13 @@ namespace UnityEngine
 {
     public static class Resources
     {
-        /// <summary>Folder the assets are read from; null means AppContext.BaseDirectory/Resources.</summary>
-
         static readonly Dictionary<string, Object> Cache = new Dictionary<string, Object>();
 
+        /// <summary>The game's Resources folder, copied beside the running assembly.</summary>
         static string Root => Path.Combine(AppContext.BaseDirectory, "Resources");
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 
-        public static Object Load(string path) => Load(path, typeof(Object));
 
         /// <summary>Returns null (no exception) when no asset of that type is at the path.</summary>
         public static Object Load(string path, Type systemTypeInstance)
