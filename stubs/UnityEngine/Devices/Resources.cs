@@ -18,7 +18,6 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 
-
         /// <summary>Returns null (no exception) when no asset of that type is at the path.</summary>
         public static Object Load(string path, Type systemTypeInstance)
         {
