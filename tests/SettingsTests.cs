@@ -271,7 +271,7 @@ namespace JamGame.Tests
             // At start, after 2 s and 4 s, and after 6 s while paused.
             var samples = lines.Where(l => l.Contains(" | FPS: ")).ToArray();
             Assert.Equal(4, samples.Length);
-            Assert.Contains(" | FPS: 4.0 | MainThread: 250.00 ms | CPU frame: 0.00 ms | GPU frame: 0.00 ms | SysMem: ", samples[1]);
+            Assert.Matches(@" \| FPS: 4\.0 \| MainThread: \d+\.\d\d ms \| CPU frame: 0\.00 ms \| GPU frame: 0\.00 ms \| SysMem: ", samples[1]);
             Assert.DoesNotContain(" GC: 0.0 MB", samples[1]);
             Assert.Contains(" | Texture: 0.0 MB | Settings: Quality=5, VSync=True, FpsCap=0, AA=2, Tess=0, Res=1280x720, Mode=2, FOV=scene, Sens=scene", samples[3]);
         }

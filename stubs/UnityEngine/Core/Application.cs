@@ -34,11 +34,12 @@ namespace UnityEngine
 
         public static void OpenURL(string url) => Debug.Log("[Application] OpenURL " + url);
 
+        /// <summary>Ends the run at the end of the current frame (at once outside a frame).</summary>
         public static void Quit()
         {
             if (isQuitting) return;
             isQuitting = true;
-            PlayerLoop.Quit();
+            if (!PlayerLoop.InFrame) PlayerLoop.Quit();
         }
 
         internal static void Emit(string message, LogType type) => logMessageReceived?.Invoke(message, "", type);

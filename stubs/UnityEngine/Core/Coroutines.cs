@@ -12,6 +12,7 @@ namespace UnityEngine
         internal MonoBehaviour Owner;
         internal readonly Stack<IEnumerator> Stack = new Stack<IEnumerator>();
         internal object Waiting;
+        internal float Until;
         internal int Frame;
         internal bool Done;
     }
@@ -19,14 +20,12 @@ namespace UnityEngine
     public sealed class WaitForSeconds : YieldInstruction
     {
         internal readonly float Seconds;
-        internal float Until;
         public WaitForSeconds(float seconds) { Seconds = seconds; }
     }
 
     public class WaitForSecondsRealtime
     {
         internal readonly float Seconds;
-        internal float Until;
         public WaitForSecondsRealtime(float time) { Seconds = time; }
     }
 }

@@ -12,23 +12,23 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
-        [NonSerialized] internal List<Delegate> _listeners = new List<Delegate>();
+        [NonSerialized] readonly List<Delegate> _listeners = new List<Delegate>();
         internal void Add(Delegate d) => _listeners.Add(d);
-        internal void Remove(Delegate d) { int i = _listeners?.LastIndexOf(d) ?? -1; if (i >= 0) _listeners.RemoveAt(i); }
-        internal Delegate[] Snapshot() => (_listeners ??= new List<Delegate>()).ToArray();
+        internal void Remove(Delegate d) { int i = _listeners.LastIndexOf(d); if (i >= 0) _listeners.RemoveAt(i); }
+        internal Delegate[] Snapshot() => _listeners.ToArray();
     }
 
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
-        public void AddListener(UnityAction call) => (_listeners ??= new List<Delegate>()).Add(call);
+        public void AddListener(UnityAction call) => Add(call);
         public void Invoke() { foreach (Delegate d in Snapshot()) ((UnityAction)d)(); }
     }
 
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0> call) => (_listeners ??= new List<Delegate>()).Add(call);
+        public void AddListener(UnityAction<T0> call) => Add(call);
         public void RemoveListener(UnityAction<T0> call) => Remove(call);
         public void Invoke(T0 arg0) { foreach (Delegate d in Snapshot()) ((UnityAction<T0>)d)(arg0); }
     }

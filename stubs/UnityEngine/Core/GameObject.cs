@@ -66,7 +66,6 @@ namespace UnityEngine
 
         internal Component AddComponentRaw(Type type)
         {
-            if (type == typeof(RectTransform)) return AddComponent(type);
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
             _components.Add(c);
@@ -102,7 +101,7 @@ namespace UnityEngine
             return null;
         }
         public T[] GetComponents<T>() => _components.Where(c => !c._destroyed && c is T).Cast<T>().ToArray();
-        public T GetComponentInParent<T>(bool includeInactive = false) => _transform.InParent<T>();
+        public T GetComponentInParent<T>(bool includeInactive = false) => _transform.InParent<T>(includeInactive);
         public T GetComponentInChildren<T>(bool includeInactive = false) => _transform.InChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _transform.AllInChildren<T>(includeInactive);
 

@@ -52,17 +52,25 @@ namespace UnityEngine
             using (PlayerLoop.Building()) build();
         }
 
+        static int _scannedAssemblies;
+        static List<MethodInfo> _initializers;
+
         static void RunInitializers(RuntimeInitializeLoadType type)
         {
             var referenced = Assembly.GetEntryAssembly()?.GetReferencedAssemblies() ?? new AssemblyName[0];
             foreach (AssemblyName name in referenced) { try { Assembly.Load(name); } catch (Exception) { } }
-            var methods = AppDomain.CurrentDomain.GetAssemblies()
-                .Where(a => !a.IsDynamic && a.GetReferencedAssemblies().Any(r => r.Name == typeof(Object).Assembly.GetName().Name))
-                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
-                .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                .Where(m => m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()?.loadType == type)
-                .OrderBy(m => m.DeclaringType.FullName).ThenBy(m => m.Name);
-            foreach (MethodInfo m in methods)
+            Assembly[] loaded = AppDomain.CurrentDomain.GetAssemblies();
+            if (_initializers == null || _scannedAssemblies != loaded.Length)
+            {
+                _scannedAssemblies = loaded.Length;
+                _initializers = loaded
+                    .Where(a => !a.IsDynamic && a.GetReferencedAssemblies().Any(r => r.Name == typeof(Object).Assembly.GetName().Name))
+                    .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
+                    .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    .Where(m => m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute)))
+                    .OrderBy(m => m.DeclaringType.FullName).ThenBy(m => m.Name).ToList();
+            }
+            foreach (MethodInfo m in _initializers.Where(m => m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>().loadType == type))
             {
                 try { m.Invoke(null, null); }
                 catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
@@ -73,9 +81,9 @@ namespace UnityEngine
         public static void Frame(float dt = 1f / 60f)
         {
             if (HasQuit) return;
-            SceneManager.LoadPending();
             PlayerLoop.Frame(dt, StepPhysicsHook);
-            SceneManager.LoadPending();
+            if (HasQuit) PlayerLoop.Quit();
+            else SceneManager.LoadPending();
         }
 
         /// <summary>Plays frames of dt until seconds have passed or the game quit.</summary>

@@ -1,5 +1,6 @@
 // Stand-in for Unity's Input (UnityEngine): keys, mouse buttons, mouse position and the
-// Horizontal/Vertical/Mouse X/Mouse Y axes, all given by the host a frame at a time.
+// Horizontal/Vertical/Mouse X/Mouse Y axes, all given by the host a frame at a time. GetAxis is
+// GetAxisRaw: the keyboard axes jump to -1/0/1 without Unity's smoothing.
 using System.Collections.Generic;
 
 namespace UnityEngine

@@ -35,11 +35,9 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public static implicit operator bool(Object o) => !IsNull(o);
 
-        public static void Destroy(Object obj) => Destroy(obj, 0f);
-        public static void Destroy(Object obj, float t)
+        public static void Destroy(Object obj)
         {
-            if (IsNull(obj)) return;
-            PlayerLoop.QueueDestroy(obj);
+            if (!IsNull(obj)) PlayerLoop.QueueDestroy(obj);
         }
         public static void DestroyImmediate(Object obj)
         {
@@ -52,22 +50,11 @@ namespace UnityEngine
             if (go != null) go.transform.root.gameObject._keepOnLoad = true;
         }
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
-
-        public static Object Instantiate(Object original)
+        /// <summary>Copies a prefab GameObject (the kind the scripts instantiate).</summary>
+        public static T Instantiate<T>(T original) where T : Object
         {
-            if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-            if (original is GameObject go) return Cloner.CloneGameObject(go);
-            if (original is Component comp)
-            {
-                GameObject clone = Cloner.CloneGameObject(comp.gameObject);
-                int index = comp.gameObject._components.IndexOf(comp);
-                return clone._components[index];
-            }
-            var copy = (Object)original.MemberwiseClone();
-            typeof(Object).GetField(nameof(_id), BindingFlags.Instance | BindingFlags.NonPublic).SetValue(copy, ++_nextId);
-            copy._name = original.name + "(Clone)";
-            return copy;
+            if (!(original is GameObject go) || IsNull(go)) throw new ArgumentException("The Object you want to instantiate is null or not a GameObject.");
+            return (T)(Object)Cloner.CloneGameObject(go);
         }
 
         public static T FindFirstObjectByType<T>() where T : Object

@@ -15,7 +15,7 @@ namespace UnityEngine
         static readonly List<Coroutine> Coroutines = new List<Coroutine>();
         static readonly List<Object> PendingDestroy = new List<Object>();
         static readonly List<MonoBehaviour> PendingWake = new List<MonoBehaviour>();
-        static readonly Dictionary<(Type, string), MethodInfo> Methods = new Dictionary<(Type, string), MethodInfo>();
+        static readonly Dictionary<(Type, string, int), MethodInfo> Methods = new Dictionary<(Type, string, int), MethodInfo>();
         static int _building, _serial;
         internal static bool InFrame;
 
@@ -93,10 +93,10 @@ namespace UnityEngine
         internal static void ActiveChanged(GameObject go, bool active)
         {
             var list = new List<MonoBehaviour>();
-            CollectBehaviours(go.transform, list);
+            Collect(go.transform, list, true);
             if (active)
             {
-                if (_building > 0) { PendingWake.AddRange(list.Where(b => !b._awoken)); return; }
+                if (_building > 0) { PendingWake.AddRange(list); return; }
                 foreach (MonoBehaviour mb in list) Wake(mb);
             }
             else
@@ -113,11 +113,13 @@ namespace UnityEngine
             }
         }
 
-        static void CollectBehaviours(Transform t, List<MonoBehaviour> list)
+        /// <summary>The scripts of t and its children; with activeOnly, children switched off
+        /// themselves are left out (their scripts did not change state with t).</summary>
+        static void Collect(Transform t, List<MonoBehaviour> list, bool activeOnly)
         {
-            if (!t.gameObject._activeSelf) return;
             foreach (Component c in t.gameObject._components.ToArray()) if (c is MonoBehaviour mb && !mb._destroyed) list.Add(mb);
-            foreach (Transform child in t._children.ToArray()) CollectBehaviours(child, list);
+            foreach (Transform child in t._children.ToArray())
+                if (!activeOnly || child.gameObject._activeSelf) Collect(child, list, activeOnly);
         }
 
         // ------------------------------------------------------------------ destroy
@@ -154,19 +156,13 @@ namespace UnityEngine
         {
             if (go._destroyed) return;
             var all = new List<MonoBehaviour>();
-            CollectAll(go.transform, all);
+            Collect(go.transform, all, false);
             foreach (MonoBehaviour mb in all)
                 if (mb._enableCalled && !mb._destroyed) { mb._enableCalled = false; Call(mb, "OnDisable"); }
             foreach (MonoBehaviour mb in all) Retire(mb, false);
             MarkDestroyed(go.transform);
             go.transform._parent?._children.Remove(go.transform);
             go.transform._parent = null;
-        }
-
-        static void CollectAll(Transform t, List<MonoBehaviour> list)
-        {
-            foreach (Component c in t.gameObject._components) if (c is MonoBehaviour mb) list.Add(mb);
-            foreach (Transform child in t._children) CollectAll(child, list);
         }
 
         static void MarkDestroyed(Transform t)
@@ -198,12 +194,12 @@ namespace UnityEngine
         // ------------------------------------------------------------------ messages
         static MethodInfo Find(Type type, string name, int args)
         {
-            if (Methods.TryGetValue((type, name + args), out MethodInfo cached)) return cached;
+            if (Methods.TryGetValue((type, name, args), out MethodInfo cached)) return cached;
             MethodInfo found = null;
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && found == null; t = t.BaseType)
                 found = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                     .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == args);
-            Methods[(type, name + args)] = found;
+            Methods[(type, name, args)] = found;
             return found;
         }
 
@@ -242,32 +238,38 @@ namespace UnityEngine
                 if (mb._started && Runs(mb)) Call(mb, message);
         }
 
+        /// <summary>The end of the run: OnApplicationQuit on every woken script, then every object
+        /// goes with its OnDisable/OnDestroy.</summary>
         internal static void Quit()
         {
             foreach (MonoBehaviour mb in Behaviours.ToArray())
-                if (!mb._destroyed) Call(mb, "OnApplicationQuit");
+                if (mb._awoken && !mb._destroyed) Call(mb, "OnApplicationQuit");
+            DestroyAll(false);
         }
 
         // ------------------------------------------------------------------ frame
         static float _fixedAccumulator;
 
+        /// <summary>How long the last frame's work took on this machine, in nanoseconds.</summary>
+        internal static long LastFrameNanoseconds;
+
         internal static void Frame(float dt, Action<float> physicsStep)
         {
             InFrame = true;
+            long started = System.Diagnostics.Stopwatch.GetTimestamp();
             try
             {
                 Time.BeginFrame(dt);
                 Input.BeginFrame();
-                RunStarts();
                 _fixedAccumulator += Time.deltaTime;
                 while (Time.timeScale > 0f && _fixedAccumulator >= Time.fixedDeltaTime - 1e-6f)
                 {
                     _fixedAccumulator -= Time.fixedDeltaTime;
+                    RunStarts();
                     Time.BeginFixed();
                     Broadcast("FixedUpdate");
                     physicsStep(Time.fixedDeltaTime);
                     Time.EndFixed();
-                    RunStarts();
                 }
                 RunStarts();
                 Broadcast("Update");
@@ -275,7 +277,11 @@ namespace UnityEngine
                 Broadcast("LateUpdate");
                 FlushDestroy();
             }
-            finally { InFrame = false; }
+            finally
+            {
+                InFrame = false;
+                LastFrameNanoseconds = (long)System.Diagnostics.Stopwatch.GetElapsedTime(started).TotalNanoseconds;
+            }
         }
 
         internal static void Reset()
@@ -326,8 +332,8 @@ namespace UnityEngine
                 if (!moved) { co.Stack.Pop(); continue; }
                 object current = top.Current;
                 if (current is IEnumerator nested) { co.Stack.Push(nested); continue; }
-                if (current is WaitForSeconds w) w.Until = Time.time + w.Seconds;
-                if (current is WaitForSecondsRealtime r) r.Until = Time.unscaledTime + r.Seconds;
+                if (current is WaitForSeconds w) co.Until = Time.time + w.Seconds;
+                if (current is WaitForSecondsRealtime r) co.Until = Time.unscaledTime + r.Seconds;
                 co.Waiting = current;
                 return;
             }
@@ -336,12 +342,14 @@ namespace UnityEngine
 
         static bool Ready(Coroutine co)
         {
+            // Whatever it waits for, a coroutine resumes no earlier than the next frame.
+            if (co.Frame == Time.frameCount) return false;
             switch (co.Waiting)
             {
-                case WaitForSeconds w: return Time.time >= w.Until - 1e-5f;
-                case WaitForSecondsRealtime r: return Time.unscaledTime >= r.Until - 1e-5f;
+                case WaitForSeconds _: return Time.time >= co.Until - 1e-5f;
+                case WaitForSecondsRealtime _: return Time.unscaledTime >= co.Until - 1e-5f;
                 case Coroutine other: return other.Done;
-                default: return co.Frame < Time.frameCount;
+                default: return true;
             }
         }
 

@@ -122,10 +122,11 @@ namespace UnityEngine
             other._localScale = _localScale;
         }
 
-        internal T InParent<T>()
+        internal T InParent<T>(bool includeInactive)
         {
             for (Transform t = this; t != null; t = t._parent)
             {
+                if (!includeInactive && !t.gameObject.activeInHierarchy) continue;
                 object c = t.gameObject.GetComponent(typeof(T));
                 if (c != null) return (T)c;
             }
@@ -133,8 +134,15 @@ namespace UnityEngine
         }
         internal T InChildren<T>(bool includeInactive)
         {
-            T[] all = AllInChildren<T>(includeInactive);
-            return all.Length > 0 ? all[0] : default;
+            if (!includeInactive && !gameObject.activeInHierarchy) return default;
+            object own = gameObject.GetComponent(typeof(T));
+            if (own != null) return (T)own;
+            foreach (Transform child in _children)
+            {
+                T found = child.InChildren<T>(includeInactive);
+                if (found != null) return found;
+            }
+            return default;
         }
         internal T[] AllInChildren<T>(bool includeInactive)
         {

@@ -42,7 +42,7 @@ namespace Unity.Profiling
             "GC Used Memory" => GC.GetTotalMemory(false),
             "GC Reserved Memory" => GC.GetGCMemoryInfo().HeapSizeBytes,
             "System Used Memory" => WorkingSet(),
-            "CPU Main Thread Frame Time" => (long)(Time.unscaledDeltaTime * 1e9),
+            "CPU Main Thread Frame Time" => PlayerLoop.LastFrameNanoseconds,
             _ => 0,
         };
 
