@@ -84,7 +84,7 @@ namespace JamGame.Tests
             Host.Frame();
             Host.Press(KeyCode.Alpha2);
             RightClick();
-            var preview = Private<LineRenderer>(WireBuilder.Instance, "_previewLine");
+            var preview = System.Array.Find(Object.FindObjectsByType<LineRenderer>(FindObjectsSortMode.None), l => l.name == "WirePreview");
             Assert.Equal(outPort.position, preview.GetPosition(0));
             Assert.Equal(1.59f, preview.GetPosition(1).z, 3); // the aimed point on the glass
             Assert.Equal(new Color(1f, 0.2f, 0.2f), preview.sharedMaterial.GetColor("_UnlitColor"));

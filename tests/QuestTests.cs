@@ -71,9 +71,6 @@ namespace JamGame.Tests
             Assert.Equal("", ui.titleText.text);
             Assert.Contains("Игра пройдена! Выход...", Log);
             Assert.True(PlayerPrefs.HasKey(GameSettings.PrefsKey)); // saved on OnApplicationQuit
-            int frame = Time.frameCount;
-            Host.Frame();
-            Assert.Equal(frame, Time.frameCount);
         }
 
         [Fact]

@@ -145,6 +145,7 @@ namespace JamGame.Tests
             Assert.True(Locked(fps)); // until the view is back at the eyes
             Host.Play(0.6f);
             Assert.False(Locked(fps) || op.viewCamera.enabled);
+            Assert.True(fps.cameraTransform.GetComponent<Camera>().enabled);
         }
 
         // Yaw and boom hinges at the rover's front, the tip 1 m along the boom, one finger.

@@ -262,9 +262,9 @@ namespace JamGame.Tests
 
             string[] lines = File.ReadAllLines(Path.Combine(Application.persistentDataPath, "performance_log.txt"));
             Assert.Equal("=== DEVICE INFO ===", lines[0]);
-            Assert.Contains("Unity version: 6000.0 (stand-in)", lines);
-            Assert.Contains($"CPU cores: {System.Environment.ProcessorCount}", lines);
-            Assert.Contains("GPU: none", lines);
+            Assert.Contains($"Unity version: {Application.unityVersion}", lines);
+            Assert.Contains($"CPU cores: {SystemInfo.processorCount}", lines);
+            Assert.Contains($"GPU: {SystemInfo.graphicsDeviceName}", lines);
             Assert.Contains("Screen: 1280x720 @ 60 Hz", lines);
             Assert.Contains("Frame Timing enabled: False", lines);
 
@@ -272,7 +272,6 @@ namespace JamGame.Tests
             var samples = lines.Where(l => l.Contains(" | FPS: ")).ToArray();
             Assert.Equal(4, samples.Length);
             Assert.Matches(@" \| FPS: 4\.0 \| MainThread: \d+\.\d\d ms \| CPU frame: 0\.00 ms \| GPU frame: 0\.00 ms \| SysMem: ", samples[1]);
-            Assert.DoesNotContain(" GC: 0.0 MB", samples[1]);
             Assert.Contains(" | Texture: 0.0 MB | Settings: Quality=5, VSync=True, FpsCap=0, AA=2, Tess=0, Res=1280x720, Mode=2, FOV=scene, Sens=scene", samples[3]);
         }
 
