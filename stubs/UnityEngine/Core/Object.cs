@@ -128,7 +128,7 @@ namespace UnityEngine
             if (value == null || depth > 8) return value;
             if (value is Object o) return map.TryGetValue(o, out Object mapped) ? mapped : o;
             Type t = value.GetType();
-            if (t.IsPrimitive || t.IsEnum || value is string || t.IsValueType) return value;
+            if (t.IsValueType || value is string) return value;
             if (value is Array array)
             {
                 Array copy = Array.CreateInstance(t.GetElementType(), array.Length);

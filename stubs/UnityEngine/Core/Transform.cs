@@ -133,13 +133,15 @@ namespace UnityEngine
             return default;
         }
         internal T InChildren<T>(bool includeInactive)
+            => includeInactive || gameObject.activeInHierarchy ? First<T>(this, includeInactive) : default;
+        static T First<T>(Transform t, bool includeInactive)
         {
-            if (!includeInactive && !gameObject.activeInHierarchy) return default;
-            object own = gameObject.GetComponent(typeof(T));
+            object own = t.gameObject.GetComponent(typeof(T));
             if (own != null) return (T)own;
-            foreach (Transform child in _children)
+            foreach (Transform child in t._children)
             {
-                T found = child.InChildren<T>(includeInactive);
+                if (!includeInactive && !child.gameObject._activeSelf) continue;
+                T found = First<T>(child, includeInactive);
                 if (found != null) return found;
             }
             return default;
@@ -147,14 +149,14 @@ namespace UnityEngine
         internal T[] AllInChildren<T>(bool includeInactive)
         {
             var list = new List<T>();
-            Collect(this, list, includeInactive);
+            if (includeInactive || gameObject.activeInHierarchy) Collect(this, list, includeInactive);
             return list.ToArray();
         }
         static void Collect<T>(Transform t, List<T> list, bool includeInactive)
         {
-            if (!includeInactive && !t.gameObject.activeInHierarchy) return;
             list.AddRange(t.gameObject.GetComponents<T>());
-            foreach (Transform c in t._children) Collect(c, list, includeInactive);
+            foreach (Transform c in t._children)
+                if (includeInactive || c.gameObject._activeSelf) Collect(c, list, includeInactive);
         }
     }
 
