@@ -5,7 +5,7 @@ using Xunit;
 
 namespace JamGame.Tests
 {
-    public class PlayerTests : EngineTest
+    public class BuildTests : EngineTest
     {
         [Fact]
         public void PlayerWalksLooksAndInteracts()
