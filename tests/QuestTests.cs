@@ -252,7 +252,7 @@ namespace JamGame.Tests
         public void FearSpikeHoldsThenFallsAndSustainedFearRises()
         {
             FearController fear = null;
-            AudioSource heart = null;
+            AudioSource heart = null, breath = null;
             var profile = ScriptableObject.CreateInstance<VolumeProfile>();
             Vignette vignette = profile.Add<Vignette>();
             ChromaticAberration chroma = profile.Add<ChromaticAberration>();
@@ -267,6 +267,8 @@ namespace JamGame.Tests
                 fear = Obj("Fear").AddComponent<FearController>();
                 Set(fear, "targetVolume", volume);
                 Set(fear, "heartbeatSource", heart);
+                breath = Obj("Breathing").AddComponent<AudioSource>();
+                Set(fear, "breathingSource", breath);
             });
             Host.Frame();
             Assert.Equal((0.15f, 0f, 0.2f), (vignette.intensity.value, chroma.intensity.value, grain.intensity.value));
@@ -278,6 +280,7 @@ namespace JamGame.Tests
             Assert.Equal(0.32f, chroma.intensity.value, 3);
             Assert.Equal(0.52f, grain.intensity.value, 3);
             Assert.Equal(0.5f / 0.7f * 0.8f, heart.volume, 3);
+            Assert.Equal(heart.volume, breath.volume);
             Assert.True(heart.isPlaying);
             Assert.Contains("[AudioSource] play tick volume 0.57", Log);
             Host.Play(1.4f);

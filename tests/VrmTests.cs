@@ -158,6 +158,11 @@ namespace JamGame.Tests
             other.position += Vector3.forward;
             Host.Play(2f);
             AssertNear(new Vector3(3f, 1.5f, 3f), follow.transform.position);
+
+            // Without the start offset the `offset` field places the camera.
+            follow.useInitialOffset = false;
+            Host.Play(2f);
+            AssertNear(other.position + follow.offset, follow.transform.position);
         }
 
         [Fact]
