@@ -254,6 +254,10 @@ namespace JamGame.Tests
             Assert.Equal((1600, 900), (Screen.width, Screen.height));
             Assert.True(SettingsMenuUI.IsOpen); // the same Esc does not close the screen
             Host.Frame();
+            Pick(0, 4);
+            Click(600, Row(1));
+            Click(960, 220); // Revert
+            Assert.Equal((1600, 900, false), (Screen.width, Screen.height, menu.confirmDialog.activeSelf));
 
             menu.confirmDialog = null;
             Pick(1, 0);
