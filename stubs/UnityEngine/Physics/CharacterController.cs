@@ -8,8 +8,7 @@ namespace UnityEngine
 {
     public class CharacterController : Collider
     {
-        float _height = 2f;
-        float _radius = 0.5f;
+        const float Height = 2f, Radius = 0.5f;
         Vector3 _center;
         bool _grounded;
 
@@ -20,8 +19,8 @@ namespace UnityEngine
         internal void Capsule(out Vector3 a, out Vector3 b, out float r)
         {
             Vector3 s = transform.lossyScale;
-            r = Math.Abs(_radius) * Math.Max(Math.Abs(s.x), Math.Abs(s.z));
-            float half = Math.Max(0f, Math.Abs(_height * s.y) * 0.5f - r);
+            r = Radius * Math.Max(Math.Abs(s.x), Math.Abs(s.z));
+            float half = Math.Max(0f, Height * Math.Abs(s.y) * 0.5f - r);
             Vector3 c = transform.TransformPoint(_center);
             a = c - Vector3.up * half;
             b = c + Vector3.up * half;
@@ -55,35 +54,36 @@ namespace UnityEngine
 
             var solids = new List<Collider>();
             foreach (Collider c in Object.FindObjectsByType<Collider>(FindObjectsSortMode.None))
-                if (c != this && c.IsLive && !c.isTrigger && !(c is WheelCollider) && c.gameObject != gameObject)
+                if (c.IsSolid() && c.gameObject != gameObject)
                     solids.Add(c);
 
-            Capsule(out _, out _, out float radius);
+            // The capsule's spheres, taken again whenever the controller has moved.
+            var centers = new List<Vector3>();
+            float radius = GetSpheres(centers);
             float distance = motion.magnitude;
             int steps = Math.Min(200, Math.Max(1, (int)Math.Ceiling(distance / Math.Max(0.01f, radius * 0.5f))));
             Vector3 step = motion / steps;
             CollisionFlags flags = CollisionFlags.None;
             var hits = new List<ControllerColliderHit>();
             var touched = new HashSet<Collider>();
-            var centers = new List<Vector3>();
 
             for (int s = 0; s < steps; s++)
             {
                 transform.position += step;
+                centers.Clear(); GetSpheres(centers);
                 for (int iter = 0; iter < 4; iter++)
                 {
                     bool pushed = false;
                     foreach (Collider c in solids)
                     {
-                        centers.Clear();
-                        float r = GetSpheres(centers);
                         float bestDepth = 0f; Vector3 bestN = Vector3.zero;
                         foreach (Vector3 center in centers)
-                            if (c.SpherePush(center, r, out Vector3 n, out float depth, out _) && depth > bestDepth)
+                            if (c.SpherePush(center, radius, out Vector3 n, out float depth, out _) && depth > bestDepth)
                             { bestDepth = depth; bestN = n; }
                         if (bestDepth <= 0f) continue;
 
                         transform.position += bestN * bestDepth;
+                        centers.Clear(); GetSpheres(centers);
                         pushed = true;
                         // The rest of the motion no longer goes into this surface (slides along it).
                         float into = Vector3.Dot(step, bestN);

@@ -5,7 +5,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    /// Base collider. A bare Collider (e.g. added through [RequireComponent(typeof(Collider))]) has no shape.
+    /// Base collider (abstract: asking GameObject.AddComponent for a bare Collider, e.g. through
+    /// [RequireComponent(typeof(Collider))], adds a BoxCollider).
     public abstract class Collider : Component
     {
         bool _enabled = true;
@@ -18,6 +19,9 @@ namespace UnityEngine
         /// Enabled, not destroyed, on an active GameObject.
         internal bool IsLive => this != null && _enabled && gameObject != null && gameObject.activeInHierarchy;
 
+        /// For colliders from Object.FindObjectsByType (not destroyed, on active objects): enabled, not a wheel, and not a trigger unless orTrigger.
+        internal bool IsSolid(bool orTrigger = false) => _enabled && (orTrigger || !_isTrigger) && !(this is WheelCollider);
+
         /// Ray (unit direction d) against the shape grown by `inflate`; inside = the ray starts within it.
         internal virtual bool RayShape(Vector3 o, Vector3 d, float inflate, out float t, out Vector3 n, out bool inside)
         {
@@ -26,11 +30,7 @@ namespace UnityEngine
         }
 
         /// Sphere against this shape: n points out of this shape, depth is how far the sphere must move along n.
-        internal virtual bool SpherePush(Vector3 c, float r, out Vector3 n, out float depth, out Vector3 point)
-        {
-            n = Vector3.up; depth = 0f; point = c;
-            return false;
-        }
+        internal abstract bool SpherePush(Vector3 c, float r, out Vector3 n, out float depth, out Vector3 point);
 
         internal virtual bool TryGetBox(out OrientedBox box)
         {
@@ -40,8 +40,6 @@ namespace UnityEngine
 
         /// Round shapes describe themselves as a row of spheres (one for a sphere, several for a capsule).
         internal virtual float GetSpheres(List<Vector3> centers) => 0f;
-
-        internal static float MaxAbs(Vector3 s) => Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
 
         /// Whether two collider shapes overlap (box vs box by separating axes, otherwise sphere rows vs shape).
         internal static bool Overlaps(Collider a, Collider b)
@@ -92,10 +90,12 @@ namespace UnityEngine
 
     public class SphereCollider : Collider
     {
-        float _radius = 0.5f;
+        const float Radius = 0.5f;
 
         internal Vector3 WorldCenter => transform.position;
-        internal float WorldRadius => Math.Abs(_radius) * MaxAbs(transform.lossyScale);
+        internal float WorldRadius => Radius * MaxAbs(transform.lossyScale);
+
+        static float MaxAbs(Vector3 s) => Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
 
         internal override bool RayShape(Vector3 o, Vector3 d, float inflate, out float t, out Vector3 n, out bool inside)
             => PhysicsGeometry.RaySphere(WorldCenter, WorldRadius + inflate, o, d, out t, out n, out inside);

@@ -11,23 +11,9 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
         public const int AllLayers = ~0;
 
-        internal static readonly Vector3 DefaultGravity = new Vector3(0f, -9.81f, 0f);
-        static Vector3 s_gravity = DefaultGravity;
-        static bool s_queriesHitTriggers = true;
-
-        public static Vector3 gravity => s_gravity;
-
-        internal static void ResetState()
-        {
-            s_gravity = DefaultGravity;
-            s_queriesHitTriggers = true;
-        }
+        public static Vector3 gravity { get; } = new Vector3(0f, -9.81f, 0f);
 
         // ---- Raycast ----
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Nearest(Cast(origin, direction, maxDistance, 0f, layerMask, queryTriggerInteraction, false), out _);
-
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Nearest(Cast(origin, direction, maxDistance, 0f, layerMask, queryTriggerInteraction, false), out hitInfo);
@@ -84,15 +70,10 @@ namespace UnityEngine
         // ---- Internals ----
         static List<Collider> Candidates(int layerMask, QueryTriggerInteraction q)
         {
-            bool hitTriggers = q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && s_queriesHitTriggers);
+            // Triggers are hit unless the query ignores them (queriesHitTriggers is always on here).
             var list = new List<Collider>();
             foreach (Collider c in Object.FindObjectsByType<Collider>(FindObjectsSortMode.None))
-            {
-                if (!c.IsLive || c is WheelCollider) continue;
-                if ((layerMask & (1 << c.gameObject.layer)) == 0) continue;
-                if (c.isTrigger && !hitTriggers) continue;
-                list.Add(c);
-            }
+                if (c.IsSolid(q != QueryTriggerInteraction.Ignore) && (layerMask & (1 << c.gameObject.layer)) != 0) list.Add(c);
             return list;
         }
 

@@ -18,8 +18,6 @@ namespace UnityEngine
 
     internal static class PhysicsGeometry
     {
-        static Vector3 Unit(int i) => i == 0 ? Vector3.right : i == 1 ? Vector3.up : Vector3.forward;
-
         /// Slab test in the box's frame, the box grown by `inflate`. inside = the origin starts within it (t = 0).
         public static bool RayBox(OrientedBox b, Vector3 o, Vector3 d, float inflate, out float t, out Vector3 n, out bool inside)
         {
@@ -44,7 +42,7 @@ namespace UnityEngine
             if (tmax < tmin || tmax < 0f) return false;
             if (tmin < 0f || axis < 0) { inside = true; return true; }
             t = tmin;
-            n = b.rotation * (Unit(axis) * sign);
+            n = b.Axis(axis) * sign;
             return true;
         }
 
@@ -125,7 +123,7 @@ namespace UnityEngine
                 if (pen < least) { least = pen; axis = i; }
             }
             float sign = lc[axis] >= 0f ? 1f : -1f;
-            n = b.rotation * (Unit(axis) * sign);
+            n = b.Axis(axis) * sign;
             depth = least + r;
             q[axis] = b.half[axis] * sign;
             point = b.center + b.rotation * q;

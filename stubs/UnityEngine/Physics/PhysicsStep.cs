@@ -1,7 +1,7 @@
 // Stand-in for Unity's physics simulation step (UnityEngine): the Host hooks. Each fixed step:
 // wheel forces, body integration, push-out contacts, then trigger enter/exit messages.
-using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -9,17 +9,13 @@ namespace UnityEngine
     {
         static partial void StepPhysics(float dt) => PhysicsWorld.Step(dt);
 
-        static partial void ResetPhysics()
-        {
-            Physics.ResetState();
-            PhysicsWorld.Reset();
-        }
+        static partial void ResetPhysics() => PhysicsWorld.Reset();
     }
 
     internal static class PhysicsWorld
     {
-        // (trigger, other) pairs that overlapped at the end of the last step, in the order they began.
-        static List<(Collider trigger, Collider other)> s_pairs = new List<(Collider, Collider)>();
+        // (trigger, other) pairs that overlapped at the end of the last step.
+        static HashSet<(Collider trigger, Collider other)> s_pairs = new HashSet<(Collider, Collider)>();
 
         internal static void Reset() => s_pairs.Clear();
 
@@ -28,64 +24,52 @@ namespace UnityEngine
             if (dt <= 0f) return;
             var colliders = new List<Collider>();
             foreach (Collider c in Object.FindObjectsByType<Collider>(FindObjectsSortMode.None))
-                if (c.IsLive) colliders.Add(c);
+                if (c.enabled) colliders.Add(c);
             Rigidbody[] bodies = Object.FindObjectsByType<Rigidbody>(FindObjectsSortMode.None);
 
             // Solid shapes bodies and wheels collide with (controllers and wheels are not among them).
             var solids = new List<(Collider col, Rigidbody body)>();
             foreach (Collider c in colliders)
-                if (!c.isTrigger && !(c is WheelCollider) && !(c is CharacterController))
+                if (c.IsSolid() && !(c is CharacterController))
                     solids.Add((c, c.attachedRigidbody));
 
-            var wheels = new Dictionary<Rigidbody, List<WheelCollider>>();
-            var wheelOrder = new List<Rigidbody>();
-            foreach (Collider c in colliders)
-            {
-                if (!(c is WheelCollider w)) continue;
-                Rigidbody rb = w.attachedRigidbody;
-                if (rb == null) continue;
-                if (!wheels.TryGetValue(rb, out var list)) { wheels[rb] = list = new List<WheelCollider>(); wheelOrder.Add(rb); }
-                list.Add(w);
-            }
-            foreach (Rigidbody rb in wheelOrder)
-                foreach (WheelCollider w in wheels[rb])
-                    w.Step(rb, wheels[rb].Count, dt, solids);
+            foreach (var wheels in colliders.OfType<WheelCollider>().GroupBy(w => w.attachedRigidbody))
+                if (wheels.Key != null)
+                    foreach (WheelCollider w in wheels)
+                        w.Step(wheels.Key, wheels.Count(), dt, solids);
 
             foreach (Rigidbody rb in bodies) rb.Integrate(dt);
             foreach (Rigidbody rb in bodies) rb.ResolveContacts(solids);
 
-            UpdateTriggers(colliders, bodies);
+            UpdateTriggers(colliders);
         }
 
-        static void UpdateTriggers(List<Collider> colliders, Rigidbody[] bodies)
+        static void UpdateTriggers(List<Collider> colliders)
         {
-            // Movers: every body's non-trigger colliders (wheels included), and controllers without a body.
+            // Movers: every non-trigger collider of a body (wheels included), and controllers without a body.
             var movers = new List<(Collider col, Rigidbody body)>();
-            foreach (Rigidbody rb in bodies)
-                foreach (Collider c in rb.GetComponentsInChildren<Collider>())
-                    if (c.IsLive && !c.isTrigger && c.attachedRigidbody == rb) movers.Add((c, rb));
             foreach (Collider c in colliders)
-                if (c is CharacterController && !c.isTrigger && c.attachedRigidbody == null) movers.Add((c, null));
+            {
+                if (c.isTrigger) continue;
+                Rigidbody rb = c.attachedRigidbody;
+                if (rb != null || c is CharacterController) movers.Add((c, rb));
+            }
 
-            var current = new List<(Collider trigger, Collider other)>();
-            var currentSet = new HashSet<(Collider, Collider)>();
+            var current = new HashSet<(Collider trigger, Collider other)>();
             foreach (Collider t in colliders)
             {
                 if (!t.isTrigger || t is WheelCollider) continue;
                 Rigidbody tBody = t.attachedRigidbody;
                 foreach (var (m, body) in movers)
-                {
-                    if ((body != null && tBody == body) || m.gameObject == t.gameObject) continue;
-                    if (Collider.Overlaps(t, m) && currentSet.Add((t, m))) current.Add((t, m));
-                }
+                    if ((body == null || tBody != body) && m.gameObject != t.gameObject && Collider.Overlaps(t, m))
+                        current.Add((t, m));
             }
 
-            var previous = new HashSet<(Collider, Collider)>(s_pairs);
-            List<(Collider, Collider)> old = s_pairs;
+            var previous = s_pairs;
             s_pairs = current;
-            foreach (var pair in old)
-                if (!currentSet.Contains(pair) && pair.Item1.IsLive && pair.Item2.IsLive)
-                    Send("OnTriggerExit", pair.Item1, pair.Item2);
+            foreach (var pair in previous)
+                if (!current.Contains(pair) && pair.trigger.IsLive && pair.other.IsLive)
+                    Send("OnTriggerExit", pair.trigger, pair.other);
             foreach (var pair in current)
                 if (!previous.Contains(pair))
                     Send("OnTriggerEnter", pair.trigger, pair.other);
@@ -105,7 +89,7 @@ namespace UnityEngine
             Rigidbody body = receiver.attachedRigidbody;
             GameObject bodyObject = body != null ? body.gameObject : null;
             if (own != null) own.SendMessage(message, argument, SendMessageOptions.DontRequireReceiver);
-            if (bodyObject != null && bodyObject != own && receiver != null && argument != null)
+            if (bodyObject != null && bodyObject != own)
                 bodyObject.SendMessage(message, argument, SendMessageOptions.DontRequireReceiver);
         }
     }

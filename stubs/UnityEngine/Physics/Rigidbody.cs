@@ -63,24 +63,14 @@ namespace UnityEngine
             _accel = _deltaV = _angAccel = _deltaW = Vector3.zero;
         }
 
-        /// This body's own solid colliders (on itself or children, not belonging to a nested body); wheels and controllers excluded.
-        internal List<Collider> SolidColliders()
-        {
-            var list = new List<Collider>();
-            foreach (Collider c in GetComponentsInChildren<Collider>())
-                if (c.IsLive && !c.isTrigger && !(c is WheelCollider) && !(c is CharacterController) && c.attachedRigidbody == this)
-                    list.Add(c);
-            return list;
-        }
-
         /// Pushes the body out of every other solid box/sphere it penetrates and removes its velocity into it.
         internal void ResolveContacts(List<(Collider col, Rigidbody body)> world)
         {
             if (_isKinematic) return;
-            List<Collider> own = SolidColliders();
+            var own = world.FindAll(w => w.body == this);
             if (own.Count == 0) return;
             for (int pass = 0; pass < 2; pass++)
-                foreach (Collider mine in own)
+                foreach (var (mine, _) in own)
                     foreach (var (other, otherBody) in world)
                     {
                         if (otherBody == this) continue;

@@ -1,8 +1,8 @@
 // Stand-in for Unity's WheelCollider (UnityEngine): a suspension ray with a spring, drive, brake and
 // tyre grip, simulated in Host.StepPhysics. Queries and body contacts ignore wheels.
 //
-// Each physics step, per wheel of a body (ray from the wheel centre down the body's -up over
-// radius + suspensionDistance, against solid colliders not of that body):
+// Each physics step, per wheel of a body (ray from the collider's position, the top of the suspension
+// travel, down the body's -up over radius + suspensionDistance, against solid colliders not of that body):
 //   compression c = radius + suspensionDistance - hitDistance (0 = fully extended)
 //   spring force  F = max(0, spring * (c - (1 - targetPosition) * suspensionDistance) + damper * dc/dt)
 //                 (the damper term capped at what stops dc/dt for the wheel's mass share in one step)
@@ -79,10 +79,10 @@ namespace UnityEngine
             Vector3 o = Origin;
             float length = _radius + _suspensionDistance;
             _grounded = Physics.NearestHit(world, rb, o, -up, length, out RaycastHit hit);
+            _spinDegrees = (_spinDegrees + _rpm * 6f * dt) % 360f;
             if (!_grounded)
             {
                 _extension = _suspensionDistance;
-                _spinDegrees += _rpm * 6f * dt;
                 return;
             }
             _extension = Mathf.Clamp(hit.distance - _radius, 0f, _suspensionDistance);
@@ -92,7 +92,6 @@ namespace UnityEngine
             Vector3 pv = rb.GetPointVelocity(hit.point);
             float vf = Vector3.Dot(pv, fwd), vs = Vector3.Dot(pv, side);
             _rpm = vf / (2f * Mathf.PI * Math.Max(1e-4f, _radius)) * 60f;
-            _spinDegrees = (_spinDegrees + _rpm * 6f * dt) % 360f;
             if (rb.isKinematic) return;
 
             float compression = length - hit.distance;
