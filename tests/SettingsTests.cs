@@ -223,6 +223,7 @@ namespace JamGame.Tests
         {
             var standard = new Material(Shader.Find("HDRP/Lit"));
             var tessellated = new Material(Shader.Find("HDRP/LitTessellation"));
+            tessellated.SetFloat("_Tessellation_Factor", 1f); // as the game's Shader Graph material asset holds it
             MeshRenderer renderer = null;
             Scene(() =>
             {

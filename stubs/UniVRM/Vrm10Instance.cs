@@ -11,33 +11,22 @@ namespace UniVRM10
         Humanoid _humanoid;
         Vrm10Runtime _runtime;
 
-        // The Humanoid below this object, or one added here when there is none.
+        // The Humanoid on this object, looked up on first use.
         public Humanoid Humanoid
         {
             get
             {
-                if (_humanoid == null)
-                {
-                    _humanoid = GetComponentInChildren<Humanoid>();
-                    if (_humanoid == null) _humanoid = gameObject.AddComponent<Humanoid>();
-                }
+                if (_humanoid == null) _humanoid = GetComponent<Humanoid>();
                 return _humanoid;
             }
         }
 
-        public Vrm10Runtime Runtime => _runtime ??= new Vrm10Runtime(this);
+        public Vrm10Runtime Runtime => _runtime ??= new Vrm10Runtime();
     }
 
     public class Vrm10Runtime
     {
-        public Vrm10Instance Instance { get; }
-        public IVrm10SpringBoneRuntime SpringBone { get; }
-
-        public Vrm10Runtime(Vrm10Instance instance)
-        {
-            Instance = instance;
-            SpringBone = new Vrm10FastSpringboneRuntimeStandalone();
-        }
+        public IVrm10SpringBoneRuntime SpringBone { get; } = new Vrm10FastSpringboneRuntimeStandalone();
     }
 
     public interface IVrm10SpringBoneRuntime

@@ -153,8 +153,9 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>What Unity's serializer would fill in on a fresh component or asset: null strings,
-    /// lists, arrays and [Serializable] classes (UnityEvents among them) become empty instances.</summary>
+    /// <summary>Unity's serialization rules (shared with JsonUtility), and what its serializer would fill
+    /// in on a fresh component or asset: null strings, lists, arrays and [Serializable] classes
+    /// (UnityEvents among them) become empty instances.</summary>
     internal static class Serialization
     {
         internal static bool IsSerialized(FieldInfo f)
@@ -163,10 +164,32 @@ namespace UnityEngine
             return f.IsPublic || f.IsDefined(typeof(SerializeField), true);
         }
 
+        /// <summary>The engine's base classes carry no serialized data of their own.</summary>
+        internal static bool IsEngineBase(Type t) =>
+            t == typeof(object) || t == typeof(ValueType) || t == typeof(Object) || t == typeof(Component) ||
+            t == typeof(Behaviour) || t == typeof(MonoBehaviour) || t == typeof(ScriptableObject);
+
+        /// <summary>T for a T[] or List&lt;T&gt;, else null.</summary>
+        internal static Type ElementType(Type t)
+        {
+            if (t.IsArray && t.GetArrayRank() == 1) return t.GetElementType();
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return t.GetGenericArguments()[0];
+            return null;
+        }
+
+        /// <summary>A class or struct serialized field by field: [Serializable], or an engine struct such as Vector3.</summary>
+        internal static bool IsSerializableComposite(Type t)
+        {
+            if (t.IsAbstract || t.IsInterface || t.IsGenericType || t.IsPointer) return false;
+            if (typeof(Delegate).IsAssignableFrom(t)) return false;
+            if (t.IsValueType && t.Namespace != null && t.Namespace.StartsWith("UnityEngine")) return true;
+            return t.IsDefined(typeof(SerializableAttribute), false);
+        }
+
         internal static void FillDefaults(object target, int depth = 0)
         {
             if (depth > 6) return;
-            for (Type t = target.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)
+            for (Type t = target.GetType(); t != null && !IsEngineBase(t); t = t.BaseType)
             {
                 if (t.Assembly == typeof(Object).Assembly && depth == 0) break;
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -175,10 +198,8 @@ namespace UnityEngine
                     Type ft = f.FieldType;
                     object value = null;
                     if (ft == typeof(string)) value = "";
-                    else if (ft.IsArray) value = Array.CreateInstance(ft.GetElementType(), 0);
-                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(ft);
-                    else if (!typeof(Object).IsAssignableFrom(ft) && !ft.IsAbstract && !ft.IsInterface && ft.IsDefined(typeof(SerializableAttribute), false)
-                             && !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
+                    else if (ElementType(ft) != null) value = ft.IsArray ? Array.CreateInstance(ElementType(ft), 0) : Activator.CreateInstance(ft);
+                    else if (!typeof(Object).IsAssignableFrom(ft) && IsSerializableComposite(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
                     {
                         value = Activator.CreateInstance(ft);
                         FillDefaults(value, depth + 1);

@@ -17,21 +17,12 @@ namespace UnityEngine
 
         // Playback of the main clip: started at _start (unscaled time).
         bool _playing;
-        bool _paused;
         float _start;
         float _oneShotEnd = float.NegativeInfinity;
 
         static float Now => Time.unscaledTime;
 
-        bool MainPlaying
-        {
-            get
-            {
-                if (!_playing || _paused) return false;
-                if (loop || clip == null) return _playing;
-                return Now - _start < clip.length;
-            }
-        }
+        bool MainPlaying => _playing && (loop || clip == null || Now - _start < clip.length);
 
         public bool isPlaying => isActiveAndEnabled && (MainPlaying || Now < _oneShotEnd);
 
@@ -40,14 +31,12 @@ namespace UnityEngine
             if (!CanPlay() || clip == null) return;
             Log(clip, volume);
             _playing = true;
-            _paused = false;
             _start = Now;
         }
 
         public void Stop()
         {
             _playing = false;
-            _paused = false;
             _oneShotEnd = float.NegativeInfinity;
         }
 

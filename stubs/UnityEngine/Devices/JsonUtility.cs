@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.Json;
 
@@ -14,13 +13,11 @@ namespace UnityEngine
     {
         const int MaxDepth = 10; // Unity's serialization depth limit
 
-        public static string ToJson(object obj) => ToJson(obj, false);
-
-        public static string ToJson(object obj, bool prettyPrint)
+        public static string ToJson(object obj)
         {
             if (obj == null) return "";
             var sb = new StringBuilder();
-            WriteObject(sb, obj, prettyPrint, 0);
+            WriteObject(sb, obj, 0);
             return sb.ToString();
         }
 
@@ -35,31 +32,27 @@ namespace UnityEngine
             {
                 if (doc.RootElement.ValueKind != JsonValueKind.Object)
                     throw new ArgumentException("JSON parse error: The document root must be an object.");
-                ReadInto(doc.RootElement, objectToOverwrite, 0);
+                Overwrite(doc.RootElement, objectToOverwrite);
             }
         }
 
-        // ---------------------------------------------------------------- fields
+        /// <summary>Overwrites the target's fields present in a parsed JSON object (also used by Resources).</summary>
+        internal static void Overwrite(JsonElement json, object target) => ReadInto(json, target, 0);
 
-        // The core's base classes carry no serialized data of their own.
-        static bool IsEngineBase(Type t) =>
-            t == typeof(object) || t == typeof(ValueType) || t == typeof(Object) || t == typeof(Component) ||
-            t == typeof(Behaviour) || t == typeof(MonoBehaviour) || t == typeof(ScriptableObject);
+        // ---------------------------------------------------------------- fields
 
         /// <summary>Serialized fields in Unity's order: base class first, declaration order.</summary>
         static List<FieldInfo> SerializedFields(Type type)
         {
             var chain = new List<Type>();
-            for (var t = type; t != null && !IsEngineBase(t); t = t.BaseType) chain.Add(t);
+            for (var t = type; t != null && !Serialization.IsEngineBase(t); t = t.BaseType) chain.Add(t);
             chain.Reverse();
             var result = new List<FieldInfo>();
             foreach (var t in chain)
             {
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (!Serialization.IsSerialized(f) || f.Name.Contains('<')) continue; // '<': compiler-generated backing fields
-                    if (!IsSupported(f.FieldType)) continue;
-                    result.Add(f);
+                    if (Serialization.IsSerialized(f) && IsSupported(f.FieldType)) result.Add(f);
                 }
             }
             return result;
@@ -67,45 +60,24 @@ namespace UnityEngine
 
         static bool IsObjectRef(Type t) => typeof(Object).IsAssignableFrom(t);
 
-        static Type ElementType(Type t)
-        {
-            if (t.IsArray && t.GetArrayRank() == 1) return t.GetElementType();
-            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return t.GetGenericArguments()[0];
-            return null;
-        }
-
         static bool IsPrimitive(Type t) =>
             t == typeof(string) || t.IsEnum || t == typeof(bool) || t == typeof(float) || t == typeof(double) ||
             t == typeof(int) || t == typeof(uint) || t == typeof(long) || t == typeof(ulong) ||
             t == typeof(short) || t == typeof(ushort) || t == typeof(byte) || t == typeof(sbyte) || t == typeof(char);
 
-        static bool IsSerializableComposite(Type t)
-        {
-            if (t.IsAbstract || t.IsInterface || t.IsGenericType || t.IsPointer) return false;
-            if (typeof(Delegate).IsAssignableFrom(t)) return false;
-            // Engine structs such as Vector3 and Color are serialized by their public fields.
-            if (t.IsValueType && t.Namespace != null && t.Namespace.StartsWith("UnityEngine")) return true;
-            return t.IsDefined(typeof(SerializableAttribute), false);
-        }
-
         static bool IsSupported(Type t)
         {
             if (IsPrimitive(t) || IsObjectRef(t)) return true;
-            var e = ElementType(t);
-            if (e != null) return ElementType(e) == null && (IsPrimitive(e) || IsObjectRef(e) || IsSerializableComposite(e));
-            return IsSerializableComposite(t);
+            var e = Serialization.ElementType(t);
+            if (e != null) return Serialization.ElementType(e) == null && (IsPrimitive(e) || IsObjectRef(e) || Serialization.IsSerializableComposite(e));
+            return Serialization.IsSerializableComposite(t);
         }
 
-        static object NewInstance(Type t)
-        {
-            if (t.IsValueType) return Activator.CreateInstance(t);
-            try { return Activator.CreateInstance(t, true); }
-            catch (MissingMethodException) { return RuntimeHelpers.GetUninitializedObject(t); }
-        }
+        static object NewInstance(Type t) => Activator.CreateInstance(t, true);
 
         // ---------------------------------------------------------------- writing
 
-        static void WriteObject(StringBuilder sb, object obj, bool pretty, int depth)
+        static void WriteObject(StringBuilder sb, object obj, int depth)
         {
             var fields = SerializedFields(obj.GetType());
             if (fields.Count == 0 || depth > MaxDepth) { sb.Append("{}"); return; }
@@ -113,16 +85,14 @@ namespace UnityEngine
             for (int i = 0; i < fields.Count; i++)
             {
                 if (i > 0) sb.Append(',');
-                NewLine(sb, pretty, depth + 1);
                 WriteString(sb, fields[i].Name);
-                sb.Append(pretty ? ": " : ":");
-                WriteValue(sb, fields[i].FieldType, fields[i].GetValue(obj), pretty, depth + 1);
+                sb.Append(':');
+                WriteValue(sb, fields[i].FieldType, fields[i].GetValue(obj), depth + 1);
             }
-            NewLine(sb, pretty, depth);
             sb.Append('}');
         }
 
-        static void WriteValue(StringBuilder sb, Type type, object value, bool pretty, int depth)
+        static void WriteValue(StringBuilder sb, Type type, object value, int depth)
         {
             var inv = CultureInfo.InvariantCulture;
             if (type == typeof(string)) { WriteString(sb, (string)value ?? ""); return; }
@@ -136,10 +106,10 @@ namespace UnityEngine
             {
                 var o = value as Object;
                 int id = o != null ? o.GetInstanceID() : 0;
-                sb.Append(pretty ? "{\"instanceID\": " : "{\"instanceID\":").Append(id.ToString(inv)).Append('}');
+                sb.Append("{\"instanceID\":").Append(id.ToString(inv)).Append('}');
                 return;
             }
-            var elem = ElementType(type);
+            var elem = Serialization.ElementType(type);
             if (elem != null)
             {
                 var list = value as IList;
@@ -148,21 +118,13 @@ namespace UnityEngine
                 for (int i = 0; i < list.Count; i++)
                 {
                     if (i > 0) sb.Append(',');
-                    NewLine(sb, pretty, depth + 1);
-                    WriteValue(sb, elem, list[i], pretty, depth + 1);
+                    WriteValue(sb, elem, list[i], depth + 1);
                 }
-                NewLine(sb, pretty, depth);
                 sb.Append(']');
                 return;
             }
             // A null nested class is written as a default instance, as Unity has no null for them.
-            WriteObject(sb, value ?? NewInstance(type), pretty, depth);
-        }
-
-        static void NewLine(StringBuilder sb, bool pretty, int depth)
-        {
-            if (!pretty) return;
-            sb.Append('\n').Append(' ', depth * 4);
+            WriteObject(sb, value ?? NewInstance(type), depth);
         }
 
         static void WriteString(StringBuilder sb, string s)
@@ -224,12 +186,8 @@ namespace UnityEngine
                 if (type == typeof(float)) { result = (float)v.GetDouble(); return true; }
                 if (type == typeof(double)) { result = v.GetDouble(); return true; }
                 long n = v.TryGetInt64(out var l) ? l : (long)v.GetDouble();
-                result = type.IsEnum ? Enum.ToObject(type, n)
-                    : type == typeof(char) ? (char)n
-                    : Convert.ChangeType(unchecked(type == typeof(int) ? (int)n : type == typeof(uint) ? (uint)n
-                        : type == typeof(short) ? (short)n : type == typeof(ushort) ? (ushort)n
-                        : type == typeof(byte) ? (byte)n : type == typeof(sbyte) ? (sbyte)n
-                        : type == typeof(ulong) ? (ulong)n : (object)n), type, CultureInfo.InvariantCulture);
+                try { result = type.IsEnum ? Enum.ToObject(type, n) : Convert.ChangeType(n, type, CultureInfo.InvariantCulture); }
+                catch (OverflowException) { return false; }
                 return true;
             }
             if (IsObjectRef(type))
@@ -241,7 +199,7 @@ namespace UnityEngine
                     return true;
                 return false; // other instance ids cannot be resolved here; the field is kept
             }
-            var elem = ElementType(type);
+            var elem = Serialization.ElementType(type);
             if (elem != null)
             {
                 if (kind != JsonValueKind.Array) return false;

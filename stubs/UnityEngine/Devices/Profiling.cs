@@ -12,7 +12,6 @@ namespace Unity.Profiling
 
         public string Name => _name;
 
-        public static readonly ProfilerCategory Render = new ProfilerCategory("Render");
         public static readonly ProfilerCategory Memory = new ProfilerCategory("Memory");
         public static readonly ProfilerCategory Internal = new ProfilerCategory("Internal");
 

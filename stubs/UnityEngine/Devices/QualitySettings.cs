@@ -4,7 +4,7 @@ namespace UnityEngine
     public static class QualitySettings
     {
         static readonly string[] Names = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
-        internal const int StartLevel = 5;
+        const int StartLevel = 5;
 
         static int _level = StartLevel;
 

@@ -23,7 +23,7 @@ namespace UnityEngine
         {
             if (string.IsNullOrEmpty(path) || systemTypeInstance == null) return null;
             path = path.Replace('\\', '/').Trim('/');
-            if (typeof(AudioClip).IsAssignableFrom(systemTypeInstance) || systemTypeInstance.IsAssignableFrom(typeof(AudioClip)))
+            if (systemTypeInstance.IsAssignableFrom(typeof(AudioClip)))
             {
                 var clip = Cached(path + ".wav", systemTypeInstance, LoadClip);
                 if (clip != null) return clip;
@@ -55,23 +55,18 @@ namespace UnityEngine
 
         static Object LoadJsonAsset(string file, Type requested)
         {
-            string text = File.ReadAllText(file);
+            using var doc = JsonDocument.Parse(File.ReadAllText(file));
+            var root = doc.RootElement;
+            if (root.ValueKind != JsonValueKind.Object) return null;
             Type type = requested;
-            using (var doc = JsonDocument.Parse(text))
-            {
-                var root = doc.RootElement;
-                if (root.ValueKind != JsonValueKind.Object) return null;
-                if (root.TryGetProperty("$type", out var t) && t.ValueKind == JsonValueKind.String)
-                    type = FindType(t.GetString()) ?? requested;
-                else if (root.TryGetProperty("exposedParameters", out _) && requested.IsAssignableFrom(typeof(AudioMixer)))
-                    type = typeof(AudioMixer);
+            if (root.TryGetProperty("$type", out var t) && t.ValueKind == JsonValueKind.String)
+                type = FindType(t.GetString()) ?? requested;
 
-                if (type == typeof(AudioMixer)) return requested.IsAssignableFrom(type) ? AudioMixer.FromJson(root) : null;
-            }
+            if (type == typeof(AudioMixer)) return requested.IsAssignableFrom(type) ? AudioMixer.FromJson(root) : null;
             if (!typeof(ScriptableObject).IsAssignableFrom(type) || type.IsAbstract || type == typeof(ScriptableObject)) return null;
             if (!requested.IsAssignableFrom(type)) return null;
             var asset = ScriptableObject.CreateInstance(type);
-            JsonUtility.FromJsonOverwrite(text, asset);
+            JsonUtility.Overwrite(root, asset);
             return asset;
         }
 

@@ -33,8 +33,8 @@ namespace UnityEngine
 
     public static class Screen
     {
-        internal const int StartWidth = 1280, StartHeight = 720;
-        internal const FullScreenMode StartMode = FullScreenMode.Windowed;
+        const int StartWidth = 1280, StartHeight = 720;
+        const FullScreenMode StartMode = FullScreenMode.Windowed;
 
         // The modes the monitor offers, ascending by width, height and refresh rate like Unity.
         static readonly Resolution[] Modes =
@@ -55,8 +55,8 @@ namespace UnityEngine
         public static int width => _width;
         public static int height => _height;
 
-        /// <summary>The monitor's native (desktop) mode.</summary>
-        public static Resolution currentResolution => new Resolution(1920, 1080, 60);
+        /// <summary>The monitor's native (desktop) mode: 1920 x 1080 @ 60 Hz.</summary>
+        public static Resolution currentResolution => Modes[6];
 
         /// <summary>A fresh copy on each call, like Unity.</summary>
         public static Resolution[] resolutions => (Resolution[])Modes.Clone();

@@ -45,28 +45,26 @@ namespace UnityEngine
         /// <summary>The value after "key:" on the first matching line of a /proc file, or null.</summary>
         static string ProcField(string file, string key)
         {
-            try
+            string text = Read(file);
+            if (text == null) return null;
+            foreach (var line in text.Split('\n'))
             {
-                if (!File.Exists(file)) return null;
-                foreach (var line in File.ReadLines(file))
-                {
-                    int colon = line.IndexOf(':');
-                    if (colon > 0 && line.Substring(0, colon).Trim() == key) return line.Substring(colon + 1).Trim();
-                }
+                int colon = line.IndexOf(':');
+                if (colon > 0 && line.Substring(0, colon).Trim() == key) return line.Substring(colon + 1).Trim();
             }
-            catch (IOException) { }
-            catch (UnauthorizedAccessException) { }
             return null;
         }
 
         static string ReadLine(string file)
         {
-            try
-            {
-                if (!File.Exists(file)) return null;
-                string s = File.ReadAllText(file).Trim();
-                return s.Length > 0 ? s : null;
-            }
+            string s = Read(file)?.Trim();
+            return string.IsNullOrEmpty(s) ? null : s;
+        }
+
+        // The file's text, or null when it is missing or unreadable.
+        static string Read(string file)
+        {
+            try { return File.Exists(file) ? File.ReadAllText(file) : null; }
             catch (IOException) { return null; }
             catch (UnauthorizedAccessException) { return null; }
         }

@@ -19,7 +19,7 @@ namespace UnityEngine
             }
         }
 
-        // Perspective ray through a screen pixel (origin bottom-left), starting at the camera position.
+        // Perspective ray through a screen pixel (origin bottom-left), starting on the near clip plane as in Unity.
         public Ray ScreenPointToRay(Vector3 pos)
         {
             float w = Screen.width, h = Screen.height;
@@ -29,7 +29,7 @@ namespace UnityEngine
             Vector3 dir = tr.forward
                         + tr.right * ((pos.x - w / 2f) / half * t)
                         + tr.up * ((pos.y - h / 2f) / half * t);
-            return new Ray(tr.position, dir.normalized);
+            return new Ray(tr.position + dir * nearClipPlane, dir.normalized);
         }
     }
 }

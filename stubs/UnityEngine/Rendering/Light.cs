@@ -1,10 +1,5 @@
-// Stand-in for Unity's Light (UnityEngine): a light source as plain state.
+// Stand-in for Unity's Light (UnityEngine): a light source that is only switched on and off.
 namespace UnityEngine
 {
-    public class Light : Behaviour
-    {
-        public float intensity = 1f;
-        public Color color = Color.white;
-        public float range = 10f;
-    }
+    public class Light : Behaviour { }
 }

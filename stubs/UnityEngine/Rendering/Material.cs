@@ -32,7 +32,6 @@ namespace UnityEngine
                 declared["_Color"] = Color.white;
                 declared["_MainTex"] = null;
             }
-            if (shaderName.Contains("Tessellation")) declared["_Tessellation_Factor"] = 1f;
         }
 
         // Every non-empty name is "available"; the same Shader is returned for the same name.
@@ -116,15 +115,11 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> _values = new Dictionary<string, object>();
 
-
         public void Clear() => _values.Clear();
 
         public void SetColor(string name, Color value) => _values[name] = value;
         public void SetColor(int nameID, Color value) => SetColor(Shader.IdToName(nameID), value);
         public Color GetColor(string name) => _values.TryGetValue(name, out object v) && v is Color c ? c : default;
-
-        public void SetFloat(string name, float value) => _values[name] = value;
-        public float GetFloat(string name) => _values.TryGetValue(name, out object v) && v is float f ? f : 0f;
 
         internal void CopyFrom(MaterialPropertyBlock other)
         {

@@ -1,6 +1,12 @@
-// Stand-in for Unity's Renderer, MeshRenderer and LineRenderer (UnityEngine): material slots and line data as plain state.
+// Stand-in for Unity's Renderer, MeshRenderer and LineRenderer (UnityEngine) and ShadowCastingMode (UnityEngine.Rendering):
+// material slots and line data as plain state.
 using System;
 using UnityEngine.Rendering;
+
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
+}
 
 namespace UnityEngine
 {
@@ -62,8 +68,6 @@ namespace UnityEngine
         public int numCornerVertices;
         public bool useWorldSpace = true;
         public LineAlignment alignment = LineAlignment.View;
-        public Color startColor = Color.white;
-        public Color endColor = Color.white;
 
         public int positionCount
         {

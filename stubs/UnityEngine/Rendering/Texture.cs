@@ -12,15 +12,7 @@ namespace UnityEngine
         public FilterMode filterMode = FilterMode.Bilinear;
     }
 
-    public class Texture2D : Texture
-    {
-        public Texture2D(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-            name = "";
-        }
-    }
+    public class Texture2D : Texture { }
 
     public class RenderTexture : Texture
     {

@@ -4,13 +4,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
-
     public class Volume : MonoBehaviour
     {
         public VolumeProfile sharedProfile;
-        public float weight = 1f;
-        public bool isGlobal = true;
 
         // The stand-in does not clone: profile is the shared profile.
         public VolumeProfile profile => sharedProfile;
@@ -39,10 +35,7 @@ namespace UnityEngine.Rendering
         }
     }
 
-    public class VolumeComponent : ScriptableObject
-    {
-        public bool active = true;
-    }
+    public class VolumeComponent : ScriptableObject { }
 
     public class VolumeParameter<T>
     {

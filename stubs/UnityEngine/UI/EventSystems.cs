@@ -17,11 +17,8 @@ namespace UnityEngine.EventSystems
     /// <summary>Base of the UI components; the player loop calls its protected virtual messages.</summary>
     public abstract class UIBehaviour : MonoBehaviour
     {
-        protected virtual void Awake() { }
         protected virtual void OnEnable() { }
-        protected virtual void Start() { }
         protected virtual void OnDisable() { }
-        protected virtual void OnDestroy() { }
         public virtual bool IsActive() => isActiveAndEnabled;
     }
 
@@ -30,18 +27,11 @@ namespace UnityEngine.EventSystems
         protected readonly EventSystem m_EventSystem;
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
         public BaseInputModule currentInputModule => ReferenceEquals(m_EventSystem, null) ? null : m_EventSystem.currentInputModule;
-        public void Reset() { }
     }
 
     public struct RaycastResult
     {
         public GameObject gameObject { get; set; }
-        public BaseInputModule module;
-        public float distance;
-        public int index;
-        public int depth;
-        public Vector2 screenPosition;
-        public bool isValid => !ReferenceEquals(gameObject, null) && gameObject != null;
     }
 
     public class PointerEventData : BaseEventData
@@ -57,8 +47,6 @@ namespace UnityEngine.EventSystems
         public GameObject pointerPress { get; set; }
         public GameObject pointerDrag { get; set; }
         public List<GameObject> hovered = new List<GameObject>();
-        public bool eligibleForClick { get; set; }
-        public int clickCount { get; set; }
     }
 
     public abstract class BaseInputModule : UIBehaviour
@@ -67,11 +55,13 @@ namespace UnityEngine.EventSystems
         public abstract void Process();
     }
 
-    /// <summary>Mouse module: hover enter/exit, press/release/click and drag for the left button.</summary>
+    /// <summary>Mouse module for the left button, in Unity's order within a frame: press/release/click,
+    /// then the move (hover exit/enter), then drag.</summary>
     public class StandaloneInputModule : BaseInputModule
     {
         PointerEventData _data;
         GameObject _pointerClick;
+        readonly List<RaycastResult> _hits = new List<RaycastResult>();
 
         protected override void OnDisable()
         {
@@ -86,8 +76,6 @@ namespace UnityEngine.EventSystems
             if (es == null) return;
             if (_data == null) _data = new PointerEventData(es);
             PointerEventData d = _data;
-            d.button = PointerEventData.InputButton.Left;
-            d.Reset();
 
             Vector3 mouse = Input.mousePosition;
             bool locked = Cursor.lockState == CursorLockMode.Locked;
@@ -95,43 +83,37 @@ namespace UnityEngine.EventSystems
             d.delta = pos - d.position;
             d.position = pos;
 
-            var hits = new List<RaycastResult>();
-            if (!locked) es.RaycastAll(d, hits);
-            RaycastResult top = hits.Count > 0 ? hits[0] : default;
-            GameObject over = top.isValid ? top.gameObject : null;
+            _hits.Clear();
+            if (!locked) es.RaycastAll(d, _hits);
+            GameObject over = _hits.Count > 0 ? _hits[0].gameObject : null;
 
-            // Hover: exit what is no longer under the pointer, enter what newly is.
-            if (!ReferenceEquals(over, d.pointerEnter) || (over == null && d.hovered.Count > 0))
-                ExecuteEvents.HandleEnterExit(d, over);
-
-            if (Input.GetMouseButtonDown(0))
+            bool pressed = Input.GetMouseButtonDown(0);
+            if (pressed)
             {
-                d.eligibleForClick = true;
-                GameObject pressed = ExecuteEvents.ExecuteHierarchy<IPointerDownHandler>(over, h => h.OnPointerDown(d));
+                GameObject down = ExecuteEvents.ExecuteHierarchy<IPointerDownHandler>(over, h => h.OnPointerDown(d));
                 _pointerClick = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
-                d.pointerPress = pressed != null ? pressed : _pointerClick;
+                d.pointerPress = down != null ? down : _pointerClick;
                 d.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(over);
-            }
-            else if (d.pointerDrag != null && Input.GetMouseButton(0) && !locked && d.delta != Vector2.zero)
-            {
-                ExecuteEvents.Execute<IDragHandler>(d.pointerDrag, h => h.OnDrag(d));
             }
 
             if (Input.GetMouseButtonUp(0))
             {
                 if (d.pointerPress != null)
                     ExecuteEvents.Execute<IPointerUpHandler>(d.pointerPress, h => h.OnPointerUp(d));
-                GameObject clickNow = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
-                if (_pointerClick != null && ReferenceEquals(clickNow, _pointerClick) && d.eligibleForClick)
-                {
-                    d.clickCount++;
+                if (_pointerClick != null && ReferenceEquals(ExecuteEvents.GetEventHandler<IPointerClickHandler>(over), _pointerClick))
                     ExecuteEvents.Execute<IPointerClickHandler>(_pointerClick, h => h.OnPointerClick(d));
-                }
-                d.eligibleForClick = false;
                 d.pointerPress = null;
                 d.pointerDrag = null;
                 _pointerClick = null;
             }
+
+            // Move: exit what is no longer under the pointer, enter what newly is.
+            if (!ReferenceEquals(over, d.pointerEnter))
+                ExecuteEvents.HandleEnterExit(d, over);
+
+            // Drag: not in the press frame (Unity's drag threshold is measured from the press position).
+            if (!pressed && d.pointerDrag != null && Input.GetMouseButton(0) && !locked && d.delta != Vector2.zero)
+                ExecuteEvents.Execute<IDragHandler>(d.pointerDrag, h => h.OnDrag(d));
         }
     }
 
@@ -186,18 +168,15 @@ namespace UnityEngine.EventSystems
             if (newTarget != null)
                 for (Transform t = newTarget.transform; t != null; t = t.parent) chain.Add(t.gameObject);
 
-            var old = new List<GameObject>(d.hovered);
-            foreach (GameObject go in old)
+            foreach (GameObject go in d.hovered.ToArray())
             {
                 if (chain.Contains(go)) continue;
                 d.hovered.Remove(go);
-                if (go != null) Execute<IPointerExitHandler>(go, h => h.OnPointerExit(d));
+                Execute<IPointerExitHandler>(go, h => h.OnPointerExit(d));
             }
-            d.hovered.RemoveAll(go => go == null);
             d.pointerEnter = newTarget;
-            for (int i = 0; i < chain.Count; i++)
+            foreach (GameObject go in chain)
             {
-                GameObject go = chain[i];
                 if (d.hovered.Contains(go)) continue;
                 d.hovered.Add(go);
                 Execute<IPointerEnterHandler>(go, h => h.OnPointerEnter(d));
@@ -208,9 +187,9 @@ namespace UnityEngine.EventSystems
     public class EventSystem : UIBehaviour
     {
         static readonly List<EventSystem> s_Systems = new List<EventSystem>();
-        static EventSystem s_Current;
 
-        public static EventSystem current => s_Current;
+        /// <summary>The first enabled event system, as in Unity.</summary>
+        public static EventSystem current => s_Systems.Count > 0 ? s_Systems[0] : null;
 
         public BaseInputModule currentInputModule { get; private set; }
 
@@ -218,31 +197,17 @@ namespace UnityEngine.EventSystems
         {
             base.OnEnable();
             s_Systems.Add(this);
-            s_Current = this;
         }
 
         protected override void OnDisable()
         {
-            Forget();
-            base.OnDisable();
-        }
-
-        protected override void OnDestroy()
-        {
-            Forget();
-            base.OnDestroy();
-        }
-
-        void Forget()
-        {
             s_Systems.Remove(this);
-            if (ReferenceEquals(s_Current, this))
-                s_Current = s_Systems.Count > 0 ? s_Systems[s_Systems.Count - 1] : null;
+            base.OnDisable();
         }
 
         protected virtual void Update()
         {
-            if (!ReferenceEquals(s_Current, this)) return;
+            if (!ReferenceEquals(current, this)) return;
             BaseInputModule module = null;
             foreach (BaseInputModule m in GetComponents<BaseInputModule>())
                 if (m.isActiveAndEnabled) { module = m; break; }
@@ -259,21 +224,11 @@ namespace UnityEngine.EventSystems
             foreach (Graphic g in FindObjectsByType<Graphic>(FindObjectsSortMode.None))
             {
                 if (g == null || !g.raycastTarget || !g.isActiveAndEnabled) continue;
-                RectTransform rt = g.rectTransform;
-                if (rt == null || !rt.ScreenRect.Contains(pos)) continue;
+                if (!g.rectTransform.ScreenRect.Contains(pos)) continue;
                 found.Add((g, DrawKey(g.transform)));
             }
             found.Sort((a, b) => CompareKeys(b.key, a.key));
-            for (int i = 0; i < found.Count; i++)
-                raycastResults.Add(new RaycastResult
-                {
-                    gameObject = found[i].g.gameObject,
-                    module = currentInputModule,
-                    distance = 0f,
-                    index = i,
-                    depth = found[i].key.Count,
-                    screenPosition = pos,
-                });
+            foreach (var f in found) raycastResults.Add(new RaycastResult { gameObject = f.g.gameObject });
         }
 
         // Draw order: roots by creation, then sibling indices down the hierarchy; later draws on top.
@@ -294,10 +249,6 @@ namespace UnityEngine.EventSystems
             return a.Count.CompareTo(b.Count);
         }
 
-        internal static void ResetStatics()
-        {
-            s_Systems.Clear();
-            s_Current = null;
-        }
+        internal static void ResetStatics() => s_Systems.Clear();
     }
 }

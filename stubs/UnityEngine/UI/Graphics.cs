@@ -15,12 +15,10 @@ namespace UnityEngine.UI
         public RectTransform rectTransform => transform as RectTransform;
     }
 
-    [RequireComponent(typeof(RectTransform))]
     public class Image : Graphic
     {
     }
 
-    [RequireComponent(typeof(RectTransform))]
     public class RawImage : Graphic
     {
         [SerializeField] Texture m_Texture;
@@ -30,7 +28,7 @@ namespace UnityEngine.UI
 
 namespace UnityEngine
 {
-    /// <summary>Fades and gates a UI subtree: interactable and blocksRaycasts apply to all children.</summary>
+    /// <summary>Fades a UI subtree: alpha applies to all children.</summary>
     public sealed class CanvasGroup : Behaviour
     {
         [SerializeField] float m_Alpha = 1f;

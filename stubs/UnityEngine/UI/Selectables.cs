@@ -21,7 +21,6 @@ namespace UnityEngine.UI
         public virtual void OnPointerExit(PointerEventData eventData) { }
     }
 
-    [RequireComponent(typeof(RectTransform))]
     public class Button : Selectable, IPointerClickHandler
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
@@ -42,7 +41,6 @@ namespace UnityEngine.UI
         }
     }
 
-    [RequireComponent(typeof(RectTransform))]
     public class Toggle : Selectable, IPointerClickHandler
     {
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
@@ -69,7 +67,6 @@ namespace UnityEngine.UI
     }
 
     /// <summary>Left-to-right slider; pressing and dragging maps the pointer's x across its screen rectangle.</summary>
-    [RequireComponent(typeof(RectTransform))]
     public class Slider : Selectable, IDragHandler
     {
         [Serializable] public class SliderEvent : UnityEvent<float> { }
@@ -98,15 +95,9 @@ namespace UnityEngine.UI
 
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
-        float ClampValue(float input)
-        {
-            float v = Mathf.Clamp(input, minValue, maxValue);
-            return v;
-        }
-
         protected virtual void Set(float input, bool sendCallback)
         {
-            float v = ClampValue(input);
+            float v = Mathf.Clamp(input, minValue, maxValue);
             if (m_Value == v) return;
             m_Value = v;
             if (sendCallback) onValueChanged.Invoke(v);
@@ -130,9 +121,7 @@ namespace UnityEngine.UI
 
         void UpdateDrag(Vector2 pointer)
         {
-            RectTransform rt = transform as RectTransform;
-            if (rt == null) return;
-            Rect r = rt.ScreenRect;
+            Rect r = ((RectTransform)transform).ScreenRect;
             if (r.width <= 0f) return;
             normalizedValue = Mathf.Clamp01((pointer.x - r.xMin) / r.width);
         }

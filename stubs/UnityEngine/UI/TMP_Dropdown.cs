@@ -10,7 +10,6 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    [RequireComponent(typeof(RectTransform))]
     public class TMP_Dropdown : Selectable, IPointerClickHandler
     {
         [Serializable]
@@ -31,11 +30,7 @@ namespace TMPro
 
         GameObject m_Blocker;
 
-        public List<OptionData> options
-        {
-            get => m_Options;
-            set { m_Options = value ?? new List<OptionData>(); RefreshShownValue(); }
-        }
+        public List<OptionData> options => m_Options;
 
         public int value { get => m_Value; set => SetValue(value, true); }
         public void SetValueWithoutNotify(int input) => SetValue(input, false);
@@ -83,31 +78,20 @@ namespace TMPro
         public void Show()
         {
             if (!IsActive() || !IsInteractable() || IsExpanded) return;
-            RectTransform own = transform as RectTransform;
-            if (own == null) return;
-            Rect r = own.ScreenRect;
+            Rect r = ((RectTransform)transform).ScreenRect;
             var screenCenter = new Vector2(Screen.width / 2f, Screen.height / 2f);
 
             m_Blocker = new GameObject("Blocker");
             Image blockerImage = m_Blocker.AddComponent<Image>();
             blockerImage.color = new Color(0f, 0f, 0f, 0f);
-            var blockerRect = (RectTransform)m_Blocker.transform;
-            blockerRect.sizeDelta = new Vector2(Screen.width, Screen.height);
-            blockerRect.anchoredPosition = Vector2.zero;
+            ((RectTransform)m_Blocker.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
             m_Blocker.AddComponent<Button>().onClick.AddListener(Hide);
-
-            var list = new GameObject("Dropdown List");
-            list.AddComponent<RectTransform>();
-            list.transform.SetParent(m_Blocker.transform, false);
-            var listRect = (RectTransform)list.transform;
-            listRect.sizeDelta = new Vector2(Screen.width, Screen.height);
-            listRect.anchoredPosition = Vector2.zero;
 
             for (int i = 0; i < m_Options.Count; i++)
             {
                 var row = new GameObject("Item " + i + ": " + m_Options[i].text);
                 row.AddComponent<Image>();
-                row.transform.SetParent(list.transform, false);
+                row.transform.SetParent(m_Blocker.transform, false);
                 var rowRect = (RectTransform)row.transform;
                 rowRect.sizeDelta = r.size;
                 rowRect.anchoredPosition = new Vector2(r.center.x, r.yMin - r.height * (i + 0.5f)) - screenCenter;
@@ -132,7 +116,7 @@ namespace TMPro
 
         public void Hide()
         {
-            if (m_Blocker == null) { m_Blocker = null; return; }
+            if (m_Blocker == null) return;
             GameObject blocker = m_Blocker;
             m_Blocker = null;
             blocker.SetActive(false);

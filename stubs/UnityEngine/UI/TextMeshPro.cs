@@ -11,29 +11,20 @@ namespace TMPro
     public struct TMP_CharacterInfo
     {
         public char character;
-        public int index;
-        public bool isVisible;
     }
 
     public class TMP_TextInfo
     {
-        public TMP_Text textComponent;
         public int characterCount;
-        public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[0];
-
-        public TMP_TextInfo() { }
-        public TMP_TextInfo(TMP_Text textComponent) { this.textComponent = textComponent; }
+        public TMP_CharacterInfo[] characterInfo;
     }
 
-    [RequireComponent(typeof(RectTransform))]
     public abstract class TMP_Text : Graphic
     {
         [SerializeField] protected string m_text = "";
-        [SerializeField] bool m_isRichText = true;
         int m_maxVisibleCharacters = 99999;
         TMP_TextInfo m_textInfo;
         string m_parsedFrom;
-        bool m_parsedRich;
 
         public virtual string text
         {
@@ -49,30 +40,22 @@ namespace TMPro
             get { Parse(); return m_textInfo; }
         }
 
-        public virtual void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false)
-        {
-            if (forceTextReparsing) m_parsedFrom = null;
-            Parse();
-        }
+        public void ForceMeshUpdate() => Parse();
 
         void Parse()
         {
             string source = m_text ?? "";
-            if (m_textInfo != null && ReferenceEquals(m_parsedFrom, source) && m_parsedRich == m_isRichText) return;
+            if (m_textInfo != null && ReferenceEquals(m_parsedFrom, source)) return;
             m_parsedFrom = source;
-            m_parsedRich = m_isRichText;
-            string shown = m_isRichText ? StripTags(source) : source;
-            var info = new TMP_TextInfo(this);
+            string shown = StripTags(source);
             var chars = new List<TMP_CharacterInfo>();
             for (int i = 0; i < shown.Length; i++)
             {
                 char c = shown[i];
                 if (char.IsLowSurrogate(c) && i > 0 && char.IsHighSurrogate(shown[i - 1])) continue;
-                chars.Add(new TMP_CharacterInfo { character = c, index = i, isVisible = !char.IsWhiteSpace(c) && !char.IsControl(c) });
+                chars.Add(new TMP_CharacterInfo { character = c });
             }
-            info.characterCount = chars.Count;
-            info.characterInfo = chars.ToArray();
-            m_textInfo = info;
+            m_textInfo = new TMP_TextInfo { characterCount = chars.Count, characterInfo = chars.ToArray() };
         }
 
         static readonly HashSet<string> Tags = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
@@ -134,7 +117,6 @@ namespace TMPro
         }
     }
 
-    [RequireComponent(typeof(RectTransform))]
     public class TextMeshProUGUI : TMP_Text
     {
     }
