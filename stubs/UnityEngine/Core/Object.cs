@@ -117,7 +117,7 @@ namespace UnityEngine
         static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
         {
             bool engineType = from.GetType().Assembly == typeof(Object).Assembly;
-            for (Type t = from.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
+            for (Type t = from.GetType(); !Serialization.IsEngineBase(t); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (engineType || Serialization.IsSerialized(f))
                         f.SetValue(to, Copy(f.GetValue(from), map, 0));
