@@ -47,18 +47,24 @@ static class Program
 
         Host.Hold(KeyCode.W);
         Host.Play(1.5f);
+        Print(avatar, "walking");
         Host.Hold(KeyCode.LeftShift);
         Host.Hold(KeyCode.D);
         Host.Play(1.5f);
+        Print(avatar, "running right-forward");
         Host.Release(KeyCode.W);
         Host.Release(KeyCode.D);
         Host.Release(KeyCode.LeftShift);
         Host.Play(1f);
+        Print(avatar, "stopped");
+    }
 
+    static void Print(VrmDemoController avatar, string what)
+    {
         Transform t = avatar.transform;
-        Transform cam = Camera.main.transform;
-        Console.WriteLine($"avatar position {t.position}, facing {t.eulerAngles.y:F1}°, speed {avatar.CurrentSpeed:F2} m/s");
-        Console.WriteLine($"camera position {cam.position}, spring force {avatar.GetComponent<Vrm10Instance>().Runtime.SpringBone.GetModelLevel(t).ExternalForce}");
+        Vector3 force = avatar.GetComponent<Vrm10Instance>().Runtime.SpringBone.GetModelLevel(t).ExternalForce;
+        Console.WriteLine($"{what}: avatar at {t.position}, facing {t.eulerAngles.y:F1}°, {avatar.CurrentSpeed:F2} m/s; " +
+                          $"camera at {Camera.main.transform.position}; spring force {force}");
     }
 
     static Transform Bone(string name, Transform parent, Vector3 localPosition)
