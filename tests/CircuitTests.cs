@@ -60,8 +60,6 @@ namespace JamGame.Tests
 
         static void RightClick() => Tap(KeyCode.Mouse1);
 
-        static void Tap(KeyCode key) { Host.Press(key); Host.Frame(); Host.Frame(); }
-
         static void Aim(float yaw) { Host.Look(yaw / 2f, 0f); Host.Frame(); }
 
         [Fact]

@@ -37,9 +37,6 @@ namespace JamGame.Tests
                 return cg;
             }).ToArray();
 
-        static void Set(object target, string field, object value)
-            => target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-
         int Count(string line) => Log.Count(l => l == line);
 
         [Fact]

@@ -331,12 +331,7 @@ namespace JamGame.Tests
         }
 
         // ------------------------------------------------------------------ helpers
-        static void Tap(KeyCode key) { Host.Press(key); Host.Frame(); Host.Frame(); }
-
         static void AssertNear(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 0.05f, $"{actual} != {expected}");
-
-        static void Set(object target, string field, object value)
-            => target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
         static QuestUI QuestUi()
         {

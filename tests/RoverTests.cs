@@ -31,7 +31,7 @@ namespace JamGame.Tests
         static float[] Motor(RoverController r) => r.wheels.Select(w => Mathf.Round(w.collider.motorTorque)).ToArray();
         static float[] Brake(RoverController r) => r.wheels.Select(w => w.collider.brakeTorque).ToArray();
         static float[] Four(float v) => new[] { v, v, v, v };
-        static void Tap(KeyCode key) { Host.Press(key); Host.Play(0.1f); }
+        new static void Tap(KeyCode key) { Host.Press(key); Host.Play(0.1f); }
         static bool Locked(FPSController p) => Private<bool>(p, "_movementLocked") || Private<bool>(p, "_lookLocked");
         static void HoldFor(KeyCode key, float seconds) { Host.Hold(key); Host.Play(seconds); Host.Release(key); }
 

@@ -92,6 +92,13 @@ namespace JamGame.Tests
             Host.Frame();
         }
 
+        /// <summary>Presses a key and plays the frame it is down in and the one it is released in.</summary>
+        protected static void Tap(KeyCode key) { Host.Press(key); Host.Frame(); Host.Frame(); }
+
+        /// <summary>Sets a [SerializeField] private field as the scene's saved data would.</summary>
+        protected static void Set(object target, string field, object value)
+            => target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+
         protected static T Private<T>(object target, string field)
             => (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
     }

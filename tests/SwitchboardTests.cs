@@ -9,8 +9,6 @@ namespace JamGame.Tests
 {
     public class SwitchboardTests : EngineTest
     {
-        static void Tap(KeyCode key) { Host.Press(key); Host.Frame(); Host.Frame(); }
-
         static VoltageSwitch Switch(string name, Vector3 position, int start, float blueprint, float required)
         {
             var sw = Box(name, position, new Vector3(0.3f, 0.3f, 0.1f)).gameObject.AddComponent<VoltageSwitch>();
