@@ -38,6 +38,21 @@ namespace JamGame.Tests
             Assert.Equal(27f, sw.Voltage);
             Assert.Equal("[E] Привод: 27 В. Переключить", prompt.text);
 
+            // Paused (PauseMenu's timeScale 0): no E, no mouse, no prompt; a free cursor: no mouse look.
+            Time.timeScale = 0f;
+            Host.Press(KeyCode.E);
+            Host.Play(0.1f);
+            Host.SetMousePosition(640f, 120f);
+            Host.Frame();
+            Assert.Equal((27f, 0f), (sw.Voltage, Mathf.Round(Mathf.DeltaAngle(0f, fps.transform.eulerAngles.y))));
+            Assert.False(prompt.gameObject.activeSelf);
+            Time.timeScale = 1f;
+            Cursor.lockState = CursorLockMode.None;
+            Host.SetMousePosition(0f, 0f);
+            Host.Play(0.1f);
+            Assert.Equal((0f, 0f), (Mathf.Round(Mathf.DeltaAngle(0f, fps.transform.eulerAngles.y)), Mathf.Round(Mathf.DeltaAngle(0f, fps.cameraTransform.localEulerAngles.x))));
+            Cursor.lockState = CursorLockMode.Locked;
+
             // Mouse look: yaw turns the body, pitch the camera; invertY flips pitch.
             Host.Look(10f, 5f);
             Host.Frame();

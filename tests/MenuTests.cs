@@ -316,12 +316,16 @@ namespace JamGame.Tests
             PauseMenu pause = null;
             GameObject menu = null;
             Rigidbody crate = null;
+            JamSettings.SettingsMenuUI settings = null;
             Scene(() =>
             {
                 menu = new GameObject("PauseMenu");
                 pause = new GameObject("Managers").AddComponent<PauseMenu>();
                 Set(pause, "pauseMenuObject", menu);
                 crate = Box("Crate", new Vector3(0f, 10f, 0f), Vector3.one).gameObject.AddComponent<Rigidbody>();
+                settings = Obj("Settings").AddComponent<JamSettings.SettingsMenuUI>();
+                settings.root = Obj("Root", default, settings.transform);
+                settings.root.SetActive(false);
             });
             Host.Frame();
             Assert.False(menu.activeSelf);
@@ -335,6 +339,13 @@ namespace JamGame.Tests
             Assert.Equal((CursorLockMode.None, true), (Cursor.lockState, Cursor.visible));
             Assert.Equal(y, crate.position.y);
             Assert.Equal(t, Time.time);
+
+            // The settings screen opened over the pause menu takes the Esc that closes it.
+            settings.Open();
+            Host.Frame();
+            Tap(KeyCode.Escape);
+            Assert.False(JamSettings.SettingsMenuUI.IsOpen);
+            Assert.Equal((0f, true, CursorLockMode.None), (Time.timeScale, menu.activeSelf, Cursor.lockState));
 
             Host.Press(KeyCode.Escape);
             Host.Play(0.5f);

@@ -398,6 +398,7 @@ namespace JamGame.Tests
             Assert.InRange(crate.linearVelocity.z, 1.5f, 2.001f);
             Assert.True(crate.position.z > 1.6f);
             Assert.Equal(Vector3.zero, wall.linearVelocity);
+            Assert.Equal(Vector3.zero, platform.linearVelocity); // walked across: not shoved
         }
 
         [Fact]

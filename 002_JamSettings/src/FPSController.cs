@@ -76,7 +76,15 @@ public class FPSController : MonoBehaviour
             _camera.fieldOfView = _baseFov;
         }
 
-        if (!_lookLocked) Look();
+        // Пауза (timeScale 0) — никакого ввода и подсказки [E].
+        if (Time.timeScale <= 0f)
+        {
+            ShowPrompt(null);
+            return;
+        }
+
+        // Обзор мышью только при захваченном курсоре: свободный курсор нужен меню и диалогу.
+        if (!_lookLocked && Cursor.lockState == CursorLockMode.Locked) Look();
         Move(Time.deltaTime);
         if (!_lookLocked) Interact();
     }
@@ -102,8 +110,9 @@ public class FPSController : MonoBehaviour
         }
         Vector3 move = transform.TransformDirection(input) * walkSpeed;
 
-        // Небольшой прижим к грунту держит isGrounded на следующем кадре.
-        if (_controller.isGrounded && _verticalVelocity < 0f) _verticalVelocity = -0.5f;
+        // Прижим к грунту держит isGrounded на следующем кадре, а шаг по опоре идёт круто вниз,
+        // чтобы CharacterPush не толкал то, на чём игрок стоит.
+        if (_controller.isGrounded && _verticalVelocity < 0f) _verticalVelocity = -2f;
         else _verticalVelocity -= Lunar.G * dt;
 
         _controller.Move((move + Vector3.up * _verticalVelocity) * dt);

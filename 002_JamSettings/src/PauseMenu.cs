@@ -21,7 +21,7 @@ public class PauseMenu : MonoBehaviour
 
     private void Update()
     {
-        if (Input.GetKeyDown(KeyCode.Escape))
+        if (Input.GetKeyDown(KeyCode.Escape) && !JamSettings.SettingsMenuUI.EscapeHandledThisFrame)
         {
             TogglePause();
         }

@@ -47,7 +47,7 @@ namespace UnityEngine
             return r;
         }
 
-        /// Moves by `motion`, pushed out of solid colliders (not triggers, not this GameObject's own colliders).
+        /// Moves by `motion` in passes, pushed out of solid colliders (not triggers, not this GameObject's own colliders).
         public CollisionFlags Move(Vector3 motion)
         {
             if (!enabled || gameObject == null || !gameObject.activeInHierarchy) return CollisionFlags.None;
@@ -60,41 +60,47 @@ namespace UnityEngine
             // The capsule's spheres, taken again whenever the controller has moved.
             var centers = new List<Vector3>();
             float radius = GetSpheres(centers);
-            float distance = motion.magnitude;
-            int steps = Math.Min(200, Math.Max(1, (int)Math.Ceiling(distance / Math.Max(0.01f, radius * 0.5f))));
-            Vector3 step = motion / steps;
             CollisionFlags flags = CollisionFlags.None;
             var hits = new List<ControllerColliderHit>();
             var touched = new HashSet<Collider>();
 
-            for (int s = 0; s < steps; s++)
+            // As Unity's controller: the up part, the side part, then the down part of the motion, each
+            // reporting what it moves into with its own direction.
+            Vector3 side = new Vector3(motion.x, 0f, motion.z), vertical = new Vector3(0f, motion.y, 0f);
+            foreach (Vector3 pass in motion.y > 0f ? new[] { vertical, side } : new[] { side, vertical })
             {
-                transform.position += step;
-                centers.Clear(); GetSpheres(centers);
-                for (int iter = 0; iter < 4; iter++)
+                float distance = pass.magnitude;
+                int steps = Math.Min(200, Math.Max(1, (int)Math.Ceiling(distance / Math.Max(0.01f, radius * 0.5f))));
+                Vector3 step = pass / steps;
+                for (int s = 0; s < steps; s++)
                 {
-                    bool pushed = false;
-                    foreach (Collider c in solids)
+                    transform.position += step;
+                    centers.Clear(); GetSpheres(centers);
+                    for (int iter = 0; iter < 4; iter++)
                     {
-                        float bestDepth = 0f; Vector3 bestN = Vector3.zero;
-                        foreach (Vector3 center in centers)
-                            if (c.SpherePush(center, radius, out Vector3 n, out float depth, out _) && depth > bestDepth)
-                            { bestDepth = depth; bestN = n; }
-                        if (bestDepth <= 0f) continue;
+                        bool pushed = false;
+                        foreach (Collider c in solids)
+                        {
+                            float bestDepth = 0f; Vector3 bestN = Vector3.zero;
+                            foreach (Vector3 center in centers)
+                                if (c.SpherePush(center, radius, out Vector3 n, out float depth, out _) && depth > bestDepth)
+                                { bestDepth = depth; bestN = n; }
+                            if (bestDepth <= 0f) continue;
 
-                        transform.position += bestN * bestDepth;
-                        centers.Clear(); GetSpheres(centers);
-                        pushed = true;
-                        // The rest of the motion no longer goes into this surface (slides along it).
-                        float into = Vector3.Dot(step, bestN);
-                        if (into < 0f) step -= bestN * into;
-                        if (bestN.y > 0.3f) flags |= CollisionFlags.Below;
-                        else if (bestN.y < -0.3f) flags |= CollisionFlags.Above;
-                        else flags |= CollisionFlags.Sides;
-                        if (touched.Add(c))
-                            hits.Add(new ControllerColliderHit(c, distance > 0f ? motion / distance : Vector3.zero));
+                            transform.position += bestN * bestDepth;
+                            centers.Clear(); GetSpheres(centers);
+                            pushed = true;
+                            // The rest of the motion no longer goes into this surface (slides along it).
+                            float into = Vector3.Dot(step, bestN);
+                            if (into < 0f) step -= bestN * into;
+                            if (bestN.y > 0.3f) flags |= CollisionFlags.Below;
+                            else if (bestN.y < -0.3f) flags |= CollisionFlags.Above;
+                            else flags |= CollisionFlags.Sides;
+                            if (into < 0f && touched.Add(c))
+                                hits.Add(new ControllerColliderHit(c, pass / distance));
+                        }
+                        if (!pushed) break;
                     }
-                    if (!pushed) break;
                 }
             }
 
