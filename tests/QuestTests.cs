@@ -81,7 +81,8 @@ namespace JamGame.Tests
             Scene(() =>
             {
                 ui = QuestUi();
-                quest = Quest(null, ui, Step(Type.Reach, "A"), Step(Type.Collect, "B", count: 2), Step(Type.Reach, "C"));
+                quest = Quest(Obj("Player").transform, ui, Step(Type.Reach, "A"), Step(Type.Collect, "B", count: 2),
+                    Step(Type.Notify, "Сядь в кресло"), Step(Type.Reach, "C", Obj("Gate", new Vector3(0f, 0f, 30f)).transform));
             });
             Host.Frame();
             quest.AddCollect();
@@ -95,6 +96,15 @@ namespace JamGame.Tests
             Assert.Equal("B: цель", ui.descriptionText.text);
             quest.AddCollect();
             Assert.Equal("B: цель (1/2)", ui.descriptionText.text);
+
+            // A Notify step completed early: its own timer leaves the next step alone.
+            quest.AddCollect();
+            Host.Play(1.5f);
+            Assert.Equal("Сядь в кресло", ui.notificationText.text);
+            quest.CompleteStep();
+            Host.Play(2.6f);
+            Assert.Equal(("C", "30 м"), (ui.titleText.text, ui.distanceText.text));
+            Assert.False(Host.HasQuit);
         }
 
         [Fact]
@@ -113,6 +123,8 @@ namespace JamGame.Tests
                 interactor.promptRoot = prompt;
                 interactor.promptText = Ui<TextMeshProUGUI>("PromptText", 640, 100, 300, 40);
                 dlg = DialogueUi(false);
+                dlg.charsPerSecond = 24f;
+                dlg.punctuationPause = 0.2f;
                 ui = QuestUi();
                 var npc = Box("Guide", new Vector3(0f, 1f, 2f), new Vector3(0.6f, 2f, 0.6f)).gameObject.AddComponent<DialogueTrigger>();
                 npc.lines.Add(new DialogueLine { speaker = "Гид", text = "<b>Привет.</b> Как <color=#f00>дела</color>?" });
@@ -129,14 +141,13 @@ namespace JamGame.Tests
             Assert.True(dlg.root.activeSelf && !prompt.activeSelf);
             Assert.Equal("Гид", dlg.speakerText.text);
             Assert.Equal(CursorLockMode.None, Cursor.lockState);
-            int shown = dlg.bodyText.maxVisibleCharacters;
-            Assert.InRange(shown, 1, 3);
-            for (int i = 0; i < 20 && dlg.bodyText.maxVisibleCharacters < 7; i++) Host.Frame();
+            Assert.InRange(dlg.bodyText.maxVisibleCharacters, 0, 1);
+            for (int i = 0; i < 30 && dlg.bodyText.maxVisibleCharacters < 7; i++) Host.Frame();
             Assert.Equal(7, dlg.bodyText.maxVisibleCharacters); // "Привет."
-            Host.Play(0.1f);
-            Assert.Equal(7, dlg.bodyText.maxVisibleCharacters); // the pause after the full stop
-            Host.Play(0.1f);
-            Assert.InRange(dlg.bodyText.maxVisibleCharacters, 8, 12);
+            float onMark = 0f;
+            for (; dlg.bodyText.maxVisibleCharacters == 7 && onMark < 1f; onMark += 1f / 60f) Host.Frame();
+            Assert.InRange(onMark, 0.2f, 0.2f + 1f / 24f + 0.001f); // the pause after the full stop, once
+            Assert.Equal(8, dlg.bodyText.maxVisibleCharacters);
 
             Tap(KeyCode.Space); // the line is finished first
             Assert.Equal(17, dlg.bodyText.maxVisibleCharacters); // tags are not shown

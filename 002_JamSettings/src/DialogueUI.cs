@@ -150,14 +150,16 @@ public class DialogueUI : MonoBehaviour
         {
             // Unscaled time keeps typing running when timeScale is 0. At 40 chars/s and 0.016 s
             // per frame, acc grows by 0.64, so about one character appears every 1–2 frames.
+            int before = visible;
             acc += Time.unscaledDeltaTime * charsPerSecond;
             while (acc >= 1f && visible < total) { acc -= 1f; visible++; }
             bodyText.maxVisibleCharacters = visible;
 
-            if (visible > 0 && visible < total)
+            if (visible > before && visible < total)
             {
                 char prev = bodyText.textInfo.characterInfo[visible - 1].character;
-                // The pause is applied only between characters, never after the last one.
+                // The pause is applied only between characters, never after the last one, and once:
+                // on the pass in which the mark appeared.
                 if (prev == '.' || prev == '!' || prev == '?' || prev == '…')
                     yield return new WaitForSecondsRealtime(punctuationPause);
             }

@@ -83,7 +83,7 @@ public class QuestDirector : MonoBehaviour
             ui.ShowNotification(s.title);
             // A Notify step completes by itself after notifySeconds, as long as it is still
             // active.
-            StartCoroutine(NotifyRoutine(s.notifySeconds));
+            StartCoroutine(NotifyRoutine(s.notifySeconds, index));
             return;
         }
 
@@ -92,11 +92,12 @@ public class QuestDirector : MonoBehaviour
         ui.SetStep(s.title, s.description, showDist);
     }
 
-    IEnumerator NotifyRoutine(float t)
+    IEnumerator NotifyRoutine(float t, int step)
     {
         yield return new WaitForSeconds(t);
-        // active stops a double completion when CompleteStep already ran during the wait.
-        if (active) Complete();
+        // Completes only its own step, and only while it is still active: CompleteStep may have
+        // completed it during the wait, and a later step may be current by now.
+        if (active && index == step) Complete();
     }
 
     void Update()
