@@ -306,10 +306,16 @@ namespace JamGame.Tests
             fps.SetLookLocked(true);
 
             Tap(KeyCode.G);
+            Tap(KeyCode.G); // on and off again: the rover is released
+            Assert.Equal((true, false), (rover.enabled, grabber.roverRb.isKinematic));
+            Tap(KeyCode.G);
             Assert.False(rover.enabled);
+            float y = rover.transform.position.y;
             Tap(KeyCode.E);
             Assert.True(first == null);
             Assert.Equal("Соберите образцы: 1 / 2", ui.descriptionText.text);
+            Host.Play(3f); // the frozen rover stays on the ground
+            Assert.Equal(y, rover.transform.position.y, 3);
 
             HoldFor(KeyCode.D, 1.5f); // the arm turns 90° to the last piece beside the rover
             Tap(KeyCode.E);
@@ -319,6 +325,9 @@ namespace JamGame.Tests
             Assert.Equal("Этап выполнен!", ui.notificationText.text);
             Host.Play(1.1f);
             Assert.Equal("", ui.titleText.text);
+            Assert.False(grabber.roverRb.isKinematic);
+            HoldFor(KeyCode.W, 1f);
+            Assert.InRange(rover.Speed, 0.5f, 8f);
         }
 
         [Fact]

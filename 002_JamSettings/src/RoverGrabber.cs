@@ -76,6 +76,8 @@ public class RoverGrabber : MonoBehaviour
             {
                 roverRb.linearVelocity = Vector3.zero;
                 roverRb.angularVelocity = Vector3.zero;
+                // Кинематика держит луноход на месте: без RoverController (его гравитации) подвеска поднимает корпус.
+                roverRb.isKinematic = true;
             }
             
             // Захватываем курсор
@@ -85,6 +87,7 @@ public class RoverGrabber : MonoBehaviour
         else
         {
             if (roverMovement != null) roverMovement.enabled = true;
+            if (roverRb != null) roverRb.isKinematic = false;
             
             // Возвращаем обычный курсор
             Cursor.lockState = CursorLockMode.None;
@@ -131,6 +134,7 @@ public class RoverGrabber : MonoBehaviour
         
         // 1. Включаем луноход
         if (roverMovement != null) roverMovement.enabled = true;
+        if (roverRb != null) roverRb.isKinematic = false;
 
         // 2. Телепортируем игрока и включаем его управление
         if (player != null)
