@@ -68,6 +68,16 @@ namespace JamGame.Tests
             Host.Play(0.25f);
             Assert.Equal(0f, Mathf.DeltaAngle(0f, icon.transform.eulerAngles.z), 2);
             Assert.Equal(0f, arrow.rectTransform.anchoredPosition.x, 0.1f);
+
+            Point(10, 10);
+            Point(1000, 360, 0.2f); // closed mid-spin: the icon is set back and spins on the next hover
+            var spin = icon.transform.parent.gameObject;
+            spin.SetActive(false);
+            Assert.Equal(0f, Mathf.DeltaAngle(0f, icon.transform.eulerAngles.z), 2);
+            spin.SetActive(true);
+            Point(10, 10);
+            Point(1000, 360, 0.2f);
+            Assert.InRange(icon.transform.eulerAngles.z, 120f, 240f);
         }
 
         (ButtonHeightExpander a, ButtonHeightExpander b, GameObject pa, GameObject pb) Tabs()
@@ -390,12 +400,11 @@ namespace JamGame.Tests
             Assert.Equal("Level2 2", Active());
             Assert.True(before == null);
             Assert.Single(Object.FindObjectsByType<SceneLoader>(FindObjectsSortMode.None));
-            ClickAt(100, 600); // past the last scene: Unity's error, nothing loads
-            Assert.Equal("Level2 2", Active());
-            Assert.Contains("Cannot load scene: Invalid scene index 3", Log);
+            ClickAt(100, 600); // after the last scene comes the first
+            Assert.Equal("Menu 0", Active());
             ClickAt(500, 600);
             Assert.Equal("Menu 0", Active());
-            Assert.Equal(4, loads);
+            Assert.Equal(5, loads);
         }
     }
 }

@@ -14,6 +14,7 @@ public class RotateOnHover : MonoBehaviour, IPointerEnterHandler, IPointerExitHa
     public float rotationDuration = 0.4f;
 
     private bool isAnimating = false;
+    private float startZ;
 
     public void OnPointerEnter(PointerEventData eventData)
     {
@@ -22,6 +23,14 @@ public class RotateOnHover : MonoBehaviour, IPointerEnterHandler, IPointerExitHa
         {
             StartCoroutine(Rotate360());
         }
+    }
+
+    private void OnDisable()
+    {
+        // Отключение объекта останавливает корутину: возвращаем исходный угол и снимаем флаг
+        if (!isAnimating) return;
+        targetToRotate.rotation = Quaternion.Euler(0f, 0f, startZ);
+        isAnimating = false;
     }
 
     public void OnPointerExit(PointerEventData eventData)
@@ -36,7 +45,7 @@ public class RotateOnHover : MonoBehaviour, IPointerEnterHandler, IPointerExitHa
         float elapsed = 0f;
         // Angle is read in world space and written as a pure Z rotation, so any X or Y tilt is
         // dropped.
-        float startZ = targetToRotate.eulerAngles.z;
+        startZ = targetToRotate.eulerAngles.z;
         float endZ = startZ + 360f;
 
         while (elapsed < rotationDuration)

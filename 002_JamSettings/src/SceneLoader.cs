@@ -11,8 +11,8 @@ public class SceneLoader : MonoBehaviour {
     }
 
     public void LoadNextScene() {
-        // No bounds check: on the last scene in the build list this index does not exist.
-        int nextSceneIndex = SceneManager.GetActiveScene().buildIndex + 1;
+        // After the last scene in the build list comes the first one again.
+        int nextSceneIndex = (SceneManager.GetActiveScene().buildIndex + 1) % SceneManager.sceneCountInBuildSettings;
         SceneManager.LoadScene(nextSceneIndex);
     }
 

@@ -219,7 +219,7 @@ namespace JamSettings
                     resInfo,
                     d.displayMode,
                     d.fov > 0 ? d.fov.ToString("F0") : "scene",
-                    d.mouseSensitivity > 0 ? d.mouseSensitivity.ToString("F1") : "scene"
+                    d.mouseSensitivity > 0 ? d.mouseSensitivity.ToString("F1", CultureInfo.InvariantCulture) : "scene"
                 );
             }
             catch (Exception ex)

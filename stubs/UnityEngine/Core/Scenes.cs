@@ -19,6 +19,7 @@ namespace UnityEngine.SceneManagement
         internal static int Pending = -1;
 
         public static Scene GetActiveScene() => _active;
+        public static int sceneCountInBuildSettings => Host.SceneCount;
 
         public static void LoadScene(int sceneBuildIndex)
         {
