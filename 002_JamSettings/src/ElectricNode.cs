@@ -77,8 +77,8 @@ public class ElectricNode : MonoBehaviour
     }
 
     /// <summary>Порт, куда следующим будет подведён провод: первый незанятый.</summary>
-    public Transform GetFreeInputPort()  { int i = inputs.Count;  return GetInputPort(i);  }
-    public Transform GetFreeOutputPort() { int i = outputs.Count; return GetOutputPort(i); }
+    public Transform GetFreeInputPort()  => GetInputPort(inputs.Count);
+    public Transform GetFreeOutputPort() => GetOutputPort(outputs.Count);
 
     public bool CanAddInput()  => inputs.Count  < maxInputs;
     public bool CanAddOutput() => outputs.Count < maxOutputs;

@@ -72,11 +72,11 @@ public class ElectricWire : MonoBehaviour
         int fromIdx = from.outputs.IndexOf(to);
         int toIdx   = to.inputs.IndexOf(from);
 
-        Transform a = from.GetOutputPort(fromIdx >= 0 ? fromIdx : 0);
-        Transform b = to.GetInputPort(toIdx >= 0 ? toIdx : 0);
+        Transform fromPort = from.GetOutputPort(fromIdx >= 0 ? fromIdx : 0);
+        Transform toPort = to.GetInputPort(toIdx >= 0 ? toIdx : 0);
 
-        _line.SetPosition(0, a.position);
-        _line.SetPosition(1, b.position);
+        _line.SetPosition(0, fromPort.position);
+        _line.SetPosition(1, toPort.position);
 
         // Провод светится, когда есть сигнал на источнике
         int state = from.IsPowered ? 1 : 0;
@@ -141,19 +141,19 @@ public class ElectricWire : MonoBehaviour
     {
         if (from != null && to != null)
         {
-            int oi = from.outputs.IndexOf(to);
-            if (oi >= 0)
+            int outputIndex = from.outputs.IndexOf(to);
+            if (outputIndex >= 0)
             {
-                from.outputs.RemoveAt(oi);
+                from.outputs.RemoveAt(outputIndex);
                 // Removing at the same index keeps the node and wire lists aligned.
-                if (oi < from.outputWires.Count) from.outputWires.RemoveAt(oi);
+                if (outputIndex < from.outputWires.Count) from.outputWires.RemoveAt(outputIndex);
             }
 
-            int ii = to.inputs.IndexOf(from);
-            if (ii >= 0)
+            int inputIndex = to.inputs.IndexOf(from);
+            if (inputIndex >= 0)
             {
-                to.inputs.RemoveAt(ii);
-                if (ii < to.inputWires.Count) to.inputWires.RemoveAt(ii);
+                to.inputs.RemoveAt(inputIndex);
+                if (inputIndex < to.inputWires.Count) to.inputWires.RemoveAt(inputIndex);
             }
         }
 

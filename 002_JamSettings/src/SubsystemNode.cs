@@ -12,14 +12,14 @@ public class BoolEvent : UnityEvent<bool> { }
 /// </summary>
 public class SubsystemNode : ElectricNode
 {
-    [HeaderAttribute("Требование")]
+    [Header("Требование")]
     [Tooltip("Напряжение, на которое рассчитана подсистема")]
     public float requiredVoltage = 27f;
     [Tooltip("Допуск несовпадения (доля), в пределах которого износа нет")]
     [Range(0f, 0.3f)]
     public float tolerance = 0.05f;
 
-    [HeaderAttribute("Износ")]
+    [Header("Износ")]
     [Tooltip("За сколько секунд подсистема откажет при полном несовпадении (1.0). Реальное время = это число / несовпадение. Например, 12 В вместо 27 В это 0.56, отказ примерно через 270 с при значении 150.")]
     public float secondsToFailAtFullMismatch = 150f;
     [Tooltip("С какого значения износа начинается ухудшение работы")]
@@ -29,7 +29,7 @@ public class SubsystemNode : ElectricNode
     [Range(0f, 1f)]
     public float loadFactor = 1f;
 
-    [HeaderAttribute("События")]
+    [Header("События")]
     public BoolEvent onPowerChanged;
     public UnityEvent onDegraded;
     public UnityEvent onFailed;
@@ -89,10 +89,10 @@ public class SubsystemNode : ElectricNode
         {
             // A zero or negative requirement means mismatch is always 0, so it never wears.
             if (requiredVoltage <= 0f) return 0f;
-            float v = GetInputVoltage(0);
+            float voltage = GetInputVoltage(0);
             // Relative error capped at 1: 12 V against 27 V gives 15/27 ≈ 0.56; 60 V against 27 V
             // gives 1.
-            return Mathf.Min(1f, Mathf.Abs(v - requiredVoltage) / requiredVoltage);
+            return Mathf.Min(1f, Mathf.Abs(voltage - requiredVoltage) / requiredVoltage);
         }
     }
 
