@@ -170,7 +170,7 @@ public class PivotHinge : MonoBehaviour
         // Set before the work below, so property getters called from inside cannot re-enter.
         _initialized = true;
 
-        Vector3 a = axis.sqrMagnitude > 1e-6f ? axis.normalized : Vector3.up;
+        Vector3 localAxis = axis.sqrMagnitude > 1e-6f ? axis.normalized : Vector3.up;
 
         // The pose at first init is taken as angle zero; init after the part has moved shifts
         // every angle.
@@ -178,7 +178,7 @@ public class PivotHinge : MonoBehaviour
         _restRotation = transform.localRotation;
 
         // Local axis turned into parent space using the rest rotation, stored once.
-        _axisInParent = _restRotation * a;
+        _axisInParent = _restRotation * localAxis;
         if (pivotPoint != null)
         {
             Vector3 pivotWorld = pivotPoint.position;
@@ -270,9 +270,9 @@ public class PivotHinge : MonoBehaviour
 
     private void OnDrawGizmosSelected()
     {
-        Vector3 a = axis.sqrMagnitude > 1e-6f ? axis.normalized : Vector3.up;
+        Vector3 localAxis = axis.sqrMagnitude > 1e-6f ? axis.normalized : Vector3.up;
         Vector3 pivot = pivotPoint != null ? pivotPoint.position : transform.position;
-        Vector3 worldAxis = transform.TransformDirection(a);
+        Vector3 worldAxis = transform.TransformDirection(localAxis);
 
         Gizmos.color = Color.yellow;
         Gizmos.DrawLine(pivot - worldAxis * 0.3f, pivot + worldAxis * 0.3f);

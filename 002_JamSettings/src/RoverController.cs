@@ -252,16 +252,15 @@ public class RoverController : MonoBehaviour
     /// </summary>
     void TuneSuspension()
     {
-        int axles = 0;
+        int wheelCount = 0;
         foreach (Wheel w in wheels)
-            if (w.collider != null) axles++;
+            if (w.collider != null) wheelCount++;
         // No colliders means nothing to tune, and it also avoids dividing by zero below.
-        if (axles == 0) return;
+        if (wheelCount == 0) return;
 
-        // Despite the name this is per wheel: the load is split evenly across every wheel that has
-        // a collider.
-        float weightPerAxle = _rb.mass * Lunar.G / axles;
-        float unsprungPerAxle = _rb.mass / axles;
+        // The load is split evenly across every wheel that has a collider.
+        float weightPerWheel = _rb.mass * Lunar.G / wheelCount;
+        float massPerWheel = _rb.mass / wheelCount;
 
         foreach (Wheel w in wheels)
         {
@@ -277,10 +276,10 @@ public class RoverController : MonoBehaviour
             js.targetPosition = 1f - suspensionSag;
             // Spring rate is sized so the load compresses it by sag × travel, then multiplied by
             // springBoost for harder landings.
-            js.spring = springBoost * weightPerAxle / (suspensionSag * travel);
+            js.spring = springBoost * weightPerWheel / (suspensionSag * travel);
             // Critical damping is 2√(k·m); dampingRatio 0.5 gives half of it, so a little bounce
             // remains.
-            js.damper = 2f * dampingRatio * Mathf.Sqrt(js.spring * unsprungPerAxle);
+            js.damper = 2f * dampingRatio * Mathf.Sqrt(js.spring * massPerWheel);
             col.suspensionSpring = js;
         }
     }

@@ -60,7 +60,7 @@ public class RoverManipulator : MonoBehaviour
     /// Shared static buffer: up to 16 hits per query, and any overlaps beyond that are not
     /// examined.
     /// </summary>
-    static readonly Collider[] Buffer = new Collider[16];
+    static readonly Collider[] OverlapBuffer = new Collider[16];
 
     Transform _ownerRoot;
     bool _stowing;
@@ -153,11 +153,11 @@ public class RoverManipulator : MonoBehaviour
     {
         if (tip == null) return false;
 
-        int n = Physics.OverlapSphereNonAlloc(tip.position, grabRadius, Buffer, groundMask,
+        int n = Physics.OverlapSphereNonAlloc(tip.position, grabRadius, OverlapBuffer, groundMask,
             QueryTriggerInteraction.Ignore);
         for (int i = 0; i < n; i++)
         {
-            Collider c = Buffer[i];
+            Collider c = OverlapBuffer[i];
             if (c == null) continue;
             // Свой корпус не считается грунтом, даже если у него неверный слой
             if (_ownerRoot != null && c.transform.IsChildOf(_ownerRoot)) continue;

@@ -160,8 +160,8 @@ public class SwitchboardPanel : MonoBehaviour, IInteractable
         // 2) Промах? Ищем клемму рядом: луч «утолщается» сферой.
         if (t == null && clickRadius > 0f)
         {
-            var shots = Physics.SphereCastAll(ray, clickRadius, clickDistance, clickMask, QueryTriggerInteraction.Collide);
-            t = FindTerminal(shots);
+            var sphereHits = Physics.SphereCastAll(ray, clickRadius, clickDistance, clickMask, QueryTriggerInteraction.Collide);
+            t = FindTerminal(sphereHits);
         }
 
         if (t != null) t.Click();
