@@ -193,15 +193,14 @@ namespace VrmCharacterEditor
             float intensity = Mathf.Clamp01(speed / Mathf.Max(0.01f, runSpeed));
             // Phase advances with distance covered, so the step rate follows speed rather than
             // time.
-            float cycles = speed * stride * Mathf.PI * 2f * dt;
-            _phase += cycles;
+            _phase += speed * stride * Mathf.PI * 2f * dt;
             // Wrapping keeps phase small so sine stays precise over long sessions.
             if (_phase > Mathf.PI * 2f) _phase %= Mathf.PI * 2f;
 
             float legAngle = Mathf.Sin(_phase) * legSwing * intensity;
             // Ratio of arm to leg swing, so arms move in step with the legs; the floor of 1 avoids
             // dividing by zero.
-            float armAngle = armSwing / Mathf.Max(1f, legSwing);
+            float armToLegRatio = armSwing / Mathf.Max(1f, legSwing);
 
             // Дыхание в покое: плавный сдвиг грудью и головой.
             float breath = Mathf.Sin(Time.time * 1.5f) * (1f - intensity);
@@ -222,8 +221,8 @@ namespace VrmCharacterEditor
             Additive(_leftShin, _leftShinBase, leftKnee, axis);
             Additive(_rightShin, _rightShinBase, rightKnee, axis);
 
-            Additive(_leftArm, _leftArmBase, legAngle * armAngle + breath * 1.2f, axis);
-            Additive(_rightArm, _rightArmBase, -legAngle * armAngle - breath * 1.2f, axis);
+            Additive(_leftArm, _leftArmBase, legAngle * armToLegRatio + breath * 1.2f, axis);
+            Additive(_rightArm, _rightArmBase, -legAngle * armToLegRatio - breath * 1.2f, axis);
 
             float elbow = 6f + 5f * intensity;
             Additive(_leftForearm, _leftForearmBase, -elbow, axis);
@@ -240,8 +239,8 @@ namespace VrmCharacterEditor
         {
             if (bone == null) return;
             Transform parent = bone.parent;
-            Quaternion parentWorld = parent != null ? parent.rotation * baseLocal : baseLocal;
-            bone.rotation = Quaternion.AngleAxis(degrees, axis) * parentWorld;
+            Quaternion restWorld = parent != null ? parent.rotation * baseLocal : baseLocal;
+            bone.rotation = Quaternion.AngleAxis(degrees, axis) * restWorld;
         }
 
         private void CaptureBones()

@@ -94,10 +94,10 @@ public class PlayerInteractor : MonoBehaviour
         {
             // GetComponentInParent lets a child collider count for the trigger above it; several
             // colliders of one NPC just repeat the same candidate.
-            var d = col.GetComponentInParent<DialogueTrigger>();
-            if (d == null) continue;
-            float dist = Vector3.Distance(transform.position, d.transform.position);
-            if (dist < bestD) { bestD = dist; best = d; }
+            var trigger = col.GetComponentInParent<DialogueTrigger>();
+            if (trigger == null) continue;
+            float dist = Vector3.Distance(transform.position, trigger.transform.position);
+            if (dist < bestD) { bestD = dist; best = trigger; }
         }
         return best;
     }

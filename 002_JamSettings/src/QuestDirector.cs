@@ -92,12 +92,12 @@ public class QuestDirector : MonoBehaviour
         ui.SetStep(s.title, s.description, showDist);
     }
 
-    IEnumerator NotifyRoutine(float t, int step)
+    IEnumerator NotifyRoutine(float t, int stepIndex)
     {
         yield return new WaitForSeconds(t);
         // Completes only its own step, and only while it is still active: CompleteStep may have
         // completed it during the wait, and a later step may be current by now.
-        if (active && index == step) Complete();
+        if (active && index == stepIndex) Complete();
     }
 
     void Update()

@@ -358,7 +358,7 @@ namespace JamSettings
 
         public void ResetGroup(SettingsGroup group)
         {
-            var d = new SettingsData();
+            var defaults = new SettingsData();
             switch (group)
             {
                 case SettingsGroup.Graphics:
@@ -366,41 +366,41 @@ namespace JamSettings
                     // stored in SettingsData.
                     _data.resolutionWidth = Screen.currentResolution.width;
                     _data.resolutionHeight = Screen.currentResolution.height;
-                    _data.displayMode = d.displayMode;
+                    _data.displayMode = defaults.displayMode;
                     // Назад к качеству, с которым проект шёл из редактора, а не
                     // к фиксированному номеру: он у разных проектов разный.
                     _data.qualityLevel = _projectDefaultQuality;
-                    _data.vSync = d.vSync;
-                    _data.fpsCap = d.fpsCap;
-                    _data.antiAliasing = d.antiAliasing;
-                    _data.tessellation = d.tessellation;
+                    _data.vSync = defaults.vSync;
+                    _data.fpsCap = defaults.fpsCap;
+                    _data.antiAliasing = defaults.antiAliasing;
+                    _data.tessellation = defaults.tessellation;
                     ApplyQualityAndFrameRate();
                     ApplyDisplay();
                     break;
 
                 case SettingsGroup.Audio:
-                    _data.masterVolume = d.masterVolume;
-                    _data.musicVolume = d.musicVolume;
-                    _data.sfxVolume = d.sfxVolume;
-                    _data.voiceVolume = d.voiceVolume;
-                    _data.uiHoverSound = d.uiHoverSound;
-                    _data.uiClickSound = d.uiClickSound;
-                    _data.uiSliderSound = d.uiSliderSound;
+                    _data.masterVolume = defaults.masterVolume;
+                    _data.musicVolume = defaults.musicVolume;
+                    _data.sfxVolume = defaults.sfxVolume;
+                    _data.voiceVolume = defaults.voiceVolume;
+                    _data.uiHoverSound = defaults.uiHoverSound;
+                    _data.uiClickSound = defaults.uiClickSound;
+                    _data.uiSliderSound = defaults.uiSliderSound;
                     ApplyAudio();
                     break;
 
                 case SettingsGroup.Controls:
-                    _data.mouseSensitivity = d.mouseSensitivity;
-                    _data.invertY = d.invertY;
-                    _data.fov = d.fov;
+                    _data.mouseSensitivity = defaults.mouseSensitivity;
+                    _data.invertY = defaults.invertY;
+                    _data.fov = defaults.fov;
                     // Controls and Game have no apply step here; listeners pick them up through
                     // the Applied event sent below.
                     break;
 
                 case SettingsGroup.Game:
-                    _data.language = d.language;
-                    _data.subtitles = d.subtitles;
-                    _data.subtitleScale = d.subtitleScale;
+                    _data.language = defaults.language;
+                    _data.subtitles = defaults.subtitles;
+                    _data.subtitleScale = defaults.subtitleScale;
                     break;
             }
 

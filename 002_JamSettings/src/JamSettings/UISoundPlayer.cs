@@ -61,7 +61,7 @@ namespace JamSettings
         private readonly List<RaycastResult> _hits = new List<RaycastResult>();
         private Slider _dragSlider;
         private float _lastSliderValue;
-        private float _lastSliderSound;
+        private float _lastSliderSoundTime;
         private PointerEventData _pointer;
 
         private void Awake()
@@ -135,7 +135,7 @@ namespace JamSettings
                     _dragSlider = slider;
                     _lastSliderValue = slider.value;
                     PlayKind(Kind.Slider);           // каждый щелчок по ползунку -- тот же звук
-                    _lastSliderSound = Time.unscaledTime;
+                    _lastSliderSoundTime = Time.unscaledTime;
                 }
                 else
                 {
@@ -156,9 +156,9 @@ namespace JamSettings
                     _lastSliderValue = _dragSlider.value;
                     // Unscaled time keeps the throttle working when timeScale is 0 during pause;
                     // at 0.07 s this allows roughly 14 ticks per second at most.
-                    if (Time.unscaledTime - _lastSliderSound >= SliderMinInterval)
+                    if (Time.unscaledTime - _lastSliderSoundTime >= SliderMinInterval)
                     {
-                        _lastSliderSound = Time.unscaledTime;
+                        _lastSliderSoundTime = Time.unscaledTime;
                         PlayKind(Kind.Slider);
                     }
                 }
